@@ -1,0 +1,70 @@
+using System.Collections;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+
+public class GreatOfferPanel : MonoBehaviour
+{
+    private const string examplePrice = "10,00 zł";
+
+    public void ShowPanel()
+    {
+        Singleton<PanelManager>.Instance.ShowPanel(gameObject: gameObject, panelName: "Super oferta",
+            background: Background.MediumWithLines, panel: Panel.GreatOffer, showAnimation: true, direction: Direction.Left,
+            PrepareInformation: (panel) =>
+            {
+                GreatOfferPanelUI gop = panel.GetComponent<GreatOfferPanelUI>();
+                // The old price is the two store prices added together; in the editor each falls
+                // back to the sample price, giving 10 + 10 = 20.
+                gop.oldPrice.text = DisplayedAmount.Get(GetPrice(gop.priceCrystals.text) + GetPrice(gop.priceBoxes.text));
+                // Web gets 9 boxes; every other state gets 8.
+                gop.amountOfBoxes.text = (9 - (Singleton<RawMaterials>.Instance.GetState() == Platform.Web ? 0 : 1)).ToString();
+
+                // Adds a listener on each show; any earlier listener is not removed here.
+                gop.buy.onPurchaseComplete.AddListener((product) =>
+                {
+                    Singleton<GreatOffer>.Instance.Buy(product);
+                    StartCoroutine(Close());
+                });
+            });
+    }
+
+    /// <summary>
+    /// Keeps only digits and punctuation and turns a decimal comma into a dot, so "10,00 zł"
+    /// becomes 10.00; a price with a thousands separator would not parse this way.
+    /// </summary>
+    private float GetPrice(string price)
+    {
+        string toBeChanged = Application.platform == RuntimePlatform.WindowsEditor ? examplePrice : price;
+
+        toBeChanged = toBeChanged.Trim();
+
+        for (int i = 0; i < toBeChanged.Length; i++)
+        {
+            if (!IsCharPartOfPrice(toBeChanged[i]))
+            {
+                toBeChanged = toBeChanged.Remove(i, 1);
+                // Steps back because Remove shifts the next character into index i.
+                i--;
+            }
+        }
+
+        return float.Parse(toBeChanged.Replace(",", "."));
+    }
+
+    private bool IsCharPartOfPrice(char c)
+    {
+        return char.IsDigit(c) || char.IsPunctuation(c);
+    }
+
+    /// <summary>
+    /// Closing waits one frame so it does not happen inside the purchase callback.
+    /// </summary>
+    private IEnumerator Close()
+    {
+        yield return null;
+        Singleton<PanelManager>.Instance.TryToClosePanel(Panel.GreatOffer);
+    }
+}

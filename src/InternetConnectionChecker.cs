@@ -1,0 +1,112 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Checks reachability first and then pings a fixed address. The result is cached for 5 seconds,
+/// and concurrent callers share a single check.
+/// </summary>
+public class InternetConnectionChecker : Singleton<InternetConnectionChecker>
+{
+    private const string _PING_ADDRESS = "8.8.8.8";
+    private const int _CUSTOM_CHECK_PERIOD_SEC = 5;
+    private const float _PING_TIMEOUT_SEC = 5f;
+
+    private float _lastCheckTime;
+    private bool _lastCheckResult;
+    private bool _checkingInProgress;
+    private bool _isFirstCheck = true;
+
+    private readonly List<UnityAction<bool>> _callbacks = new List<UnityAction<bool>>();
+
+    protected InternetConnectionChecker()
+    { }
+
+    public static void CheckConnection(UnityAction<bool> callback)
+    {
+        Instance._CheckConnection(callback);
+    }
+
+    private void _CheckConnection(UnityAction<bool> callback)
+    {
+        // Within the cache period, the callback runs synchronously with the cached result.
+        if (!_isFirstCheck && Time.time - _lastCheckTime < _CUSTOM_CHECK_PERIOD_SEC)
+        {
+            callback(_lastCheckResult);
+            return;
+        }
+
+        AddCallback(callback);
+        if (!_checkingInProgress)
+        {
+            StartCoroutine(IsConnectedCoroutine());
+        }
+    }
+
+    private void AddCallback(UnityAction<bool> callback)
+    {
+        _callbacks.Add(callback);
+    }
+
+    private IEnumerator IsConnectedCoroutine()
+    {
+        _checkingInProgress = true;
+
+        if (!IsNetworkReachable())
+        {
+            CompleteWithResult(false);
+            yield break;
+        }
+
+        Ping ping = new Ping(_PING_ADDRESS);
+        float pingStartTime = Time.time;
+        bool timeIsUp = false;
+
+        // Ping has no success flag checked here; isDone finishing within the timeout counts as
+        // connected.
+        while (!timeIsUp)
+        {
+            if (ping.isDone)
+            {
+                CompleteWithResult(true);
+                yield break;
+            }
+
+            timeIsUp = Time.time - pingStartTime >= _PING_TIMEOUT_SEC;
+            if (!timeIsUp)
+            {
+                yield return null;
+            }
+        }
+
+        CompleteWithResult(ping.isDone);
+    }
+
+    private static bool IsNetworkReachable()
+    {
+        return Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork ||
+               Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork;
+    }
+
+    /// <summary>
+    /// Callbacks are invoked before the list is cleared, so a callback that calls CheckConnection
+    /// during this loop is either answered from the cache (the time is already updated) or modifies
+    /// the list while it is being enumerated.
+    /// </summary>
+    private void CompleteWithResult(bool result)
+    {
+        _lastCheckTime = Time.time;
+        _lastCheckResult = result;
+        _isFirstCheck = false;
+
+        foreach (UnityAction<bool> callback in _callbacks)
+        {
+            callback(result);
+        }
+
+        _callbacks.Clear();
+
+        _checkingInProgress = false;
+    }
+}

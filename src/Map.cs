@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty singleton, used only as an addressable instance.
+/// </summary>
+public class Map : Singleton<Map>
+{
+}
