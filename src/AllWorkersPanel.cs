@@ -15,9 +15,9 @@ public class AllWorkersPanel : Singleton<AllWorkersPanel>
     private int addTrainingPointsCrystalsCost = 20;
     public void ShowPanel(bool showAnimation)
     {
-        Singleton<PanelManager>.Instance.ShowPanel(gameObject: gameObject, panelName: "Dział personalny",
-        background: Background.Large, panel: Panel.AllWorkers,
-        showAnimation: showAnimation, direction: Direction.Left, PrepareInformation: (panel) =>
+        Singleton<PanelManager>.Instance.ShowPanel(container: gameObject, title: "Dział personalny",
+        backgroundType: Background.Large, panelType: Panel.AllWorkers,
+        showAnimation: showAnimation, direction: Direction.Left, panelContent: (panel) =>
         {
             StartCoroutine(Singleton<PanelManager>.Instance.SetScrollRect(Panel.AllWorkers, panel.transform.Find("Mask").GetComponent<ScrollRect>()));
 
@@ -41,13 +41,13 @@ public class AllWorkersPanel : Singleton<AllWorkersPanel>
 
             InformationPanel(panel);
         },
-        ClosePanel: (panel) =>
+        refreshPanel: (panel) =>
         {
             // Closing reopens the panel without animation, which acts as a refresh.
             Singleton<PanelManager>.Instance.TryToClosePanel(Panel.AllWorkers);
             ShowPanel(false);
         },
-        OnClosePanel: () => { HumanResources.Save(); }, showAnimationForUp: showAnimation);
+        onClosePanel: () => { HumanResources.Save(); }, sendEvent: showAnimation);
 
         Singleton<Tutorial>.Instance.TryToHide(TutorialStep.RepairOfStand);
     }

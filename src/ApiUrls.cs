@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Static route table: every address is built from _apiUrl, so all requests go to the production
-/// host under the "v1" prefix.
+/// Static route table: every address is built from _apiUrl, so all requests go to the host named
+/// by GAME_API_URL when it is set, else to the production host, under the "v1" prefix.
 /// </summary>
 public static class ApiUrls
 {
@@ -16,7 +16,7 @@ public static class ApiUrls
     /// </summary>
     public const string _STAGE_API_URL = "https://api-stage.game-service.example";
 
-    private static readonly string _apiUrl = $"{_BASE_API_URL}/{_API_VERSION}";
+    private static readonly string _apiUrl = $"{Environment.GetEnvironmentVariable("GAME_API_URL") ?? _BASE_API_URL}/{_API_VERSION}";
 
     /// <summary>
     /// Same string as registerCompany; both point at the companies collection.

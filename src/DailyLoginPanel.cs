@@ -110,7 +110,7 @@ public class DailyLoginPanel : Singleton<DailyLoginPanel>
             Show(false);
         },
         onlyOnePanelCanBeVisibleAtATime: onlyOnePanelCanBeVisibleAtATime,
-        doubleQueue: showAnimation);
+        sendEvent: showAnimation);
         
         
         StartOrStopMenuPulseAnimation(false);

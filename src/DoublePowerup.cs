@@ -55,7 +55,7 @@ public class DoublePowerup : Singleton<DoublePowerup>
                 });
 
                 panelUI.noDoubleButtonText.text = duration.ToString() + "s";
-            }, onClickEvent: () =>
+            }, onClosePanel: () =>
             {
                 // Runs through the panel's click event whichever button closed the panel. That is
                 // why the flag must already be set before the close.

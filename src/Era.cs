@@ -56,7 +56,7 @@ public class Era : Singleton<Era>
     /// </summary>
     private int GetMinStandUpgradeLevel()
     {
-        Stand[] stands = Singleton<ProductionController>.Instance.stands;
+        Stand[] stands = Singleton<ProductionController>.Instance.stands.ToArray();
         int min = stands[0].maxLevel;
 
         for (int i = 0; i < stands.Length; i++)

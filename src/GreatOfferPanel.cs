@@ -11,16 +11,16 @@ public class GreatOfferPanel : MonoBehaviour
 
     public void ShowPanel()
     {
-        Singleton<PanelManager>.Instance.ShowPanel(gameObject: gameObject, panelName: "Super oferta",
-            background: Background.MediumWithLines, panel: Panel.GreatOffer, showAnimation: true, direction: Direction.Left,
-            PrepareInformation: (panel) =>
+        Singleton<PanelManager>.Instance.ShowPanel(container: gameObject, title: "Super oferta",
+            backgroundType: Background.MediumWithLines, panelType: Panel.GreatOffer, showAnimation: true, direction: Direction.Left,
+            panelContent: (panel) =>
             {
                 GreatOfferPanelUI gop = panel.GetComponent<GreatOfferPanelUI>();
                 // The old price is the two store prices added together; in the editor each falls
                 // back to the sample price, giving 10 + 10 = 20.
                 gop.oldPrice.text = DisplayedAmount.Get(GetPrice(gop.priceCrystals.text) + GetPrice(gop.priceBoxes.text));
-                // Web gets 9 boxes; every other state gets 8.
-                gop.amountOfBoxes.text = (9 - (Singleton<RawMaterials>.Instance.GetState() == Platform.Web ? 0 : 1)).ToString();
+                // One box owned gets 9 boxes; every other state gets 8.
+                gop.amountOfBoxes.text = (9 - (Singleton<RawMaterials>.Instance.GetState() == RawMaterialBoxes.One ? 0 : 1)).ToString();
 
                 // Adds a listener on each show; any earlier listener is not removed here.
                 gop.buy.onPurchaseComplete.AddListener((product) =>

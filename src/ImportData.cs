@@ -1,4 +1,3 @@
-using Assets.Scripts.NonPlatform;
 using Assets.Scripts.Production_line.OfflineIncome;
 using Firebase.Crashlytics;
 using I2.Loc;

@@ -1,15 +1,16 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
-/// Checks reachability first and then pings a fixed address. The result is cached for 5 seconds,
-/// and concurrent callers share a single check.
+/// Checks reachability first and then pings GAME_PING_ADDRESS, else 8.8.8.8. The result is
+/// cached for 5 seconds, and concurrent callers share a single check.
 /// </summary>
 public class InternetConnectionChecker : Singleton<InternetConnectionChecker>
 {
-    private const string _PING_ADDRESS = "8.8.8.8";
+    private static readonly string _PING_ADDRESS = Environment.GetEnvironmentVariable("GAME_PING_ADDRESS") ?? "8.8.8.8";
     private const int _CUSTOM_CHECK_PERIOD_SEC = 5;
     private const float _PING_TIMEOUT_SEC = 5f;
 

@@ -110,10 +110,10 @@ public class Player : Singleton<Player>
         nick = SaveGame.GetString("nick");
         countryCode = SaveGame.GetString("countryCode");
         company = SaveGame.GetString("company");
-        _money = SaveGame.GetBig_Integer("money");
+        _money = SaveGame.GetBig_Integer("money", 0);
         _hasNegativeAmountOfMoney = SaveGame.GetBool("hasNegativeAmountOfMoney");
-        _earnedMoney = SaveGame.GetBig_Integer("earnedMoney");
-        _earnedMoneyCurrentPrestige = SaveGame.GetBig_Integer("earnedMoneyCurrentPrestige");
+        _earnedMoney = SaveGame.GetBig_Integer("earnedMoney", 0);
+        _earnedMoneyCurrentPrestige = SaveGame.GetBig_Integer("earnedMoneyCurrentPrestige", 0);
         _crystals = SaveGame.GetLong("crystals");
         _fans = SaveGame.GetLong("fans");
         _prestige = SaveGame.GetInt("prestige");
@@ -559,7 +559,7 @@ public class Player : Singleton<Player>
     public static void AddCrystals(long value, AnalyticsEvents.SourceOfCrystalEarnings sourceOfCrystalEarnings)
     {
         SetCrystals(Singleton<Player>.Instance._crystals + value, true);
-        Singleton<PaymentAnimation>.Instance.Show(value, Sprites.crystalsSprite);
+        Singleton<PaymentAnimation>.Instance.Show(value, Sprites.crystalsSprite, false);
         Singleton<Achievements>.Instance.AddAmountToAchievement(value, AchievementType.Crystals);
     }
 

@@ -48,7 +48,7 @@ public class Production : Singleton<Production>
         {
             // The id is the running index, so cars[id] is the car with that id.
             var carId = cars.Count;
-            var carInformation = new CarInformation(car.Key, CarStatus.Developed, car.Value, carId, isTutorial: true);
+            var carInformation = new CarInformation(car.Key, CarStatus.Developed, car.Value, carId, setCarPrice: true);
             // A car still pending in endOfDevelopment at load is marked developed here and its
             // pending entry removed.
             SetCarStatus(carInformation);

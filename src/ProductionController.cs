@@ -1,4 +1,3 @@
-using Assets.Scripts.Firebase;
 using Assets.Scripts.Production_line.OfflineIncome;
 using System;
 using System.Collections.Generic;

@@ -32,7 +32,7 @@ public class QualityControlStand : Singleton<QualityControlStand>
                 yield return new WaitForSeconds(frequencyOfCheckingWhetherCarCanDriveAway);
             }
 
-            subassembly.MoveToNextWaypoint();
+            subassembly.MoveToNextWaypoint(false);
 
             subassembly = null;
         }

@@ -56,7 +56,7 @@ public class RecruitmentDepartmentPanel : Singleton<RecruitmentDepartmentPanel>
         null, null,
         () => {
             Singleton<Tutorial>.Instance.TryToHide(TutorialStep.SelectingWorker);
-            Singleton<AllWorkersPanel>.Instance.ShowPanel();
+            Singleton<AllWorkersPanel>.Instance.ShowPanel(false);
         });
     }
 

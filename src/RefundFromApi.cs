@@ -71,7 +71,7 @@ public class RefundFromApi : MonoBehaviour
         // cars 0, 1 and 2.
         for (int i = 0; i < refund.highest_car_researched; i++)
         {
-            StartCoroutine(Production.Instance.EndDevelopmentCoroutine(i));
+            StartCoroutine(Production.Instance.EndDevelopmentCoroutine(i, 0));
         }
 
         ApplyRefundForBuildings(refund);

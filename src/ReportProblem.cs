@@ -49,7 +49,7 @@ public class ReportProblem : Singleton<ReportProblem>
             {
                 logMessageReceived = Player.DateTimeUtcNow();
 
-                StartCoroutine(ApiManager.Instance.AddErrorReport(condition + " " + stackTrace, SaveGame.GetSaveGameData()));
+                StartCoroutine(ApiManager.Instance.AddErrorReport(condition + " " + stackTrace, SaveGame.GetSaveGameData(), null, null, null));
             }
         }
     }
@@ -118,7 +118,7 @@ public class ReportProblem : Singleton<ReportProblem>
         {
             Firebase.Crashlytics.Crashlytics.LogException(new Exception(problem.ToString()));
 
-            StartCoroutine(ApiManager.Instance.AddErrorReport(problem.ToString(), SaveGame.GetSaveGameData(), delegate { data.reportedProblems.Add(problem); Player.Instance.SaveReportProblem(data);}));
+            StartCoroutine(ApiManager.Instance.AddErrorReport(problem.ToString(), SaveGame.GetSaveGameData(), delegate { data.reportedProblems.Add(problem); Player.Instance.SaveReportProblem(data);}, null, null));
         }
     }
 

@@ -67,7 +67,7 @@ public class ScientistsPanel : Singleton<ScientistsPanel>
 				scientistsPanelUI.buyBoxes.gameObject.SetActive(!RawMaterials.Instance.AllBoxesWereBought());
 				scientistsPanelUI.buyBoxes.onClick.AddListener(() =>
 				{
-					RawMaterials.Instance.ShowPanel();
+					RawMaterials.Instance.ShowPanel(true);
 				});
 				scientistsPanelUI.unlockingCar.text = I2.Loc.LocalizationManager.GetTextTranslation("Odblokowywanie samochodu:")
 				                                      + " " + Scientists.Instance.GetCarName();
@@ -86,7 +86,7 @@ public class ScientistsPanel : Singleton<ScientistsPanel>
 				scientistsPanelUI.productionPanel.onClick.AddListener(() =>
 				{
 					PanelManager.Instance.TryToClosePanel(Panel.Scientists);
-					ProductionPanel.Instance.ShowAllCarsPanel();
+					ProductionPanel.Instance.ShowAllCarsPanel(true);
 				});
 
 				// Used by Scientists to play the points animation inside this panel when it is

@@ -305,7 +305,7 @@ public class Stand : MonoBehaviour
         PanelManager.Instance.TryToRefreshPanel(Panel.RawMaterials);
         PaymentAnimation.Instance.DoNotShowNextAnimation();
         // A newly built stand receives one unit of raw material so it can start.
-        Storehouse.Instance.AddRawMaterialsToStand(number, 1);
+        Storehouse.Instance.AddRawMaterialsToStand(number, 1, 0);
         var previousStand = ProductionController.Instance.GetPreviousStand(number);
         // A finished part waiting at the previous stand can now move into the new stand.
         if (previousStand != null)
@@ -522,7 +522,7 @@ public class Stand : MonoBehaviour
         }
         bool finishedProductionLine = false;
         subassembly = arrivedSubassembly;
-        if (!savedSubassembly || arrivedSubassembly.state == InProductionState.Undefined)
+        if (!savedSubassembly || arrivedSubassembly.state == SubassemblyState.Moving)
         {
             data.productionTaps = 0;
         }

@@ -28,7 +28,7 @@ public class Task
         this.type = type;
         carId = typeOfCarId;
         this.carName = carName;
-        if (type == TaskType.CarProduction || type == TaskType.ProduceNotDevelopedCars)
+        if (type == TaskType.ProduceCars || type == TaskType.ProduceNotDevelopedCars)
         {
             numberOfCarsToBuild = taskWorkUnits;
         }
@@ -74,7 +74,7 @@ public class Task
     /// </summary>
     public bool WasCompleted(int taskWorkUnits)
     {
-        if (type == TaskType.CarProduction || type == TaskType.ProduceNotDevelopedCars)
+        if (type == TaskType.ProduceCars || type == TaskType.ProduceNotDevelopedCars)
         {
             return taskWorkUnits >= numberOfCarsToBuild;
         }

@@ -70,7 +70,7 @@ public class TasksPanel : Singleton<TasksPanel>
                 // rebuilt for the current state.
                 Show(false);
             },
-            showAnimation: showAnimation);
+            sendEvent: showAnimation);
     }
 
     private System.Collections.IEnumerator CheckIfWaitingTimeWasFinished(float delay)

@@ -213,7 +213,7 @@ public class Testing : Singleton<Testing> {
     public void DailyLoginShorterTime() {
         dailyLoginShorterTime = dailyLoginShorterTimeToggle.isOn;
         Singleton<DailyLogin>.Instance.AddNewDataToRewardsTable(false, new DateTime());
-        Singleton<DailyLogin>.Instance.UpdateNearestTimeAfterPlayerCanAcceptReward(isTest: true);
+        Singleton<DailyLogin>.Instance.UpdateNearestTimeAfterPlayerCanAcceptReward(startRefreshCoroutine: true);
     }
 
     public void ResetSavegame() {

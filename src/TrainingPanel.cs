@@ -33,6 +33,16 @@ public class TrainingPanel : Singleton<TrainingPanel>
     TextMeshProUGUI skipCrystalsButtonText;
     PayButton payButton;
 
+    public void ShowPanel(Worker worker, bool showAnimation) {
+        selectedWorker = worker;
+
+        Singleton<PanelManager>.Instance.ShowPanel(gameObject, string.Empty, Background.Large, Panel.Training, showAnimation, Direction.Left, InformationInPanel, panel => {
+            // Refreshing closes the panel and reopens it without animation for the same worker.
+            Singleton<PanelManager>.Instance.TryToClosePanel(Panel.Training);
+            ShowPanel(selectedWorker, false);
+        }, null, null, null, false, false, false, showAnimation);
+    }
+
     void InformationInPanel(GameObject panel) {
         panel.transform.Find("Image/Worker image").GetComponent<Image>().sprite = Singleton<HumanResources>.Instance.GetWorkerSprite(selectedWorker);
 

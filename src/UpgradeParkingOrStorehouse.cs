@@ -35,7 +35,7 @@ public class UpgradeParkingOrStorehouse : MonoBehaviour
              {
                  InformationInPanel(panel);
                  Singleton<Tutorial>.Instance.TryToShow(TutorialStep.UpgradeButton);
-             }, onClose: () =>
+             }, onClosePanel: () =>
              {
                  Singleton<Tutorial>.Instance.TryToHide(TutorialStep.UpgradeButton);
              });

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// Worker record that is serialized to save data. Perk and the limits are derived, and wages grow
 /// with stats.
 /// </summary>
-public class Worker
+public partial class Worker
 {   
     /// <summary>
     /// Cap for each characteristic. Half of it, 10, is the limited cap for perks outside their

@@ -1,0 +1,10 @@
+/// <summary>
+/// Research state of a car.
+/// </summary>
+public enum CarStatus
+{
+    CanBeDeveloped,
+    DevelopmentInProgress,
+    Developed,
+    Prestige
+}

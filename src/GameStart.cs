@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The game's start: the scenes in build order, and for each the objects the scene holds, with
+/// what the inspector sets on them.
+/// </summary>
+public static class GameStart
+{
+    public static readonly string[] scenes = { "Splash", "Loading", "Register", "Game" };
+
+    public static void Register()
+    {
+        SceneManager.SetSceneBuilder(scenes, Build);
+    }
+
+    static void Build(string scene)
+    {
+        switch (scene)
+        {
+            case "Splash":
+                new GameObject("Splash").AddComponent<Splash>();
+                break;
+            case "Loading":
+                new GameObject("Loading").AddComponent<GameLoadingController>();
+                new GameObject("SaveGame").AddComponent<SaveGame>();
+                break;
+            case "Register":
+                new GameObject("Canvas").AddComponent<LoginManager>();
+                break;
+            case "Game":
+                GameScene.Build();
+                break;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Effect of a kite power-up.
+/// </summary>
+public enum KitePowerupType
+{
+    CheaperBuildingsUpgrade,
+    CheaperRawMaterials,
+    HigherTapPower
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Currency a pay button charges.
+/// </summary>
+public enum PayButtonType
+{
+    Crystals,
+    Money
+}

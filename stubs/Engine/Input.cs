@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.Input, Touch, TouchPhase and KeyCode: headless, so nothing is pressed.
+namespace UnityEngine
+{
+    public enum TouchPhase
+    {
+        Began,
+        Moved,
+        Stationary,
+        Ended,
+        Canceled
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27
+    }
+
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        public static int touchCount { get { return 0; } }
+
+        public static Touch[] touches { get { return new Touch[0]; } }
+
+        public static bool anyKey { get { return false; } }
+
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+
+        public static Touch GetTouch(int index)
+        {
+            return touches[index];
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return false;
+        }
+    }
+}
