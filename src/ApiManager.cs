@@ -65,8 +65,6 @@ public class ApiManager : Singleton<ApiManager>
 
     public void Register(string nick, bool migration, UnityAction<JObject> onSuccess, UnityAction onNoInternetConnection, UnityAction<string> onError = null)
     {
-        onSuccess(new JObject());
-        
         var data = new JObject();
         data.Add(new JProperty("nick", nick));
         data.Add(new JProperty("migration", migration ? 1 : 0));

@@ -12,6 +12,7 @@ public static class GameStart
     public static void Register()
     {
         SceneManager.SetSceneBuilder(scenes, Build);
+        GameScene.RegisterViews();
     }
 
     static void Build(string scene)

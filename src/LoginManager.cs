@@ -121,9 +121,7 @@ public class LoginManager : Singleton<LoginManager>
         json =>
         {
             JToken data = JObject.Parse(json.ToString());
-            // The token here is a fixed non-empty value, so the failure branch below is never
-            // reached.
-            string authToken = "exampleToken";
+            string authToken = (string)data.SelectToken("auth_token");
 
             bool isRegisterSuccess = !string.IsNullOrEmpty(authToken);
             if(isRegisterSuccess)

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public static partial class GameScene
+{
+    static void RegisterFactoryViews()
+    {
+    }
+
+    static void BuildFactory(GameObject canvas)
+    {
+    }
+}
