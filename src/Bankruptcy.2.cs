@@ -24,6 +24,8 @@ public class Bankruptcy : Singleton<Bankruptcy>
         // it.
         if (!data.panelWasShown && !IsThereEnoughMoneyToBuyRawMaterialOnFirstStand() && !PlayerCanEarnMoney() && !Singleton<Player>.Instance.moneyWillBeReset)
         {
+            data.panelWasShown = true;
+            Singleton<Player>.Instance.SaveBankruptcy(data);
             Singleton<BankruptcyPanel>.Instance.Show();
             Singleton<Sounds>.Instance.PlaySound(SoundName.Bankrupt);
         }

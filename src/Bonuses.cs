@@ -105,8 +105,7 @@ public class Bonuses : Singleton<Bonuses>
             case bonusToEarnings:
                 return () => 
                 {
-                    // Only 2 hours are added here, although the description promises 4.
-                    double hours = 2.0;
+                    double hours = 4.0;
                     if (Singleton<Testing>.Instance != null && Singleton<Testing>.Instance.shorterTime)
                     {
                         hours /= testingDivider;

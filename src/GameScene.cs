@@ -16,6 +16,7 @@ public static partial class GameScene
     public static void Build()
     {
         var canvas = new GameObject("Canvas");
+        new GameObject("SaveGame").AddComponent<SaveGame>();
         BuildMenus(canvas);
         BuildFactory(canvas);
         BuildRewards(canvas);

@@ -28,6 +28,9 @@ public static class GameStart
                 break;
             case "Register":
                 new GameObject("Canvas").AddComponent<LoginManager>();
+                new GameObject("SaveGame").AddComponent<SaveGame>();
+                new GameObject("Player").AddComponent<Player>();
+                new GameObject("ApiManager").AddComponent<ApiManager>();
                 break;
             case "Game":
                 GameScene.Build();

@@ -64,11 +64,10 @@ public class InternetConnectionChecker : Singleton<InternetConnectionChecker>
         float pingStartTime = Time.time;
         bool timeIsUp = false;
 
-        // Ping has no success flag checked here; isDone finishing within the timeout counts as
-        // connected.
+        // A ping answered within the timeout counts as connected; a failed ping has a time of -1.
         while (!timeIsUp)
         {
-            if (ping.isDone)
+            if (ping.isDone && ping.time >= 0)
             {
                 CompleteWithResult(true);
                 yield break;
@@ -81,7 +80,7 @@ public class InternetConnectionChecker : Singleton<InternetConnectionChecker>
             }
         }
 
-        CompleteWithResult(ping.isDone);
+        CompleteWithResult(ping.isDone && ping.time >= 0);
     }
 
     private static bool IsNetworkReachable()

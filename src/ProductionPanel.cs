@@ -199,7 +199,7 @@ public class ProductionPanel : Singleton<ProductionPanel> {
         GameObject developmentInProgressContainer = container.transform.Find("Development in progress").gameObject;
         GameObject developedContainer = container.transform.Find("Developed").gameObject;
 
-        if (carInformation.carStatus == CarStatus.Prestige) {
+        if (carInformation.carStatus == CarStatus.CanBeDeveloped) {
             Destroy(prestigeContainer);
             Destroy(developmentInProgressContainer);
             Destroy(developedContainer);

@@ -488,7 +488,7 @@ public class Tasks : Singleton<Tasks>
 
     public bool WasTaskSelectedToDevelopNotProducedCar()
     {
-        return data.selectedTask != null && data.selectedTask.type == TaskType.ProduceNotDevelopedCars;
+        return data != null && data.selectedTask != null && data.selectedTask.type == TaskType.ProduceNotDevelopedCars;
     }
 
     public int GetNotDevelopedCarIdFromTask()

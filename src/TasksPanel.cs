@@ -58,9 +58,7 @@ public class TasksPanel : Singleton<TasksPanel>
                 }
                 else
                 {
-                    // Neither branch above matched, so the state is WaitingForNewTask, and opening
-                    // the panel skips the cooldown without charging crystals.
-                    SkipTasksCooldown();
+                    InstantiateWaitingForNewTaskPanel(panel);
                 }
             },
             panel =>

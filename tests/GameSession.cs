@@ -48,12 +48,14 @@ public static class GameSession
     }
 
     /// <summary>A new player, registered with that nick, in the Game scene.</summary>
-    public static void StartRegistered(string nick)
+    public static string StartRegistered(string nick)
     {
-        Start(NewDataFolder(), "Register");
+        var folder = NewDataFolder();
+        Start(folder, "Register");
         Assert.True(Simulation.Type("Canvas/nickInputField", nick));
         Assert.True(Simulation.Tap("Canvas/submitButton"));
         Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 30f), string.Join("\n", Simulation.Errors));
         Simulation.Run(2f);
+        return folder;
     }
 }

@@ -11,7 +11,62 @@ public class StartTests
         GameSession.Start(GameSession.NewDataFolder(), "Register");
 
         Assert.NotNull(Object.FindObjectOfType<LoginManager>());
-        Assert.NotNull(Simulation.Find("Canvas/nickInputField"));
         Assert.True(Simulation.Find("Canvas/nickInputField").activeInHierarchy);
+    }
+
+    [Theory]
+    [InlineData("ab", "Nick powinien składać się przynajmniej z 3 znaków.")]
+    [InlineData("zły nick!", "Nick może zawierać tylko litery i cyfry.")]
+    public void BadNickIsRefusedWithItsMessage(string nick, string message)
+    {
+        GameSession.Start(GameSession.NewDataFolder(), "Register");
+
+        Simulation.Type("Canvas/nickInputField", nick);
+        Simulation.Tap("Canvas/submitButton");
+        Simulation.Run(3f);
+
+        Assert.Equal("Register", SceneManager.GetActiveScene().name);
+        Assert.Equal(message, Simulation.Texts("Canvas/errorText").Single());
+    }
+
+    [Fact]
+    public void TakenNickIsRefusedWithTheServersAnswer()
+    {
+        GameSession.Server.Tokens["Zajety"] = "someone-elses-token";
+        GameSession.Start(GameSession.NewDataFolder(), "Register");
+
+        Simulation.Type("Canvas/nickInputField", "Zajety");
+        Simulation.Tap("Canvas/submitButton");
+        Simulation.Run(3f);
+
+        Assert.Equal("Register", SceneManager.GetActiveScene().name);
+        Assert.Equal("Ten nick jest już zajęty.", Simulation.Texts("Canvas/errorText").Single());
+    }
+
+    [Fact]
+    public void GoodNickReachesGameWithStartMoneyAndStoresTheServersToken()
+    {
+        GameSession.StartRegistered("Janek1");
+
+        Assert.Equal(new Big_Integer(10000), Player.Instance.money);
+        Assert.Equal(45, Player.Instance.crystals);
+        Assert.Equal(5, Object.FindObjectsOfType<Stand>().Length);
+        Assert.Equal(GameSession.Server.Tokens["Janek1"], XORCipher.Decrypt(SaveGame.GetString("authToken")));
+        Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
+    public void NextStartLoadsTheSaveAndGoesStraightToGameAfterTheTimeSync()
+    {
+        var folder = GameSession.StartRegistered("Janek2");
+        Player.SetMoney(12345);
+        Simulation.Quit();
+        GameSession.Server.Requests.Clear();
+
+        GameSession.Start(folder, "Game");
+
+        Assert.Contains("GET /v1/time", GameSession.Server.Requests);
+        Assert.Equal("Janek2", Player.Instance.nick);
+        Assert.Equal(new Big_Integer(12345), Player.Instance.money);
     }
 }
