@@ -126,13 +126,9 @@ public class DisplayedAmount
 
         string remainingAmount = amount.ToString().Substring(firstPartOftheAmount.Length, amount.ToString().Length - firstPartOftheAmount.Length);
 
-        // The fraction is built from at most five digits after the leading part, so the double
-        // conversion stays small. Example: "234567" is cut to "23456", giving 0.23456 and ".23",
-        // so the result is "1.23M".
-        if (remainingAmount.Length <= 5)
-            secondPartOfTheAmount = (Convert.ToDouble(remainingAmount.ToString()) / Math.Pow(10.0, limit)).ToString(".00");
-        else
-            secondPartOfTheAmount = (Convert.ToDouble(remainingAmount.ToString().Substring(0, 5)) / Math.Pow(10.0, 5)).ToString(".00");
+        // The fraction is the first two digits after the leading part, cut rather than rounded, so
+        // 1,999 shows as "1.99K". Example: "234567" gives ".23", so the result is "1.23M".
+        secondPartOfTheAmount = "." + remainingAmount.Substring(0, 2);
 
         return firstPartOftheAmount + secondPartOfTheAmount + suffixList[suffixIndex];
     }

@@ -17,9 +17,19 @@ public static partial class GameScene
     {
         var canvas = new GameObject("Canvas");
         new GameObject("SaveGame").AddComponent<SaveGame>();
+        // Objects start in the order they are made: the menus measure the screen that the
+        // camera settings set, the car bodies on the line need Bonuses and Tasks, and the
+        // scientists need Production's cars.
+        // CameraSettings moves the camera's parent on wide screens.
+        var camera = new GameObject("Main Camera");
+        camera.transform.SetParent(new GameObject("Camera").transform);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraSettings>();
         BuildMenus(canvas);
-        BuildFactory(canvas);
         BuildRewards(canvas);
+        BuildFactory(canvas);
+        BuildScientists();
     }
 
     /// <summary>

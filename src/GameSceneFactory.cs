@@ -27,7 +27,7 @@ public static partial class GameScene
         }
         void OnClick(GameObject button, UnityEngine.Events.UnityAction action)
         {
-            button.GetComponent<Button>().onClick.AddListener(action);
+            button.AddComponent<Button>().onClick.AddListener(action);
         }
         // A progress bar of a stand or the storehouse, shown only while work goes on.
         StandAndStorehouseProgressbar Progressbar(GameObject owner)
@@ -37,19 +37,15 @@ public static partial class GameScene
             return progressbar;
         }
 
-        var camera = new GameObject("Main Camera");
-        camera.transform.SetParent(new GameObject("Camera").transform);
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-        camera.AddComponent<CameraSettings>();
-
+        // Pooled copies of the payment text and the currency icon go under these canvases; the
+        // rain of money keeps its own canvas across scene loads.
         new GameObject("Canvas below UI");
         new GameObject("Canvas above UI");
         Child(new GameObject("Rain of money canvas"), "Rain of money").AddComponent<RainOfMoneyAnimation>();
 
         var paymentAnimation = new GameObject("PaymentAnimation").AddComponent<PaymentAnimation>();
         var paymentPrefab = Child(paymentAnimation.gameObject, "Payment");
-        Child(paymentPrefab, "Text").GetComponent<TMPro.TextMeshProUGUI>();
+        Child(paymentPrefab, "Text").AddComponent<TMPro.TextMeshProUGUI>();
         paymentPrefab.SetActive(false);
         SetField(paymentAnimation, "_paymentAnimationPrefab", paymentPrefab.AddComponent<PaymentAnimationPooledObject>());
 
@@ -64,8 +60,8 @@ public static partial class GameScene
         });
 
         Child(canvas, "Combo").AddComponent<Combo>();
-        var standPanel = Child(canvas, "Build or upgrade stand").AddComponent<BuildOrUpgradeStandPanel>();
-        var buildingPanel = Child(canvas, "Upgrade parking or storehouse").AddComponent<UpgradeParkingOrStorehouse>();
+        var standPanel = Child(canvas, "Panels/Build or upgrade stand").AddComponent<BuildOrUpgradeStandPanel>();
+        var buildingPanel = Child(canvas, "Panels/Upgrade parking or storehouse").AddComponent<UpgradeParkingOrStorehouse>();
 
         var factory = new GameObject("Factory");
 
@@ -95,66 +91,60 @@ public static partial class GameScene
         driver.waypoints = new List<Waypoint>();
         driver.parkingSpots = new List<Waypoint>();
         var roads = Child(parking.gameObject, "Waypoints");
-        Waypoint AddWaypoint(GameObject parent, string id, float x, float y)
+        Waypoint AddWaypoint(GameObject parent, string id, float x, float y, List<Waypoint> list)
         {
             var waypoint = Child(parent, id).AddComponent<Waypoint>();
             waypoint.id = id;
             waypoint.transform.position = new Vector3(x, y, 0f);
             waypoint.sortingIndex = parent.transform.childCount;
+            waypoint.isParkingSpot = list == driver.parkingSpots;
+            list?.Add(waypoint);
             return waypoint;
         }
-        Waypoint AddSpot(int number, float x, float y)
-        {
-            var spot = AddWaypoint(roads, "parkingSpot" + number.ToString("00"), x, y);
-            spot.isParkingSpot = true;
-            driver.parkingSpots.Add(spot);
-            return spot;
-        }
-        var init = AddWaypoint(roads, "init", 6f, -2f);
-        driver.waypoints.Add(init);
-        driver.waypoints.Add(AddWaypoint(roads, "pass", 7f, -2f));
-        driver.waypoints.Add(AddWaypoint(roads, "entrance", 8f, -2f));
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint00", 8.5f, -1f));
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint19", 8.5f, 0f));
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint20", 8.5f, 1f));
+        var init = AddWaypoint(roads, "init", 6f, -2f, driver.waypoints);
+        AddWaypoint(roads, "pass", 7f, -2f, driver.waypoints);
+        AddWaypoint(roads, "entrance", 8f, -2f, driver.waypoints);
+        AddWaypoint(roads, "waypoint00", 8.5f, -1f, driver.waypoints);
+        AddWaypoint(roads, "waypoint19", 8.5f, 0f, driver.waypoints);
+        AddWaypoint(roads, "waypoint20", 8.5f, 1f, driver.waypoints);
         // Lane one: waypoints 1 to 10, spots 1 to 10 above them and 11 to 18 below waypoints 2 to 9.
         for (int i = 1; i <= 10; i++)
         {
-            driver.waypoints.Add(AddWaypoint(roads, "waypoint" + i.ToString("00"), 9f + 0.6f * i, 1f));
-            AddSpot(i, 9f + 0.6f * i, 1.8f);
+            AddWaypoint(roads, "waypoint" + i.ToString("00"), 9f + 0.6f * i, 1f, driver.waypoints);
+            AddWaypoint(roads, "parkingSpot" + i.ToString("00"), 9f + 0.6f * i, 1.8f, driver.parkingSpots);
         }
         for (int spot = 11; spot <= 18; spot++)
         {
-            AddSpot(spot, 9f + 0.6f * (spot - 9), 0.2f);
+            AddWaypoint(roads, "parkingSpot" + spot, 9f + 0.6f * (spot - 9), 0.2f, driver.parkingSpots);
         }
         // Lane two: waypoints 11 to 18, spots 19 to 26 above them and 27 to 34 below.
         for (int i = 11; i <= 18; i++)
         {
-            driver.waypoints.Add(AddWaypoint(roads, "waypoint" + i.ToString("00"), 9f + 0.6f * (i - 10), -1.5f));
+            AddWaypoint(roads, "waypoint" + i, 9f + 0.6f * (i - 10), -1.5f, driver.waypoints);
         }
         for (int spot = 19; spot <= 34; spot++)
         {
-            AddSpot(spot, 9f + 0.6f * (spot - (spot <= 26 ? 8 : 16) - 10), spot <= 26 ? -0.7f : -2.3f);
+            AddWaypoint(roads, "parkingSpot" + spot, 9f + 0.6f * (spot - (spot <= 26 ? 18 : 26)), spot <= 26 ? -0.7f : -2.3f, driver.parkingSpots);
         }
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint21", 16f, 1f));
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint22", 16f, -1.5f));
-        driver.waypoints.Add(AddWaypoint(roads, "waypoint23", 16f, -3f));
-        driver.waypoints.Add(AddWaypoint(roads, "exit", 15f, -4f));
-        driver.waypoints.Add(AddWaypoint(roads, "halfway_exit", 11f, -4f));
-        driver.awayWaypoint = AddWaypoint(roads, "away", 7f, -4f);
-        driver.undergroundParkingSpot = AddWaypoint(roads, "underground", 4f, -6f);
+        AddWaypoint(roads, "waypoint21", 16f, 1f, driver.waypoints);
+        AddWaypoint(roads, "waypoint22", 16f, -1.5f, driver.waypoints);
+        AddWaypoint(roads, "waypoint23", 16f, -3f, driver.waypoints);
+        AddWaypoint(roads, "exit", 15f, -4f, driver.waypoints);
+        AddWaypoint(roads, "halfway_exit", 11f, -4f, driver.waypoints);
+        driver.awayWaypoint = AddWaypoint(roads, "away", 7f, -4f, null);
+        driver.undergroundParkingSpot = AddWaypoint(roads, "underground", 4f, -6f, null);
         driver.undergroundParkingSpot.isParkingSpot = true;
         driver.undergroundParkingSpot.isUndergroundParkingSpot = true;
         // The turns down to the underground parking look different by parking level; only the
         // active set is driven along.
+        string[] turnIds = { "underground_turn_1", "underground_turn_2", "underground_turn_2_0", "underground_turn_2_1", "underground_turn_2_2", "underground_turn_3", "underground_turn_4", "underground_turn_5", "underground_turn_5_1", "underground_turn_6", "underground_turn_7" };
         var undergroundTurns = new List<GameObject>();
         foreach (string turns in new[] { "Underground turns level smaller than 9", "Underground turns level 9", "Underground turns level 10", "Underground turns level smaller than 18", "Underground turns level bigger than 18" })
         {
             var container = Child(parking.gameObject, turns);
-            string[] ids = { "underground_turn_1", "underground_turn_2", "underground_turn_2_0", "underground_turn_2_1", "underground_turn_2_2", "underground_turn_3", "underground_turn_4", "underground_turn_5", "underground_turn_5_1", "underground_turn_6", "underground_turn_7" };
-            for (int i = 0; i < ids.Length; i++)
+            for (int i = 0; i < turnIds.Length; i++)
             {
-                driver.waypoints.Add(AddWaypoint(container, ids[i], 6f - 0.3f * i, -2.5f - 0.3f * i));
+                AddWaypoint(container, turnIds[i], 6f - 0.3f * i, -2.5f - 0.3f * i, driver.waypoints);
             }
             container.SetActive(false);
             undergroundTurns.Add(container);
@@ -170,7 +160,6 @@ public static partial class GameScene
         var car = Child(parking.gameObject, "Car").AddComponent<ParkingCar>();
         car.transform.position = init.transform.position;
         car.sourceWaypoint = init;
-        car.extraParticles = Child(car.gameObject, "extraParticles").GetComponent<ParticleSystemRenderer>();
         parking.carPrefab = car.gameObject;
         var parkingAppearance = parking.gameObject.AddComponent<ParkingAppearance>();
         parking.appearance = parkingAppearance;

@@ -152,7 +152,6 @@ public static partial class GameScene
         new GameObject("Settings").AddComponent<Settings>();
         new GameObject("HumanResources").AddComponent<HumanResources>();
         BuildQuickUpgrades();
-        BuildScientists();
 
         // The containers the panels are shown in.
         GameObject panels = Child(canvas, "Panels");
@@ -354,10 +353,19 @@ public static partial class GameScene
     }
 
     /// <summary>
-    /// Sets a serialized field the inspector would set, private ones too.
+    /// Sets a serialized field the inspector would set, private ones too (also a base class's).
     /// </summary>
-    static void SetField(object target, string field, object value)
+    internal static void SetField(object target, string field, object value)
     {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            System.Reflection.FieldInfo info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

@@ -29,6 +29,7 @@ public class GnomePowerup : DefaultPowerup
 
     protected override void OnActivateBonus()
     {
+        StopCoroutine(waitingToHideCoroutine);
         StartCoroutine(ActivateBonus());
     }
 

@@ -57,7 +57,7 @@ public class Notifications : Singleton<Notifications>
         if (Singleton<OfflineIncomeManager>.Instance.lastSecondsOffline > data.timeLeftToShowNotifications[NotificationType.PlayerHasNotLoggedForDays])
             Singleton<Congratulations>.Instance.ShowPanel(CongratulationsType.ReceivedMoneyAndCrystals, null, AddMoneyAndCrystals);
 
-        if (data.timeLeftToShowNotifications.ContainsKey(NotificationType.LackOfRawMaterials) && Singleton<OfflineIncomeManager>.Instance.lastSecondsOffline > data.timeLeftToShowNotifications[NotificationType.LackOfRawMaterials])
+        if (data.timeLeftToShowNotifications.ContainsKey(NotificationType.LackOfBoxes) && Singleton<OfflineIncomeManager>.Instance.lastSecondsOffline > data.timeLeftToShowNotifications[NotificationType.LackOfBoxes])
             Singleton<RawMaterials>.Instance.ShowPanel(true, true);
 
         if (data.timeLeftToShowNotifications.ContainsKey(NotificationType.FreeCrystals) && Singleton<OfflineIncomeManager>.Instance.lastSecondsOffline > data.timeLeftToShowNotifications[NotificationType.FreeCrystals])

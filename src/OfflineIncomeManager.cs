@@ -167,10 +167,8 @@ public class OfflineIncomeManager : Singleton<OfflineIncomeManager>
 
         offlineIncomeWasCalculated = true;
 
-        // The multiplier is applied before adding earlier uncollected income, so stored income is
-        // never multiplied twice.
-        income = Convert.ToUInt64(CarSeller.Instance.GetCarOrSubassemblyPrice(Convert.ToInt64(income)));
-        ulong incomeToDisplay = income + incomeFromSpeedUp + data.notCollectedIncome;
+        // The income already counts every uncollected second, multipliers included.
+        ulong incomeToDisplay = income + incomeFromSpeedUp;
         // Kept until the panel is closed, so quitting before collecting carries the total into the
         // next session.
         data.notCollectedIncome = incomeToDisplay;

@@ -28,10 +28,9 @@ public class PowerupBonuses : Singleton<PowerupBonuses>
     private PowerupInfoPanel _infoPanel;
 
     /// <summary>
-    /// Static so the saved state is read once per process; a reloaded scene will not re-apply the
-    /// saved bonus flags.
+    /// The saved state is read once per scene load, so a reloaded scene resumes a running bonus.
     /// </summary>
-    private static bool _powerupsStateLoaded;
+    private bool _powerupsStateLoaded;
     
     // seconds
 
