@@ -20,11 +20,6 @@ public static partial class GameScene
     /// </summary>
     static void BuildFactory(GameObject canvas)
     {
-        // A [SerializeField] private field, set as the inspector sets it.
-        void SetField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-        }
         void OnClick(GameObject button, UnityEngine.Events.UnityAction action)
         {
             button.AddComponent<Button>().onClick.AddListener(action);
