@@ -214,6 +214,8 @@ public class BuyingCrystalsPanel : Singleton<BuyingCrystalsPanel>
             // Jeżeli wyświetlimy wiele razy limit wideaa to zwiększamy czas należności
             if (receivedManyFreeCrystals)
             {
+                // The count starts again for the ads after this cooldown.
+                data.adWasWatched = 0;
                 // In test mode the same value 2 is applied as minutes, giving a 2-minute cooldown
                 // instead of 2 hours.
                 if (Testing.Instance.shorterTime) data.canReceiveFreeCrystals = Player.DateTimeUtcNow().AddMinutes(freeAdWaitTimeInHours);
@@ -221,7 +223,12 @@ public class BuyingCrystalsPanel : Singleton<BuyingCrystalsPanel>
                 // Both coroutines poll once per minute, so the buttons can stay locked up to 60 s
                 // past the unlock time.
                 StartCoroutine(UpdateFreeCrystalsButton());
-                StartCoroutine(UpdateWaitTime());
+                // The shop's offer shows the wait only while the shop is open (the top bar button
+                // watches ads without it); the shop shows it itself when opened.
+                if (buyingCrystalsPanelUI != null)
+                {
+                    StartCoroutine(UpdateWaitTime());
+                }
             }
             Player.Instance.SaveBuyingCrystals(data);
             AnalyticsEvents.EventsManagerMethods.OnAdWasWatched("Zakładka kupowanie kryształów - darmowe kryształy");

@@ -209,7 +209,6 @@ public class DailyLogin : Singleton<DailyLogin>
 
     public bool AllRewardsWereCollected()
     {
-        // Uses DateTime.UtcNow unlike the rest, which uses Player.DateTimeUtcNow.
-        return data.timeWhenToShowAllTicks > DateTime.UtcNow;
+        return data.timeWhenToShowAllTicks > Player.DateTimeUtcNow();
     }
 }

@@ -76,14 +76,13 @@ public class DisplayedLeftTime : UnityEngine.MonoBehaviour
     {
         var ts = TimeSpan.FromSeconds(timeLeft);
 
-        // The hour check ignores days, so a value of one day or more with zero hours drops the day
-        // and hour part.
-        if (ts.Hours == 0 && ts.Minutes == 0)
+        // Whole hours, days included, so a day or more keeps its hours.
+        if (ts.TotalMinutes < 1)
         {
             return $"[{Seconds(ts)}s]";
         }
 
-        if (ts.Hours == 0)
+        if (ts.TotalHours < 1)
         {
             return $"[{Minutes(ts)}m{Seconds(ts)}s]";
         }

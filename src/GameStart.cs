@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
 /// The game's start: the scenes in build order, and for each the objects the scene holds, with
@@ -27,7 +28,11 @@ public static class GameStart
                 new GameObject("SaveGame").AddComponent<SaveGame>();
                 break;
             case "Register":
-                new GameObject("Canvas").AddComponent<LoginManager>();
+                var login = new GameObject("Canvas").AddComponent<LoginManager>();
+                login.loadingFromCloud = login.transform.Find("loadingFromCloud").gameObject;
+                login.loadingFromCloud.transform.Find("Load").gameObject.AddComponent<Button>().onClick.AddListener(login.LoadDataFromCloud);
+                login.loadingFromCloud.SetActive(false);
+                new GameObject("GooglePlayGamesController").AddComponent<GooglePlayGamesController>();
                 new GameObject("SaveGame").AddComponent<SaveGame>();
                 new GameObject("Player").AddComponent<Player>();
                 new GameObject("ApiManager").AddComponent<ApiManager>();

@@ -52,19 +52,19 @@ public class ImportData
             ulong.TryParse(PlayerPrefs.GetString("Monety"), out moneyInBank);
             // Money is written only when Monety exists, so subassembly earnings alone never create
             // a money entry.
-            SaveGame.SaveUlong("money", moneyInBank + earningsFromSubassemblies);
+            SaveGame.SaveBig_Integer("money", moneyInBank + earningsFromSubassemblies);
         }
         ulong totalEarnedMoney = 0;
         if (PlayerPrefs.HasKey("TotalCoins"))
         {
             ulong.TryParse(PlayerPrefs.GetString("TotalCoins"), out totalEarnedMoney);
-            SaveGame.SaveUlong("earnedMoney", totalEarnedMoney + earningsFromSubassemblies);
+            SaveGame.SaveBig_Integer("earnedMoney", totalEarnedMoney + earningsFromSubassemblies);
         }
         ulong totalEarnedMoneyBetweenPrestiges = 0;
         if (PlayerPrefs.HasKey("totalCoinsCurrentPrestige"))
         {
             ulong.TryParse(PlayerPrefs.GetString("totalCoinsCurrentPrestige"), out totalEarnedMoneyBetweenPrestiges);
-            SaveGame.SaveUlong("earnedMoneyCurrentPrestige", totalEarnedMoneyBetweenPrestiges + earningsFromSubassemblies);
+            SaveGame.SaveBig_Integer("earnedMoneyCurrentPrestige", totalEarnedMoneyBetweenPrestiges + earningsFromSubassemblies);
         }
 
         if (PlayerPrefs.HasKey("WalutaString"))
@@ -140,7 +140,7 @@ public class ImportData
             { "Więcej fanów z zadań - do prestiżu", "Więcej fanów z zadań" },
             { "Więcej fanów z zadań - permanentnie", "Więcej fanów z zadań permanentnie" },
             { "Zmniejsz czas budowy - do prestiżu", "Zmniejsz czas budowy" },
-            { "Zmniejsz czas budowy - permanentnie", "Więcej fanów z zadań permanentnie" },
+            { "Zmniejsz czas budowy - permanentnie", "Zmniejsz czas budowy permanentnie" },
         })
         {
             if (PlayerPrefs.HasKey(bonus.Value))
@@ -451,7 +451,8 @@ public class ImportData
         // it indexes production.cars by position.
         foreach (KeyValuePair<CarType, Dictionary<CarParams, int>> pair in Car.CarTable)
         {
-            CarInformation carInformation = new CarInformation(pair.Key, CarStatus.Developed, pair.Value, carId);
+            // Unpriced: prices need the storehouse, which is not loaded yet; Production prices them.
+            CarInformation carInformation = new CarInformation(pair.Key, CarStatus.Developed, pair.Value, carId, setCarPrice: false);
             production.cars.Add(carInformation);
             carId++;
         }

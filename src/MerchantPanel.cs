@@ -19,6 +19,8 @@ public class MerchantPanel : Singleton<MerchantPanel> {
         // The price is fixed here, so the money paid on accept is the amount shown, not a price
         // worked out later.
         parkingCars = Singleton<Parking>.Instance.GetRandomParkingCars(Random.Range(.1f, .5f));
+        // Cars already sold and driving away were paid for then, so they are not bought again.
+        parkingCars.RemoveAll(car => car.data.isMovingAway);
         price = Singleton<Parking>.Instance.GetPriceOfCars(parkingCars);
 
         Singleton<PanelManager>.Instance.ShowPanel(gameObject, "Oferta", Background.LargeMovedToLeft, Panel.Merchant, true, Direction.Left,

@@ -132,8 +132,6 @@ public class Parking : Singleton<Parking>
         // Saves now so the removed cars are not restored again on the next load.
         Singleton<Player>.Instance.SaveParking(data);
 
-        // Capacity is counted from the current spot count, so this has to run after data has been
-        // assigned.
         maxParkingSpots = GetCapacity(maxLevel);
         maxCapacitiesOnEraChange = GetListOfMaxCapacitiesOnEraChange();
     }
@@ -640,12 +638,12 @@ public class Parking : Singleton<Parking>
     }
 
     /// <summary>
-    /// Adds maxLevel - 1 upgrades on top of the current spots. For example, with 10 spots and
+    /// Adds maxLevel - 1 upgrades on top of a new parking's spots. For example, with 10 spots and
     /// maxLevel 13 that is 10 + 12 × 8 = 106.
     /// </summary>
     int GetCapacity(int maxLevel)
     {
-        int capacity = parkingSpotsNumber;
+        int capacity = new ParkingData().parkingSpotsNumber;
 
         for (int i = 0; i < maxLevel - 1; i++)
         {

@@ -11,7 +11,7 @@ public class PeriodOfTime
 		}
 		else
 		{
-			return GetNextDateTime(DateTime.UtcNow);
+			return GetNextDateTime(Player.DateTimeUtcNow());
 		}
 	}
 
@@ -22,10 +22,9 @@ public class PeriodOfTime
 
 	static DateTime GetNextDateTime(DateTime dateTime)
 	{
-		// 23:00 on the given day; if that has already passed by the current UTC clock, 23:00 the
-		// next day.
+		// 23:00 on the given day; if the given time is already past it, 23:00 the next day.
 		DateTime nextDateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 23, 0, 0);
-		if (DateTime.UtcNow > nextDateTime)
+		if (dateTime > nextDateTime)
 		{
 			nextDateTime = nextDateTime.AddDays(1);
 		}

@@ -484,7 +484,7 @@ public class SaveGame : Singleton<SaveGame>
 
         foreach (FieldInfo field in fields)
         {
-            PlayerPrefs.DeleteKey(Convert.ToString(field.GetValue(keys)));
+            PlayerPrefs.DeleteKey($"{_SAVE_GAME_KEY} {Convert.ToString(field.GetValue(keys))}");
         }
         
         _saveGameData.dictionary.Clear();

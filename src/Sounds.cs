@@ -46,6 +46,10 @@ public class Sounds : Singleton<Sounds>
     /// was ever played.
     /// </summary>
     private bool wasMusicPlaying;
+    /// <summary>
+    /// Game time until which sounds are not played (DisableSoundsForATime).
+    /// </summary>
+    private float soundsDisabledUntil;
 
 
     private void Start()
@@ -168,7 +172,7 @@ public class Sounds : Singleton<Sounds>
     /// </summary>
     public void PlaySound(SoundName soundName)
     {
-        if (Singleton<Settings>.Instance.data.isSoundOn)
+        if (Singleton<Settings>.Instance.data.isSoundOn && Time.time >= soundsDisabledUntil)
         {
             if (Application.platform == RuntimePlatform.Android)
             {
@@ -295,12 +299,9 @@ public class Sounds : Singleton<Sounds>
     /// <param name="time">Time for disabling sound</param>
     public IEnumerator DisableSoundsForATime(float time)
     {
-        bool wasSoundOn = Singleton<Settings>.Instance.data.isSoundOn;
-        Singleton<Settings>.Instance.data.isSoundOn = false;
-
-        yield return new WaitForSeconds(time);
-
-        Singleton<Settings>.Instance.data.isSoundOn = wasSoundOn;
+        // The player's setting is left alone; overlapping calls end with the last one.
+        soundsDisabledUntil = Mathf.Max(soundsDisabledUntil, Time.time + time);
+        yield break;
     }
 
 

@@ -1,0 +1,296 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class SavingTests
+{
+    static void BuildStand1WithCrystals()
+    {
+        Assert.True(Simulation.Tap("Factory/Stand 1/createStandButton"));
+        Simulation.Run(1);
+        Assert.True(Simulation.Tap("Canvas/Panels/Build or upgrade stand/Build stand(Clone)/Construct button"));
+        Simulation.Run(1);
+        Assert.True(Simulation.Tap("Factory/Stand 1/timer/Build or upgrade timer(Clone)/Skip currency button"));
+        Simulation.Run(2);
+    }
+
+    static Stand Stand1()
+    {
+        return UnityEngine.Object.FindObjectsOfType<Stand>().First(stand => stand.number == 1);
+    }
+
+    /// <summary>Old Polish keys of a first start, written where the next start reads them.</summary>
+    static string OldSave(string nick, string country = null)
+    {
+        var folder = GameSession.NewDataFolder();
+        Simulation.Reset(folder);
+        PlayerPrefs.SetString("Nick", nick);
+        PlayerPrefs.SetString("Monety", "123456");
+        PlayerPrefs.SetString("WalutaString", "77");
+        PlayerPrefs.SetString("FaniString", "12");
+        PlayerPrefs.SetString("Poczta 1 wiadomosc", "Witaj");
+        PlayerPrefs.SetString("Poczta 1 data", DateTime.UtcNow.ToBinary().ToString());
+        PlayerPrefs.SetInt("Więcej fanów z zadań permanentnie", 2);
+        if (country != null)
+            PlayerPrefs.SetString("kraj", country);
+        PlayerPrefs.Save();
+        return folder;
+    }
+
+    // Job 4
+    [Fact]
+    public void WhatThePlayerBuiltBoughtAndAcceptedComesBackOnTheNextStart()
+    {
+        var folder = GameSession.StartRegistered("Zapis1");
+        Assert.True(Simulation.Tap("Canvas/Tutorial/Skip button"));
+        Assert.True(Simulation.Tap("Factory/Storehouse/upgradeButton"));
+        Simulation.Run(1);
+        Assert.True(Simulation.Tap("Canvas/Panels/Upgrade parking or storehouse/Upgrade storehouse(Clone)/Upgrade button"));
+        Simulation.Run(1);
+        BuildStand1WithCrystals();
+        Assert.True(Simulation.Tap("Canvas/Menu/Right menu/Tasks button"));
+        Simulation.Run(1);
+        Assert.True(Simulation.Tap("Canvas/Panels/Tasks/Select task(Clone)/Tasks/Task 1/Accept"));
+        Simulation.Run(1);
+        var money = Player.Instance.money;
+        var state = Stand1().state;
+        var task = Singleton<Tasks>.Instance.selectedTask.carName;
+        Assert.True(Storehouse.Instance.upgradingInProgress);
+        Simulation.Quit();
+
+        GameSession.Start(folder, "Game");
+
+        Assert.NotEqual(StandState.Available, state);
+        Assert.Equal(state, Stand1().state);
+        Assert.True(Storehouse.Instance.upgradingInProgress);
+        Assert.Equal(TasksState.Selected, Singleton<Tasks>.Instance.state);
+        Assert.Equal(task, Singleton<Tasks>.Instance.selectedTask.carName);
+        Assert.Equal(money, Player.Instance.money);
+        Assert.Equal(42, Player.Instance.crystals);
+        Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
+    public void ChangesAreCommittedFiveSecondsLaterOrOnPause()
+    {
+        var folder = GameSession.StartRegistered("Zapis2");
+        Simulation.Run(6f);
+        Player.SetMoney(4321);
+        Simulation.Run(0.3f);
+        GameSession.Start(folder, "Game");
+        Assert.Equal(new Big_Integer(10000), Player.Instance.money);
+
+        // Lets the start's requests (the refund) answer before the next restart.
+        Simulation.Run(2f);
+        Player.SetMoney(4321);
+        Simulation.Run(5.5f);
+        GameSession.Start(folder, "Game");
+        Assert.Equal(new Big_Integer(4321), Player.Instance.money);
+
+        Simulation.Run(2f);
+        Player.SetMoney(999);
+        Simulation.Pause();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(new Big_Integer(999), Player.Instance.money);
+    }
+
+    [Fact]
+    public void TimeAwayIsMeasuredFromTheSavedTime()
+    {
+        var folder = GameSession.StartRegistered("Zapis3");
+        var offset = Player.serverTimeOffsetInSeconds;
+        Player.serverTimeOffsetInSeconds = offset - 3600;
+        Simulation.Quit();
+        Player.serverTimeOffsetInSeconds = offset;
+
+        GameSession.Start(folder, "Game");
+
+        Assert.InRange(OfflineIncomeManager.Instance.lastSecondsOffline, 3595, 3610);
+        Assert.True(PanelManager.Instance.IsPanelVisible(Panel.OfflineIncome));
+    }
+
+    [Fact]
+    public void OldSingleBlobIsReadOnceIntoTheNewKeys()
+    {
+        var folder = GameSession.NewDataFolder();
+        Simulation.Reset(folder);
+        var data = new SaveGameData();
+        data.dictionary["nick"] = "Blob1";
+        data.dictionary["money"] = new Big_Integer(98765);
+        data.dictionary["crystals"] = 321L;
+        PlayerPrefs.SetString("savegame", Convert.ToBase64String(SaveGame.PrepareEncryptedData(data)));
+        PlayerPrefs.Save();
+
+        GameSession.Start(folder, "Game");
+        Assert.Equal("Blob1", Player.Instance.nick);
+        Assert.Equal(new Big_Integer(98765), Player.Instance.money);
+        Assert.Equal(321, Player.Instance.crystals);
+
+        Simulation.Run(2f);
+        Player.SetMoney(5);
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(new Big_Integer(5), Player.Instance.money);
+    }
+
+    // Job 3
+    [Fact]
+    public void OldPolishKeysAreImportedAndAKnownNickMigratesWithItsToken()
+    {
+        GameSession.Server.Tokens["Stary1"] = "old-token";
+        var folder = OldSave("Stary1");
+        GameSession.Server.Requests.Clear();
+
+        GameSession.Start(folder, "Game");
+
+        Assert.Equal(new Big_Integer(123456), Player.Instance.money);
+        Assert.Equal(77, Player.Instance.crystals);
+        Assert.Equal(12, Player.Instance.fans);
+        Assert.Equal("Witaj", Player.Instance.mailboxData.messages.Single().text);
+        Assert.Equal("old-token", XORCipher.Decrypt(SaveGame.GetString("authToken")));
+        Assert.Single(GameSession.Server.Requests.ToArray(), "POST /v1/register");
+        // The permanent fans bonus stays its own: the build-time bonus has its own old key.
+        Assert.Equal(new[] { "Więcej fanów z zadań - permanentnie" }, Player.Instance.bonusesData.bonusesWithLevels.Keys);
+        Assert.Empty(Simulation.Errors);
+    }
+
+    // Job 6 (and the country of job 7)
+    [Fact]
+    public void ImportedNickUnknownToTheServerIsRegisteredAgainInGameWithItsCountry()
+    {
+        var folder = OldSave("Stary2", "PL");
+
+        GameSession.Start(folder, "Game");
+        Simulation.Run(2f);
+
+        Assert.Equal(GameSession.Server.Tokens["Stary2"], XORCipher.Decrypt(SaveGame.GetString("authToken")));
+        Assert.Equal("PL", GameSession.Server.Players["Stary2"]["country_code"].ToString());
+        Assert.True(NoInternetConnection.Instance.isOnline);
+    }
+
+    [Fact]
+    public void NoInternetPanelOpensOfflineAndTheShopOpensOnceBack()
+    {
+        var folder = GameSession.StartRegistered("Siec1");
+        Simulation.Quit();
+        Simulation.Reset(folder);
+        GameStart.Register();
+        Simulation.InternetReachable = false;
+        SceneManager.LoadScene(0);
+        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 30f));
+        Simulation.Run(1f);
+
+        Assert.False(NoInternetConnection.Instance.isOnline);
+        Assert.True(Simulation.Tap("Canvas/Top bar/Crystals container/Buy button image"));
+        Simulation.Run(1f);
+        Assert.True(PanelManager.Instance.IsPanelVisible(Panel.NoInternetConnection));
+        Assert.False(PanelManager.Instance.IsPanelVisible(Panel.BuyingCrystals));
+
+        Simulation.InternetReachable = true;
+        Simulation.Run(7f);
+        Assert.True(NoInternetConnection.Instance.isOnline);
+        Assert.True(Simulation.Tap("Canvas/Panels/No internet connection/No internet connection(Clone)/Close"));
+        Simulation.Run(1f);
+        Assert.True(Simulation.Tap("Canvas/Top bar/Crystals container/Buy button image"));
+        Simulation.Run(1f);
+        Assert.False(PanelManager.Instance.IsPanelVisible(Panel.NoInternetConnection));
+        Assert.True(PanelManager.Instance.IsPanelVisible(Panel.BuyingCrystals));
+    }
+
+    // Jobs 6 and 8: the known-problem report is what a player can reach of "report a problem".
+    [Fact]
+    public void ServerErrorOnReRegistrationShowsProblemWithAccountAndTriesToReportIt()
+    {
+        var folder = OldSave("Blad1");
+        GameSession.Server.ErrorStatus = 500;
+        try
+        {
+            GameSession.Start(folder, "Game");
+            Simulation.Run(3f);
+
+            Assert.True(PanelManager.Instance.IsPanelVisible(Panel.ProblemWithAccount));
+            Assert.Contains("POST /v1/debug/error_reports", GameSession.Server.Requests);
+            // A report the server refused is not marked sent, so it goes again next time.
+            Assert.Empty(Player.Instance.reportProblemData.reportedProblems);
+            Assert.Null(SaveGame.GetString("authToken"));
+        }
+        finally
+        {
+            GameSession.Server.ErrorStatus = 0;
+        }
+    }
+
+    // Job 7
+    [Fact]
+    public void CrystalsFansAndPrestigeReachTheServer()
+    {
+        GameSession.StartRegistered("Dane1");
+        BuildStand1WithCrystals();
+        Player.SetFans(15);
+        Player.AddPrestige();
+        Simulation.Run(2f);
+
+        var player = GameSession.Server.Players["Dane1"];
+        Assert.Equal(42, (long)player["crystals"]);
+        Assert.Equal(15, (long)player["fans"]);
+        Assert.Equal(1, (int)player["prestige"]);
+    }
+
+    [Fact]
+    public void AdminOverrideIsAppliedOnTheNextStart()
+    {
+        var folder = GameSession.StartRegistered("Zwrot1");
+        GameSession.Server.AdminOverrides["Zwrot1"] = JsonNode.Parse(
+            "{\"money\":1000,\"crystals\":5,\"prestige_level\":3,\"highest_car_researched\":3,\"highest_building_lvl\":2}").AsObject();
+        Simulation.Quit();
+        try
+        {
+            GameSession.Start(folder, "Game");
+            Simulation.Run(3f);
+        }
+        finally
+        {
+            GameSession.Server.AdminOverrides.Remove("Zwrot1");
+        }
+
+        Assert.Equal(new Big_Integer(11000), Player.Instance.money);
+        Assert.Equal(50, Player.Instance.crystals);
+        Assert.Equal(3, Player.Instance.prestige);
+        Assert.Equal(new[] { 0, 1, 2 }, Production.Instance.cars.Where(car => car.carStatus == CarStatus.Developed).Select(car => car.id));
+        Assert.All(UnityEngine.Object.FindObjectsOfType<Stand>(), stand => Assert.Equal(2, stand.level));
+        Assert.Equal(2, Parking.Instance.level);
+        Assert.Equal(2, Storehouse.Instance.level);
+    }
+
+    // Job 5: a player reaches only the read on sign-in; the load is what LoginManager's cloud panel calls.
+    [Fact]
+    public void SignInReadsTheCloudSaveAndLoadingItReplacesTheLocalSave()
+    {
+        var folder = GameSession.StartRegistered("Chmura1");
+        Assert.True(Social.localUser.authenticated);
+        Assert.False(SaveGameCloud.Instance.saveGameIsAvailable);
+        var data = new SaveGameData();
+        data.dictionary["nick"] = "Chmura1";
+        data.dictionary["authToken"] = SaveGame.GetString("authToken");
+        data.dictionary["money"] = new Big_Integer(777);
+        Directory.CreateDirectory(Path.Combine(folder, "cloud"));
+        File.WriteAllBytes(Path.Combine(folder, "cloud", "savegame.dat"), SaveGame.PrepareEncryptedData(data));
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Assert.True(SaveGameCloud.Instance.saveGameIsAvailable);
+        Assert.True(PlayerPrefs.HasKey("savegame tasks"));
+        Simulation.Run(2f);
+
+        SaveGameCloud.Instance.Load();
+
+        Assert.False(PlayerPrefs.HasKey("savegame tasks"));
+        Simulation.Run(2f);
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.Equal(new Big_Integer(777), Player.Instance.money);
+        Assert.Empty(Simulation.Errors);
+    }
+}
