@@ -1,6 +1,6 @@
 // The host: starts the game-server stand-in, loads scene 0 and steps frames on simulated time,
-// reading typed commands: tap <path>, type <path> <text>, wait <seconds>, show <path>, pause,
-// resume, quit.
+// reading typed commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back
+// (the Android back key), pause, resume, quit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -21,7 +21,7 @@ Simulation.Reset(dataFolder);
 GameStart.Register();
 SceneManager.LoadScene(0);
 Simulation.Step();
-Console.WriteLine("Started. Commands: tap <path>, type <path> <text>, wait <seconds>, show <path>, pause, resume, quit");
+Console.WriteLine("Started. Commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back, pause, resume, quit");
 
 string line;
 while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
@@ -37,7 +37,8 @@ while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
             Simulation.Step();
             break;
         case "type":
-            var field = argument.Split(' ', 2);
+            // "type <path> = <text>" where the path has spaces, else "type <path> <text>".
+            var field = argument.Contains(" = ") ? argument.Split(" = ", 2) : argument.Split(' ', 2);
             Console.WriteLine(Simulation.Type(field[0], field.Length > 1 ? field[1] : string.Empty) ? "typed" : "no field at " + field[0]);
             Simulation.Step();
             break;
@@ -51,6 +52,10 @@ while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
             else
                 foreach (var text in Simulation.Texts(argument))
                     Console.WriteLine(text);
+            break;
+        case "back":
+            Simulation.PressKey(KeyCode.Escape);
+            Simulation.Step();
             break;
         case "pause":
             Simulation.Pause();

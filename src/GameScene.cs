@@ -25,7 +25,9 @@ public static partial class GameScene
         camera.transform.SetParent(new GameObject("Camera").transform);
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
-        camera.AddComponent<CameraSettings>();
+        var cameraSettings = camera.AddComponent<CameraSettings>();
+        AddButton(canvas, "Zoom in button", cameraSettings.ZoomIn);
+        AddButton(canvas, "Zoom out button", cameraSettings.ZoomOut);
         BuildMenus(canvas);
         BuildRewards(canvas);
         BuildFactory(canvas);

@@ -22,6 +22,8 @@ public static partial class GameScene
 
     static void RegisterMenuViews()
     {
+        // The report can be sent once a description is written.
+        Resources.Register("Panels/Settings/Report problem", panel => Child(panel, "Report problem").AddComponent<Button>().interactable = false);
         Resources.Register("Panels/Settings/Panel container", panel =>
         {
             // One slot for each language, filled by position.

@@ -153,6 +153,7 @@ public class Scientists : Singleton<Scientists>
 				yield return null;
 			}
 
+			bool pointsAreAdded = !skipCurrentAddingPoints;
 			if (skipCurrentAddingPoints)
 			{
 				skipCurrentAddingPoints = false;
@@ -163,9 +164,9 @@ public class Scientists : Singleton<Scientists>
 				StartCoroutine(AddPointsAnimation());
 			}
 			
-			// Tests the points the animation is still about to add, so completion is decided at
-			// the start of that one-second animation rather than after it.
-			if (data.points + GetPointsAdded() >= pointsRequiredToDevelopCar)
+			// Tests the points the animation is still about to add (none after a skip), so
+			// completion is decided at the start of that one-second animation rather than after it.
+			if (data.points + (pointsAreAdded ? GetPointsAdded() : 0) >= pointsRequiredToDevelopCar)
 			{
 				data.unlockingIsInProgress = false;
 				// Waits for the add animation to finish adding the last points before the

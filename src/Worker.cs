@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -30,8 +31,9 @@ public partial class Worker
 
     public Worker(string standName, bool hiredByPaying) {
         workInformation.standName = standName;
-        // Ids only increase within a session. The counter is static and not part of the serialized
-        // fields.
+        // The counter is static and not saved, so each session it first goes past the saved ids.
+        lastWorkerId = Math.Max(lastWorkerId, HumanResources.data.employedWorkers.Concat(HumanResources.data.notEmployedWorkers).Select(worker => worker.id)
+            .Concat(HumanResources.data.workersForWhomFlashAnimationWasShown).DefaultIfEmpty(-1).Max() + 1);
         id = lastWorkerId++;
         name = Singleton<HumanResources>.Instance.GetRandomName();
         Perk = Singleton<HumanResources>.Instance.GetPerk(hiredByPaying);

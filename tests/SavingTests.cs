@@ -293,4 +293,29 @@ public class SavingTests
         Assert.Equal(new Big_Integer(777), Player.Instance.money);
         Assert.Empty(Simulation.Errors);
     }
+
+    [Fact]
+    public void ReportWithADescriptionReachesTheServerAndAnEmptyOneIsNotSent()
+    {
+        GameSession.StartRegistered("Zglos1");
+        GameSession.Server.ErrorReports.Clear();
+        // SettingsPanel keeps its report button hidden; this is the call that button makes.
+        Singleton<ReportProblem>.Instance.ShowPanel();
+        Simulation.Run(1f);
+        const string report = "Canvas/Panels/Report problem/Report problem(Clone)/";
+
+        Assert.True(Simulation.Tap(report + "Report problem"));
+        Simulation.Run(1f);
+        Assert.Empty(GameSession.Server.ErrorReports);
+
+        Simulation.Type(report + "Email InputField", "jan@example.com");
+        Simulation.Type(report + "Description InputField", "Samochody stoją");
+        Simulation.Tap(report + "Report problem");
+        Simulation.Run(2f);
+
+        var sent = GameSession.Server.ErrorReports.Single().ToJsonString();
+        Assert.Contains("Samochody stoj", sent);
+        Assert.Contains("jan@example.com", sent);
+        Assert.True(Simulation.Find("Canvas/Panels/Report problem result").transform.Find("Report problem result(Clone)/Thank you information").gameObject.activeInHierarchy);
+    }
 }

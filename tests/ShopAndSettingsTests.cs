@@ -241,12 +241,12 @@ public class ShopAndSettingsTests
         Tap(SettingsPanel + "Exit");
         Assert.True(Simulation.QuitRequested);
 
-        // The leaving question opens on the Escape key, which the headless input never presses.
-        Object.FindObjectOfType<LeavingGame>().ShowPanel();
+        // The leaving question opens on the phone's back key.
+        Simulation.PressKey(KeyCode.Escape);
         Simulation.Run(1f);
         Tap(Leaving + "/No");
         Assert.False(Active(Leaving));
-        Object.FindObjectOfType<LeavingGame>().ShowPanel();
+        Simulation.PressKey(KeyCode.Escape);
         Simulation.Run(1f);
         Tap(Leaving + "/Yes");
         Assert.True(LeavingGame.gameWasClosed);
@@ -325,15 +325,14 @@ public class ShopAndSettingsTests
         var camera = Camera.main;
         float size = camera.orthographicSize;
 
-        // Nothing in the scene calls the zoom: the game's own buttons for it are not in the start.
         for (int i = 0; i < 6; i++)
         {
-            CameraSettings.Instance.ZoomIn();
+            Tap("Canvas/Zoom in button");
         }
         Assert.Equal(size - 2.5f, camera.orthographicSize);
         for (int i = 0; i < 6; i++)
         {
-            CameraSettings.Instance.ZoomOut();
+            Tap("Canvas/Zoom out button");
         }
         Assert.Equal(size, camera.orthographicSize);
         Simulation.Run(10f);

@@ -65,7 +65,7 @@ public class StartTests
 
         GameSession.Start(folder, "Game");
 
-        Assert.Contains("GET /v1/time", GameSession.Server.Requests);
+        Assert.Contains("GET /v1/time", GameSession.Server.Requests.ToArray());
         Assert.Equal("Janek2", Player.Instance.nick);
         Assert.Equal(new Big_Integer(12345), Player.Instance.money);
     }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Input, Touch, TouchPhase and KeyCode: headless, so nothing is pressed.
+// Stand-in for UnityEngine.Input, Touch, TouchPhase and KeyCode: headless, so nothing is touched; a key
+// (the Android back key is Escape) is down for the one frame after Simulation.PressKey.
 namespace UnityEngine
 {
     public enum TouchPhase
@@ -38,9 +39,11 @@ namespace UnityEngine
             return touches[index];
         }
 
+        internal static KeyCode keyDown;
+
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return key == keyDown;
         }
     }
 }

@@ -87,6 +87,13 @@ namespace UnityEngine
             EngineLoop.RunUpdates(true);
             Coroutines.Run(true);
             EngineLoop.RunDestroys();
+            Input.keyDown = KeyCode.None;
+        }
+
+        /// <summary>The key is down during the next frame.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            Input.keyDown = key;
         }
 
         public static void Run(float seconds, float step = 0.1f)
