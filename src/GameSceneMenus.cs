@@ -22,6 +22,23 @@ public static partial class GameScene
 
     static void RegisterMenuViews()
     {
+        // A row per perk; each line of its text is one effect with its number.
+        Resources.Register("Panels/Human resources/Explanation of perks panel", panel =>
+        {
+            string[] perks =
+            {
+                "Dokładny", "Dokładność do 20\nSzybkość do 10\nSiła do 10",
+                "Szybki", "Dokładność do 10\nSzybkość do 20\nSiła do 10",
+                "Silny", "Dokładność do 10\nSzybkość do 10\nSiła do 20",
+                "Lojalny", "Dokładność do 10\nSzybkość do 10\nSiła do 10\nPensja nie rośnie po szkoleniu",
+                "Emeryt", "Dokładność do 10\nSzybkość do 10\nSiła do 0",
+                "Wybitny", "Dokładność do 20\nSzybkość do 20\nSiła do 20\nDostępne szkolenia: 5"
+            };
+            for (int i = 0; i < perks.Length; i += 2)
+            {
+                Child(panel, "Mask/Content/" + perks[i] + "/Information").AddComponent<TextMeshProUGUI>().text = perks[i + 1];
+            }
+        });
         // The report can be sent once a description is written.
         Resources.Register("Panels/Settings/Report problem", panel => Child(panel, "Report problem").AddComponent<Button>().interactable = false);
         Resources.Register("Panels/Settings/Panel container", panel =>

@@ -66,6 +66,7 @@ public class WorkersTests
         Assert.InRange(Stand1.productionTaps, 5.5f, 6.5f);
         Tap(Staff + "Explanation of perks");
         Assert.True(PanelManager.Instance.IsPanelVisible(Panel.ExplanationOfPerks));
+        Assert.Contains(Simulation.Texts("Canvas/Panels/Explanation of perks"), text => text.StartsWith("- Dokładność do 20\n- Szybkość do 10"));
         Assert.Empty(Simulation.Errors);
     }
 
