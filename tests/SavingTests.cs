@@ -318,4 +318,24 @@ public class SavingTests
         Assert.Contains("jan@example.com", sent);
         Assert.True(Simulation.Find("Canvas/Panels/Report problem result").transform.Find("Report problem result(Clone)/Thank you information").gameObject.activeInHierarchy);
     }
+
+    [Fact]
+    public void ANewDeviceOffersTheCloudSaveOnRegisterAndLoadsIt()
+    {
+        GameSession.StartRegistered("Chmura2");
+        Player.SetMoney(4321);
+        byte[] cloudSave = SaveGame.PrepareEncryptedData();
+        var newDevice = GameSession.NewDataFolder();
+        Directory.CreateDirectory(Path.Combine(newDevice, "cloud"));
+        File.WriteAllBytes(Path.Combine(newDevice, "cloud", "savegame.dat"), cloudSave);
+
+        GameSession.Start(newDevice, "Register");
+        Assert.True(Simulation.RunUntil(() => Simulation.Find("Canvas/loadingFromCloud").activeInHierarchy, 5f));
+        Assert.True(Simulation.Tap("Canvas/loadingFromCloud/Load"));
+
+        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 10f));
+        Simulation.Run(2f);
+        Assert.Equal("Chmura2", Player.Instance.nick);
+        Assert.Equal(new Big_Integer(4321), Player.Instance.money);
+    }
 }
