@@ -35,6 +35,9 @@ public class SavingTests
         PlayerPrefs.SetString("Poczta 1 wiadomosc", "Witaj");
         PlayerPrefs.SetString("Poczta 1 data", DateTime.UtcNow.ToBinary().ToString());
         PlayerPrefs.SetInt("Więcej fanów z zadań permanentnie", 2);
+        var date = DateTime.UtcNow.ToBinary();
+        PlayerPrefs.SetString("Pracownik 3 danePracownika", $"Jan.Nowak 2 120 1 x x x Stanowisko.-.rama x {date} {date} 10 15 5 nie");
+        PlayerPrefs.SetInt("Zatrudniony Stanowisko - rama 0", 3);
         if (country != null)
             PlayerPrefs.SetString("kraj", country);
         PlayerPrefs.Save();
@@ -151,6 +154,8 @@ public class SavingTests
         Assert.Equal(77, Player.Instance.crystals);
         Assert.Equal(12, Player.Instance.fans);
         Assert.Equal("Witaj", Player.Instance.mailboxData.messages.Single().text);
+        var worker = HumanResources.data.employedWorkers.Single();
+        Assert.Equal(("Jan Nowak", 3, "rama", Perks.Speed, 3), (worker.name, worker.id, worker.workInformation.standName, worker.Perk, worker.characteristics.speed));
         Assert.Equal("old-token", XORCipher.Decrypt(SaveGame.GetString("authToken")));
         Assert.Single(GameSession.Server.Requests.ToArray(), "POST /v1/register");
         // The permanent fans bonus stays its own: the build-time bonus has its own old key.
