@@ -52,7 +52,7 @@ public static class GameSession
     {
         var folder = NewDataFolder();
         Start(folder, "Register");
-        Assert.True(Simulation.Type("Canvas/nickInputField", nick));
+        Assert.True(Simulation.Type("Canvas/nickInputField", nick), SceneManager.GetActiveScene().name + string.Join("\n", Simulation.Errors));
         Assert.True(Simulation.Tap("Canvas/submitButton"));
         Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 30f), string.Join("\n", Simulation.Errors));
         Simulation.Run(2f);

@@ -42,6 +42,8 @@ namespace UnityEngine
         // Scene builders and registered views are kept; InternetReachable goes back to true.
         public static void Reset(string persistentDataPath)
         {
+            // Operations still in flight end (and are counted off) before the new game begins.
+            WaitForPendingOperations();
             Directory.CreateDirectory(persistentDataPath);
             Simulation.persistentDataPath = persistentDataPath;
             EngineLoop.Clear();
@@ -53,7 +55,6 @@ namespace UnityEngine
             while (posted.TryDequeue(out Action ignored))
             {
             }
-            Interlocked.Exchange(ref pendingOperations, 0);
             buildDepth = 0;
             lock (Errors)
             {
@@ -68,11 +69,7 @@ namespace UnityEngine
 
         public static void Step(float deltaTime = 0.1f)
         {
-            Stopwatch waited = Stopwatch.StartNew();
-            while (PendingOperations > 0 && waited.Elapsed.TotalSeconds < 30)
-            {
-                Thread.Sleep(1);
-            }
+            WaitForPendingOperations();
             Time.Advance(deltaTime);
             for (int count = posted.Count; count > 0 && posted.TryDequeue(out Action action); count--)
             {
@@ -94,6 +91,15 @@ namespace UnityEngine
         public static void PressKey(KeyCode key)
         {
             Input.keyDown = key;
+        }
+
+        static void WaitForPendingOperations()
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (PendingOperations > 0 && waited.Elapsed.TotalSeconds < 30)
+            {
+                Thread.Sleep(1);
+            }
         }
 
         public static void Run(float seconds, float step = 0.1f)
@@ -136,8 +142,7 @@ namespace UnityEngine
         {
             if (Interlocked.Decrement(ref pendingOperations) < 0)
             {
-                Interlocked.Exchange(ref pendingOperations, 0);
-            }
+                }
         }
 
         // An object by its path from the scene roots ("Canvas/Menu/Tasks button"), inactive ones too.
