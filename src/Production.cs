@@ -49,8 +49,7 @@ public class Production : Singleton<Production>
             // The id is the running index, so cars[id] is the car with that id.
             var carId = cars.Count;
             var carInformation = new CarInformation(car.Key, CarStatus.Developed, car.Value, carId, setCarPrice: true);
-            // A car still pending in endOfDevelopment at load is marked developed here and its
-            // pending entry removed.
+            // A car still pending in endOfDevelopment at load stays in development until its end.
             SetCarStatus(carInformation);
             carInformation.TryToSetCarPrice();
 
@@ -76,7 +75,7 @@ public class Production : Singleton<Production>
         // Indexes by id, which works because id equals list position.
         currentlyManufacturedCar = cars[data.currentlyManufacturedCarId];
         
-        // Only entries that SetCarStatus left in endOfDevelopment are resumed here.
+        // Developments still pending are resumed here.
         foreach (var car in endOfDevelopment)
         {
             ContinueDevelopment(car.Key, car.Value);
@@ -171,7 +170,7 @@ public class Production : Singleton<Production>
     }
 
     /// <summary>
-    /// Besides setting the status, this moves a pending development into developedCars and saves.
+    /// Sets the status from developedCars and the pending developments, and saves.
     /// </summary>
     public void SetCarStatus(CarInformation carInformation)
     {
@@ -181,9 +180,7 @@ public class Production : Singleton<Production>
         }
         else if (endOfDevelopment.ContainsKey(carInformation.id))
         {
-            carInformation.carStatus = CarStatus.Developed;
-            endOfDevelopment.Remove(carInformation.id);
-            developedCars.Add(carInformation.id);
+            carInformation.carStatus = CarStatus.DevelopmentInProgress;
         }
         else
         {

@@ -38,6 +38,7 @@ public class SavingTests
         var date = DateTime.UtcNow.ToBinary();
         PlayerPrefs.SetString("Pracownik 3 danePracownika", $"Jan.Nowak 2 120 1 x x x Stanowisko.-.rama x {date} {date} 10 15 5 nie");
         PlayerPrefs.SetInt("Zatrudniony Stanowisko - rama 0", 3);
+        PlayerPrefs.SetString("Black Chopper-KoniecBadania", DateTime.UtcNow.AddHours(8).ToBinary().ToString());
         if (country != null)
             PlayerPrefs.SetString("kraj", country);
         PlayerPrefs.Save();
@@ -154,6 +155,9 @@ public class SavingTests
         Assert.Equal(77, Player.Instance.crystals);
         Assert.Equal(12, Player.Instance.fans);
         Assert.Equal("Witaj", Player.Instance.mailboxData.messages.Single().text);
+        // The research still running in the old save goes on: 8 old hours end in 2.
+        Assert.Equal(CarStatus.DevelopmentInProgress, Production.Instance.cars[1].carStatus);
+        Assert.InRange((Production.Instance.endOfDevelopment[1] - DateTime.UtcNow).TotalMinutes, 115, 121);
         var worker = HumanResources.data.employedWorkers.Single();
         Assert.Equal(("Jan Nowak", 3, "rama", Perks.Speed, 3), (worker.name, worker.id, worker.workInformation.standName, worker.Perk, worker.characteristics.speed));
         Assert.Equal("old-token", XORCipher.Decrypt(SaveGame.GetString("authToken")));
