@@ -1,6 +1,6 @@
 // The host: starts the game-server stand-in, loads scene 0 and steps frames on simulated time,
 // reading typed commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back
-// (the Android back key), pause, resume, quit.
+// (the Android back key), network off|on, pause, resume, quit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -21,7 +21,7 @@ Simulation.Reset(dataFolder);
 GameStart.Register();
 SceneManager.LoadScene(0);
 Simulation.Step();
-Console.WriteLine("Started. Commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back, pause, resume, quit");
+Console.WriteLine("Started. Commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back, network off|on, pause, resume, quit");
 
 string line;
 while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
@@ -52,6 +52,10 @@ while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
             else
                 foreach (var text in Simulation.Texts(argument))
                     Console.WriteLine(text);
+            break;
+        case "network":
+            Simulation.InternetReachable = argument != "off";
+            Simulation.Step();
             break;
         case "back":
             Simulation.PressKey(KeyCode.Escape);
