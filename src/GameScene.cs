@@ -19,8 +19,8 @@ public static partial class GameScene
         new GameObject("SaveGame").AddComponent<SaveGame>();
         // Objects start in the order they are made: the menus measure the screen that the
         // camera settings set, the car bodies on the line need Bonuses and Tasks, and the
-        // scientists need Production's cars.
-        // CameraSettings moves the camera's parent on wide screens.
+        // scientists need Production's cars. CameraSettings moves the camera's parent on wide
+        // screens, and the zoom buttons call it.
         var camera = new GameObject("Main Camera");
         camera.transform.SetParent(new GameObject("Camera").transform);
         camera.tag = "MainCamera";
