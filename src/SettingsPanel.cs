@@ -91,8 +91,6 @@ public class SettingsPanel : Singleton<SettingsPanel>
 
         reportProblem = panel.transform.Find("Report problem").GetComponent<Button>();
         reportProblem.onClick.AddListener(() => Singleton<ReportProblem>.Instance.ShowPanel());
-        // The report button is wired but kept hidden.
-        reportProblem.gameObject.SetActive(false);
 
         load = panel.transform.Find("Load").GetComponent<Button>();
         save = panel.transform.Find("Save").GetComponent<Button>();
@@ -103,11 +101,6 @@ public class SettingsPanel : Singleton<SettingsPanel>
 
         load.onClick.AddListener(() => AreYouSureQuestion(true));
         save.onClick.AddListener(() => AreYouSureQuestion(false));
-
-        // Both cloud buttons are hidden right after setup, so their interactable state only
-        // matters if something shows them again.
-        load.gameObject.SetActive(false);
-        save.gameObject.SetActive(false);
     }
 
 

@@ -275,31 +275,45 @@ public class SavingTests
         Assert.Equal(2, Storehouse.Instance.level);
     }
 
-    // Job 5: a player reaches only the read on sign-in; the load is what LoginManager's cloud panel calls.
+    const string Settings = "Canvas/Panels/Settings/";
+
+    static void InSettings(string button)
+    {
+        Assert.True(Simulation.Tap("Canvas/Menu/Right menu/Settings button"));
+        Simulation.Run(1f);
+        Assert.True(Simulation.Tap(Settings + "Panel container(Clone)/" + button));
+        Simulation.Run(1f);
+    }
+
     [Fact]
-    public void SignInReadsTheCloudSaveAndLoadingItReplacesTheLocalSave()
+    public void CloudSaveFromSettingsIsLoadedBackThereAndOfferedOnANewDevice()
     {
         var folder = GameSession.StartRegistered("Chmura1");
-        Assert.True(Social.localUser.authenticated);
-        Assert.False(SaveGameCloud.Instance.saveGameIsAvailable);
-        var data = new SaveGameData();
-        data.dictionary["nick"] = "Chmura1";
-        data.dictionary["authToken"] = SaveGame.GetString("authToken");
-        data.dictionary["money"] = new Big_Integer(777);
-        Directory.CreateDirectory(Path.Combine(folder, "cloud"));
-        File.WriteAllBytes(Path.Combine(folder, "cloud", "savegame.dat"), SaveGame.PrepareEncryptedData(data));
-        Simulation.Quit();
-        GameSession.Start(folder, "Game");
+        Assert.True(Simulation.Tap("Canvas/Tutorial/Skip button"));
+        Player.SetMoney(4321);
+        InSettings("Save");
+        Assert.True(Simulation.Tap(Settings + "Load Save from cloud question(Clone)/Yes"));
+        Simulation.Run(2f);
+        Assert.Contains("Stan gry został nadpisany poprawnie", Simulation.Texts(Settings + "Save game cloud information(Clone)"));
         Assert.True(SaveGameCloud.Instance.saveGameIsAvailable);
-        Assert.True(PlayerPrefs.HasKey("savegame tasks"));
-        Simulation.Run(2f);
+        var newDevice = GameSession.NewDataFolder();
+        Directory.CreateDirectory(Path.Combine(newDevice, "cloud"));
+        File.Copy(Path.Combine(folder, "cloud", "savegame.dat"), Path.Combine(newDevice, "cloud", "savegame.dat"));
+        Simulation.Quit();
 
-        SaveGameCloud.Instance.Load();
+        GameSession.Start(folder, "Game");
+        Player.SetMoney(5);
+        InSettings("Load");
+        Assert.True(Simulation.Tap(Settings + "Load Save from cloud question(Clone)/Yes"));
+        Assert.True(Simulation.RunUntil(() => Player.Instance.money == new Big_Integer(4321), 10f));
 
-        Assert.False(PlayerPrefs.HasKey("savegame tasks"));
+        GameSession.Start(newDevice, "Register");
+        Assert.True(Simulation.RunUntil(() => Simulation.Find("Canvas/loadingFromCloud").activeInHierarchy, 5f));
+        Assert.True(Simulation.Tap("Canvas/loadingFromCloud/Load"));
+        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 10f));
         Simulation.Run(2f);
-        Assert.Equal("Game", SceneManager.GetActiveScene().name);
-        Assert.Equal(new Big_Integer(777), Player.Instance.money);
+        Assert.Equal("Chmura1", Player.Instance.nick);
+        Assert.Equal(new Big_Integer(4321), Player.Instance.money);
         Assert.Empty(Simulation.Errors);
     }
 
@@ -307,10 +321,9 @@ public class SavingTests
     public void ReportWithADescriptionReachesTheServerAndAnEmptyOneIsNotSent()
     {
         GameSession.StartRegistered("Zglos1");
+        Assert.True(Simulation.Tap("Canvas/Tutorial/Skip button"));
         GameSession.Server.ErrorReports.Clear();
-        // SettingsPanel keeps its report button hidden; this is the call that button makes.
-        Singleton<ReportProblem>.Instance.ShowPanel();
-        Simulation.Run(1f);
+        InSettings("Report problem");
         const string report = "Canvas/Panels/Report problem/Report problem(Clone)/";
 
         Assert.True(Simulation.Tap(report + "Report problem"));
@@ -326,25 +339,5 @@ public class SavingTests
         Assert.Contains("Samochody stoj", sent);
         Assert.Contains("jan@example.com", sent);
         Assert.True(Simulation.Find("Canvas/Panels/Report problem result").transform.Find("Report problem result(Clone)/Thank you information").gameObject.activeInHierarchy);
-    }
-
-    [Fact]
-    public void ANewDeviceOffersTheCloudSaveOnRegisterAndLoadsIt()
-    {
-        GameSession.StartRegistered("Chmura2");
-        Player.SetMoney(4321);
-        byte[] cloudSave = SaveGame.PrepareEncryptedData();
-        var newDevice = GameSession.NewDataFolder();
-        Directory.CreateDirectory(Path.Combine(newDevice, "cloud"));
-        File.WriteAllBytes(Path.Combine(newDevice, "cloud", "savegame.dat"), cloudSave);
-
-        GameSession.Start(newDevice, "Register");
-        Assert.True(Simulation.RunUntil(() => Simulation.Find("Canvas/loadingFromCloud").activeInHierarchy, 5f));
-        Assert.True(Simulation.Tap("Canvas/loadingFromCloud/Load"));
-
-        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 10f));
-        Simulation.Run(2f);
-        Assert.Equal("Chmura2", Player.Instance.nick);
-        Assert.Equal(new Big_Integer(4321), Player.Instance.money);
     }
 }
