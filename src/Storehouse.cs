@@ -119,7 +119,7 @@ public class Storehouse: Singleton<Storehouse>
 
     public bool IsThereEnoughMaterials(int standNumber)
     { 
-        return true;
+        return GetMaterialsOnStand(standNumber) >= ProductionController.Instance.stands[standNumber - 1].materialsRequiredToBuildSubassembly;
     }
 
     private IEnumerator UpdateUpgrading()

@@ -175,6 +175,7 @@ public class FactoryTests
         Assert.Equal(0, stand.unitsProduced);
         Assert.False(Simulation.Find("Factory/Stand 1/repairButton").activeSelf);
 
+        Tap("Factory/Stand 1/Quick buttons/buttonLow");
         WorkOneBody(stand);
         Assert.Equal(1, stand.unitsProduced);
         Assert.Empty(Simulation.Errors);
@@ -201,18 +202,32 @@ public class FactoryTests
     }
 
     [Fact]
-    public void StandsWorkOnWithAnEmptyStockSoTheQuickButtonsStayHidden()
+    public void AStandOutOfStockStopsAndAQuickButtonBuysMoreForMoneyButNotWithTooLittle()
     {
         GameSession.StartRegistered("Fabryka7");
         BuildWithCrystals(1);
         var stand = StandNumber(1);
+        const string quick = "Factory/Stand 1/Quick buttons";
         Assert.Equal(1, Storehouse.Instance.GetMaterialsOnStand(1));
 
         WorkOneBody(stand);
+        Assert.True(Simulation.RunUntil(() => Player.Instance.money > new Big_Integer(5000), 30f));
         Assert.Equal(0, Storehouse.Instance.GetMaterialsOnStand(1));
+        Assert.Equal(StandState.NoMaterials, stand.state);
+        Assert.Null(stand.subassembly);
+        Assert.True(Simulation.Find(quick).activeSelf);
+        Assert.Equal("1|5|15", Texts(quick));
+
+        Player.SetMoney(49);
+        Tap(quick + "/buttonMedium");
+        Assert.Equal(0, Storehouse.Instance.GetMaterialsOnStand(1));
+        Player.SetMoney(50);
+        Tap(quick + "/buttonMedium");
+        Assert.Equal(new Big_Integer(0), Player.Instance.money);
+        Assert.False(Simulation.Find(quick).activeSelf);
         WorkOneBody(stand);
         Assert.Equal(2, stand.unitsProduced);
-        Assert.False(Simulation.Find("Factory/Stand 1/Quick buttons").activeSelf);
+        Assert.Equal(4, Storehouse.Instance.GetMaterialsOnStand(1));
     }
 
     [Fact]

@@ -346,6 +346,8 @@ public class WorkersTests
             Simulation.Tap("Factory/Stand 1/workButton");
             Simulation.Run(0.2f);
         }
+        // Car 1 takes two of stand 1's raw material, which the quick button buys.
+        Tap("Factory/Stand 1/Quick buttons/buttonLow");
         Assert.True(Simulation.RunUntil(() => Stand1.subassembly != null && Stand1.subassembly.data.carInformation.id == 1, 30f));
         Assert.True(Stand1.subassembly.data.carInformation.MinPrice() > Production.Instance.cars[0].MinPrice());
     }
