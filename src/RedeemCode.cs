@@ -70,12 +70,9 @@ public class RedeemCode : Singleton<RedeemCode>
             null, null, null, null, false, false, false, true);
     }
 
-    /// <summary>
-    /// Always false, so the code reward is reported as never collectable whatever is in data.
-    /// </summary>
     public bool CanRewardBeCollected()
     {
-        return false;
+        return enableRedeemCode && !data.rewardWasCollected;
     }
 
     private void OnCodeIsCorrect()

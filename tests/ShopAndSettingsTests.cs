@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -291,14 +292,28 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void RedeemCodeCardStaysHiddenInTheShop()
+    public void RedeemCodeCardOpensItsPanelAndTheRightCodeGivesItsCrystalsOnce()
     {
-        NewPlayer("Kod1");
-
+        var folder = NewPlayer("Kod1");
+        const string redeem = "Canvas/Panels/Redeem code/Redeem code(Clone)/";
         Tap(ShopButton);
+        Tap(Shop + "Redeem code");
+        Simulation.Type(redeem + "InputField", "PGA");
+        Tap(redeem + "Confirm");
+        Assert.Contains("Kod jest nieprawidłowy.", Simulation.Texts(redeem + "Enter code"));
+        Assert.Equal(45, Player.Instance.crystals);
 
-        Assert.False(RedeemCode.Instance.CanRewardBeCollected());
+        // The code the game's own check compares with.
+        Simulation.Type(redeem + "InputField", (string)typeof(RedeemCode).GetField("code", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        Tap(redeem + "Confirm");
+        Assert.Equal(1045, Player.Instance.crystals);
         Assert.False(Active(Shop + "Redeem code"));
+        Simulation.Quit();
+
+        GameSession.Start(folder, "Game");
+        Tap(ShopButton);
+        Assert.False(Active(Shop + "Redeem code"));
+        Assert.Equal(1045, Player.Instance.crystals);
     }
 
     [Fact]
