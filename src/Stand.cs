@@ -750,8 +750,8 @@ public class Stand : MonoBehaviour
             while (time >= 0f && subassembly != null && productionTaps < productionTapsNeeded && worker != null && !worker.trains)
             {
                 // Offline time scaling speeds up the worker loop by the same factor as offline
-                // income.
-                time -= Time.deltaTime * OfflineIncomeManager.timeScale;
+                // income, and the roe's faster production shortens the work by its factor.
+                time -= Time.deltaTime * OfflineIncomeManager.timeScale / PowerupsController.Instance.GetFasterCarsProductionFactor();
                 // The worker's partial progress grows linearly from 0 to tapsAdded over
                 // timeOfFinishingSingleWork. It is kept in currentWorkerTap and only added to data
                 // when the full tap lands, so an interrupted cycle persists nothing.

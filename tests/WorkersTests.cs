@@ -71,6 +71,28 @@ public class WorkersTests
     }
 
     [Fact]
+    public void WithTheFasterProductionRoeAWorkerTapsAFifthSooner()
+    {
+        StartWithStand1("Work19");
+        HireOnStand1();
+        Assert.True(Simulation.RunUntil(() => Stand1.productionTaps >= 1, 30f));
+        float start = Time.time;
+        Assert.True(Simulation.RunUntil(() => Stand1.productionTaps >= 3, 30f));
+        float without = Time.time - start;
+        try
+        {
+            PowerupBonuses.Instance.ActivateRoeBonus(Simulation.Find("Powerups/Roes/Roe FasterCarsProduction").GetComponent<RoePowerup>());
+            start = Time.time;
+            Assert.True(Simulation.RunUntil(() => Stand1.productionTaps >= 5, 30f));
+            Assert.InRange((Time.time - start) / without, 0.75f, 0.85f);
+        }
+        finally
+        {
+            RoePowerup.fasterCarsProductionPowerupIsOn = false;
+        }
+    }
+
+    [Fact]
     public void RecruitmentListIsReplacedOnItsTimeByAnAdOrForFiveCrystals()
     {
         StartWithStand1("Work18b");
