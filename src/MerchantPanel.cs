@@ -68,6 +68,7 @@ public class MerchantPanel : Singleton<MerchantPanel> {
             parkingCar.soldToMerchant = true;
             Singleton<CarSeller>.Instance.SellCar(parkingCar);
         }
+        Singleton<Player>.Instance.SaveParking(Singleton<Parking>.Instance.data);
     }
 
 }

@@ -311,7 +311,7 @@ public class RewardsTests : IDisposable
     // 24: merchant
 
     /// <summary>A player with ten cars parked and the merchant due, after a restart.</summary>
-    static void TenParkedCarsAndTheMerchantDue(string nick)
+    static string TenParkedCarsAndTheMerchantDue(string nick)
     {
         string folder = InGame(nick);
         var spots = UnityEngine.Object.FindObjectsOfType<Waypoint>().Where(w => w.isParkingSpot && !w.isUndergroundParkingSpot).Take(10).ToList();
@@ -327,12 +327,13 @@ public class RewardsTests : IDisposable
         Assert.Equal(10, Parking.Instance.parkingCars.Count);
         // He looks in once a minute.
         Assert.True(Simulation.RunUntil(() => Merchant.Instance.AnimationIsVisible(), 61f));
+        return folder;
     }
 
     [Fact]
     public void MerchantComesForParkedCarsAndYesPaysAndTheCarsLeave()
     {
-        TenParkedCarsAndTheMerchantDue("Kupiec1");
+        string folder = TenParkedCarsAndTheMerchantDue("Kupiec1");
         Assert.True(Simulation.Tap("Canvas/Merchant/Mechant animation(Clone)/Merchant"));
         Simulation.Run(1f);
         long money = Money();
@@ -345,6 +346,12 @@ public class RewardsTests : IDisposable
         Assert.False(Merchant.Instance.AnimationIsVisible());
         Assert.True(Merchant.Instance.data.nextDateTimeOfAppearance > Player.Instance.dateTime);
         Assert.Empty(Simulation.Errors);
+
+        // Quit while the bought cars still drive away: they don't come back.
+        Simulation.Run(3f);
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(10 - sold.Count, Parking.Instance.parkingCars.Count);
     }
 
     [Fact]
