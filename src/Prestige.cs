@@ -70,9 +70,9 @@ public class Prestige : Singleton<Prestige>
                 PanelManager.Instance.TryToClosePanel(Panel.PrestigeState);
                 ShowStatePanel(false);
             }, null, null, null, false, false, false, showAnimation);
-        // Showing the panel counts as reading the new-area message, so it is hidden and marked
-        // closed.
-        CloseNewAreaIsAvailableMessage();
+        // Showing the panel counts as reading the new-area message, once it is available, so it
+        // is hidden and marked closed.
+        if (CanSellFactory()) CloseNewAreaIsAvailableMessage();
     }
 
     private void InformationInStatePanel(GameObject panel)

@@ -160,11 +160,14 @@ public class ShopAndSettingsTests
     {
         NewPlayer("Szejk1");
         Assert.False(Sheikh.Instance.IsVisible());
+        Tap("Canvas/Top bar/City");
+        Tap("Canvas/Panels/Prestige/MediumWithDollars(Clone)/Close button");
 
         Player.SetEarnedMoneyCurrentPrestige(new Big_Integer(10000000));
         Player.AddMoney(1);
         Simulation.Run(1f);
         Assert.True(Sheikh.Instance.IsVisible());
+        // Opening the panel before did not mark this notice read.
         Assert.True(Active("Canvas/Top bar/New area is available"));
         Tap("Sheikh");
         Tap("Canvas/Panels/Prestige/State panel(Clone)/Mask/Content/Unlocking city(Clone)/sellFactory", 5f);
