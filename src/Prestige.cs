@@ -135,9 +135,9 @@ public class Prestige : Singleton<Prestige>
                 var lockedCityUI = Instantiate(panelUI.lockedCityUIPrefab.gameObject, panelUI.lockedCityUIPrefab.transform.parent).GetComponent<LockedCityUI>();
                 
                 lockedCityUI.cityName.text = cities[i];
-                // Locked rows show the threshold of their own level, for example index 3 gives
-                // 10,000,000 * 4^3 = 640,000,000.
-                lockedCityUI.moneyRequired.text = DisplayedAmount.GetDisplayedAmount(GetMoneyRequired(i));
+                // Locked rows show the threshold of the level before, which unlocks them, for
+                // example index 3 gives 10,000,000 * 4^2 = 160,000,000.
+                lockedCityUI.moneyRequired.text = DisplayedAmount.GetDisplayedAmount(GetMoneyRequired(i - 1));
             }
         }
 

@@ -160,7 +160,10 @@ public class ShopAndSettingsTests
     {
         NewPlayer("Szejk1");
         Assert.False(Sheikh.Instance.IsVisible());
+        // In Forest the top bar's city opens the panel: Small city, two cities on, asks 40M.
         Tap("Canvas/Top bar/City");
+        var texts = Simulation.Texts("Canvas/Panels/Prestige/State panel(Clone)/Mask/Content");
+        Assert.Equal("40M", texts[texts.IndexOf("Small city") + 1]);
         Tap("Canvas/Panels/Prestige/MediumWithDollars(Clone)/Close button");
 
         Player.SetEarnedMoneyCurrentPrestige(new Big_Integer(10000000));
