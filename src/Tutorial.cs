@@ -206,7 +206,7 @@ public class Tutorial : Singleton<Tutorial>
     /// </summary>
     public void TryToHide(TutorialStep name)
     {
-        if (currentlyVisibleTutorialStep != null && currentlyVisibleTutorialStep.name == name)
+        if (isVisible && currentlyVisibleTutorialStep != null && currentlyVisibleTutorialStep.name == name)
         {
             for (int i = 0; i < instantiatedGameobjects.Count; i++)
             {

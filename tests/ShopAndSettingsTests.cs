@@ -289,6 +289,9 @@ public class ShopAndSettingsTests
         Assert.True(Simulation.RunUntil(() => Active("Canvas/Tutorial/Skip button"), 90f));
         Tap("Factory/Stand 1/workButton");
         Assert.Equal(TutorialStep.RawMaterialAtStand, steps.Last());
+        // Later taps on the stand record the hidden step no more.
+        Tap("Factory/Stand 1/workButton");
+        Tap("Factory/Stand 1/workButton");
         Simulation.Quit();
 
         GameSession.Start(folder, "Game");
