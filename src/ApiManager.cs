@@ -745,10 +745,10 @@ public class ApiManager : Singleton<ApiManager>
         {
             if (isOnline)
             {
-                // A string callback is only called when a response exists. A connection error with
-                // no response, while the device is online, therefore calls neither callback.
-                if (onServerError != null && request.Response != null)
-                    onServerError(request.Response.DataAsText);
+                // A connection error with no response, while the device is online, gives the
+                // string callback an empty text.
+                if (onServerError != null)
+                    onServerError(request.Response != null ? request.Response.DataAsText : string.Empty);
             }
             else if (onNoInternetConnection != null)
                 onNoInternetConnection();

@@ -41,6 +41,16 @@ public class StartTests
 
         Assert.Equal("Register", SceneManager.GetActiveScene().name);
         Assert.Equal("Ten nick jest już zajęty.", Simulation.Texts("Canvas/errorText").Single());
+
+        // Online but the server gives no answer: its problem is told and the nick can be sent again.
+        GameSession.Server.Stop();
+        Simulation.Type("Canvas/nickInputField", "Wolny1");
+        Simulation.Tap("Canvas/submitButton");
+        Simulation.Run(3f);
+        GameSession.Server.Start();
+        Assert.Equal("Wystąpił problem z serwerem. Spróbuj ponownie za chwilę.", Simulation.Texts("Canvas/errorText").Single());
+        Assert.True(Simulation.Tap("Canvas/submitButton"));
+        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 10f));
     }
 
     [Fact]

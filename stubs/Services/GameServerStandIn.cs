@@ -39,11 +39,12 @@ public class GameServerStandIn
     /// <summary>"http://127.0.0.1:port", without the "/v1" the game adds.</summary>
     public string BaseUrl { get; private set; }
 
+    /// <summary>Listens on a free port, or after Stop on the same one again.</summary>
     public void Start()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        int port = BaseUrl != null ? new Uri(BaseUrl).Port : ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
 
         listener = new HttpListener();
