@@ -70,9 +70,9 @@ public class Prestige : Singleton<Prestige>
                 PanelManager.Instance.TryToClosePanel(Panel.PrestigeState);
                 ShowStatePanel(false);
             }, null, null, null, false, false, false, showAnimation);
-        // Showing the panel counts as reading the new-area message, so it is hidden and marked
-        // closed.
-        CloseNewAreaIsAvailableMessage();
+        // Showing the panel counts as reading the new-area message, once it is available, so it
+        // is hidden and marked closed.
+        if (CanSellFactory()) CloseNewAreaIsAvailableMessage();
     }
 
     private void InformationInStatePanel(GameObject panel)
@@ -135,9 +135,9 @@ public class Prestige : Singleton<Prestige>
                 var lockedCityUI = Instantiate(panelUI.lockedCityUIPrefab.gameObject, panelUI.lockedCityUIPrefab.transform.parent).GetComponent<LockedCityUI>();
                 
                 lockedCityUI.cityName.text = cities[i];
-                // Locked rows show the threshold of their own level, for example index 3 gives
-                // 10,000,000 * 4^3 = 640,000,000.
-                lockedCityUI.moneyRequired.text = DisplayedAmount.GetDisplayedAmount(GetMoneyRequired(i));
+                // Locked rows show the threshold of the level before, which unlocks them, for
+                // example index 3 gives 10,000,000 * 4^2 = 160,000,000.
+                lockedCityUI.moneyRequired.text = DisplayedAmount.GetDisplayedAmount(GetMoneyRequired(i - 1));
             }
         }
 

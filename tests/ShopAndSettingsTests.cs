@@ -161,11 +161,17 @@ public class ShopAndSettingsTests
     {
         NewPlayer("Szejk1");
         Assert.False(Sheikh.Instance.IsVisible());
+        // In Forest the top bar's city opens the panel: Small city, two cities on, asks 40M.
+        Tap("Canvas/Top bar/City");
+        var texts = Simulation.Texts("Canvas/Panels/Prestige/State panel(Clone)/Mask/Content");
+        Assert.Equal("40M", texts[texts.IndexOf("Small city") + 1]);
+        Tap("Canvas/Panels/Prestige/MediumWithDollars(Clone)/Close button");
 
         Player.SetEarnedMoneyCurrentPrestige(new Big_Integer(10000000));
         Player.AddMoney(1);
         Simulation.Run(1f);
         Assert.True(Sheikh.Instance.IsVisible());
+        // Opening the panel before did not mark this notice read.
         Assert.True(Active("Canvas/Top bar/New area is available"));
         Tap("Sheikh");
         Tap("Canvas/Panels/Prestige/State panel(Clone)/Mask/Content/Unlocking city(Clone)/sellFactory", 5f);
@@ -284,6 +290,9 @@ public class ShopAndSettingsTests
         Assert.True(Simulation.RunUntil(() => Active("Canvas/Tutorial/Skip button"), 90f));
         Tap("Factory/Stand 1/workButton");
         Assert.Equal(TutorialStep.RawMaterialAtStand, steps.Last());
+        // Later taps on the stand record the hidden step no more.
+        Tap("Factory/Stand 1/workButton");
+        Tap("Factory/Stand 1/workButton");
         Simulation.Quit();
 
         GameSession.Start(folder, "Game");
