@@ -41,14 +41,14 @@ public class ProductionController : Singleton<ProductionController>
     }
 
     /// <summary>
-    /// Repairs a save where stands remain hidden but none is available, which would otherwise leave
-    /// nothing buildable.
+    /// Repairs a save where stands remain hidden but none is available or being built, which would
+    /// otherwise leave nothing buildable.
     /// </summary>
     private void CheckForErrorInBuildingOfProductionLine()
     {
         if (data.stands.Any(stand => stand.Value.state == StandState.Hidden))
         {
-            if (!data.stands.Any(stand => stand.Value.state == StandState.Available))
+            if (!data.stands.Any(stand => stand.Value.state == StandState.Available || stand.Value.state == StandState.Building))
             {
                 data.stands.First(stand => stand.Value.state == StandState.Hidden).Value.state = StandState.Available;
             }

@@ -56,6 +56,11 @@ public class SavingTests
         Assert.True(Simulation.Tap("Canvas/Panels/Upgrade parking or storehouse/Upgrade storehouse(Clone)/Upgrade button"));
         Simulation.Run(1);
         BuildStand1WithCrystals();
+        // Stand 2 is still being built at the quit: stand 3 is not offered yet after the start.
+        Player.SetMoney(100000);
+        Assert.True(Simulation.Tap("Factory/Stand 2/createStandButton"));
+        Simulation.Run(1);
+        Assert.True(Simulation.Tap("Canvas/Panels/Build or upgrade stand/Build stand(Clone)/Construct button"));
         Assert.True(Simulation.Tap("Canvas/Menu/Right menu/Tasks button"));
         Simulation.Run(1);
         Assert.True(Simulation.Tap("Canvas/Panels/Tasks/Select task(Clone)/Tasks/Task 1/Accept"));
@@ -70,6 +75,7 @@ public class SavingTests
 
         Assert.NotEqual(StandState.Available, state);
         Assert.Equal(state, Stand1().state);
+        Assert.Equal(new[] { StandState.Building, StandState.Hidden }, new[] { 2, 3 }.Select(number => Simulation.Find("Factory/Stand " + number).GetComponent<Stand>().state));
         Assert.True(Storehouse.Instance.upgradingInProgress);
         Assert.Equal(TasksState.Selected, Singleton<Tasks>.Instance.state);
         Assert.Equal(task, Singleton<Tasks>.Instance.selectedTask.carName);
