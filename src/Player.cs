@@ -149,7 +149,7 @@ public class Player : Singleton<Player>
         humanResourcesData = humanResourcesString != null && humanResourcesString != "null" ? JsonConvert.DeserializeObject<HumanResourcesData>(humanResourcesString) : new HumanResourcesData();
 
         string productionDataString = SaveGame.GetString("production");
-        productionData = productionDataString != null ? JsonConvert.DeserializeObject<ProductionData>(productionDataString) : new ProductionData();
+        productionData = productionDataString != null ? JsonConvert.DeserializeObject<ProductionData>(productionDataString, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace }) : new ProductionData();
 
         string parkingDataString = SaveGame.GetString("parking");
         parkingData = parkingDataString != null ? JsonConvert.DeserializeObject<ParkingData>(parkingDataString) : new ParkingData();

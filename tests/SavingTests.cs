@@ -106,6 +106,8 @@ public class SavingTests
         Simulation.Pause();
         GameSession.Start(folder, "Game");
         Assert.Equal(new Big_Integer(999), Player.Instance.money);
+        // The saved list replaces the new save's { 0 } on each load instead of adding to it.
+        Assert.Equal(new[] { 0 }, Player.Instance.productionData.developedCars);
     }
 
     [Fact]
