@@ -143,9 +143,9 @@ public class ParkingAppearance : MonoBehaviour
         Button button = timerContainer.transform.Find("Skip currency button").GetComponent<Button>();
         button.onClick.AddListener(() => { parking.SkipUpgradeTime(); });
         skipCrystalsButtonText = button.transform.Find("Skip").GetComponent<TextMeshProUGUI>();
-        // The full crystal price is read for the current level. The button price goes down from it
+        // The full crystal price is read for the next level. The button price goes down from it
         // as the upgrade progresses.
-        parking.skipCrystalsMaxPrice = Singleton<UpgradeTimeAndPrice>.Instance.AmountOfCrystalsToSkipUpgradeOfParkingOrStorehouse(parking.level);
+        parking.skipCrystalsMaxPrice = Singleton<UpgradeTimeAndPrice>.Instance.AmountOfCrystalsToSkipUpgradeOfParkingOrStorehouse(parking.level + 1);
         // Parking uses this PayButton's price when it takes crystals in SkipUpgradeTime.
         parking.payButton = button.gameObject.AddComponent<PayButton>();
         SetSkipCrystalsButtonText(0);

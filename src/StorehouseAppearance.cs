@@ -99,8 +99,8 @@ public class StorehouseAppearance: MonoBehaviour
 	    });
 
         skipCrystalsButtonText = skipCurrencyButton.transform.Find("Skip").GetComponent<TextMeshProUGUI>();
-        // Skip price uses level + 2, unlike stands, which use level + 1.
-        storehouse.skipCrystalsMaxPrice = UpgradeTimeAndPrice.Instance.AmountOfCrystalsToSkipUpgradeOfParkingOrStorehouse(storehouse.level + 2);
+        // Skip price for the level being built (level + 1), as for stands.
+        storehouse.skipCrystalsMaxPrice = UpgradeTimeAndPrice.Instance.AmountOfCrystalsToSkipUpgradeOfParkingOrStorehouse(storehouse.level + 1);
 
         storehouse.payButton = skipCurrencyButton.gameObject.AddComponent<PayButton>();
         

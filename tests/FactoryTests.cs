@@ -263,6 +263,29 @@ public class FactoryTests
     }
 
     [Fact]
+    public void TheSameStorehouseAndParkingUpgradeIsSkippedForTheSameCrystals()
+    {
+        GameSession.StartRegistered("Fabryka13");
+        Player.SetMoney(1000000000000);
+        Player.SetCrystals(50);
+        Storehouse.Instance.data.level = 29;
+        Parking.Instance.data.level = 29;
+        // Level 30 is the last one at 10 crystals, 31 the first at 15.
+        foreach (var skip in new[] { "Pomiń 10", "Pomiń 15" })
+        {
+            Tap("Factory/Storehouse/upgradeButton");
+            Tap(StorehousePanel + "/Upgrade button", 0.5f);
+            Tap("Factory/Parking/upgradeButton");
+            Tap(ParkingPanel + "/Upgrade button", 0.5f);
+            Assert.Equal((skip, skip), (Texts(Timer("Storehouse", "Skip currency button"))[..8], Texts(Timer("Parking", "Skip currency button"))[..8]));
+            Tap(Timer("Storehouse", "Skip currency button"));
+            Tap(Timer("Parking", "Skip currency button"));
+        }
+        Assert.Equal((31, 31, 0L), (Storehouse.Instance.level, Parking.Instance.level, Player.Instance.crystals));
+        Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
     public void ParkedCarsAreSoldOnTheTimerAndBarTapsSpeedItUpBuildTheComboAndPay()
     {
         GameSession.StartRegistered("Fabryka10");
