@@ -211,6 +211,10 @@ public class QuickUpgrades : Singleton<QuickUpgrades>
         {
             AddCrystalsToPiggyBankAnim();
         }
+        else
+        {
+            QuickUpgradesPanel.Instance.UpdateSumOfUpgrades();
+        }
         
         if (upgradeData.type == QuickUpgradeType.ComboMultiplier)
         {

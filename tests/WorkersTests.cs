@@ -390,8 +390,9 @@ public class WorkersTests
         Tap(Era1 + "Upgrade 5/Buy");
         Assert.Equal(44, Player.Instance.crystals);
         Assert.Equal(1.02f, QuickUpgrades.Instance.GetUpgrade(QuickUpgradeType.IncomeMultiplier), 4);
-
-        Assert.Contains("2 <sprite name=\"Currency\">", Simulation.Texts(Research + "piggybankText"));
+        // A crystal purchase has no flying crystal: the counter follows it at once.
+        Tap(Era1 + "Upgrade 5/Buy");
+        Assert.Contains("3 <sprite name=\"Currency\">", Simulation.Texts(Research + "piggybankText"));
         Tap(Research + "piggybank");
         Assert.True(PanelManager.Instance.IsPanelVisible(Panel.PiggyBank));
     }
