@@ -233,7 +233,7 @@ public class Achievements : Singleton<Achievements>
 
     /// <summary>
     /// Updates one achievement, lets the panel react to the change and then asks for a save, which
-    /// may be skipped by the rate limit. The type must be in the list; a removed type gives null
+    /// may be held back by the rate limit. The type must be in the list; a removed type gives null
     /// here and throws on the next line.
     /// </summary>
     public void AddOrSetAmountForAchievement(long amount, AchievementType type, bool add)
@@ -276,8 +276,9 @@ public class Achievements : Singleton<Achievements>
     }
 
     /// <summary>
-    /// Writes are dropped if the last one was less than five seconds ago, and nothing retries them.
-    /// A change made inside that window is only stored by a later call that lands outside it.
+    /// Writes are held back if the last one was less than five seconds ago. A change made inside
+    /// that window is stored by a later call outside it (Player sets the Days achievement every
+    /// 15 s) or by SaveGame on pause and quit.
     /// </summary>
     public void Save()
     {

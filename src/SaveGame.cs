@@ -542,7 +542,7 @@ public class SaveGame : Singleton<SaveGame>
             return;
         }
 
-        Achievements.Instance.Save();
+        Player.Instance.SaveAchievements(Achievements.Instance.data);
 
         Notifications.Instance.Set();
 

@@ -225,6 +225,27 @@ public class RewardsTests : IDisposable
         Assert.Empty(Simulation.Errors);
     }
 
+    [Fact]
+    public void ProgressHeldBackByTheFiveSecondSpacingIsStoredOnPauseOrOnceTheSpacingAllows()
+    {
+        var folder = InGame("Osiagniecia2");
+        BuildStand1();
+        Func<long> taps = () => Achievements.Instance.data.achievements.First(a => a.type == AchievementType.Tap).amount;
+        Action tapTwice = () => Assert.True(Simulation.Tap("Factory/Stand 1/workButton") && Simulation.Tap("Factory/Stand 1/workButton"));
+        // Taps within 5 s of the last write are held back, then stored on pause...
+        tapTwice();
+        Simulation.Pause();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(2, taps());
+
+        // ... or once the 5 s have passed, with no pause.
+        tapTwice();
+        MoveClock(6 / 3600.0);
+        Simulation.Run(11f);
+        GameSession.Start(folder, "Game");
+        Assert.Equal(4, taps());
+    }
+
     // 22: bonuses
 
     static string Bonus(int number)
