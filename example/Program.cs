@@ -77,6 +77,5 @@ while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
             break;
     }
 }
-if (!Simulation.QuitRequested)
-    Simulation.Quit();
+Simulation.Quit();
 server.Stop();

@@ -233,13 +233,17 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void ExitInSettingsAndYesWhenLeavingQuitTheGame()
+    public void ExitInSettingsAndYesWhenLeavingQuitTheGameAndSaveIt()
     {
-        NewPlayer("Opcje2");
+        var folder = NewPlayer("Opcje2");
 
+        // Music toggled right before the exit, while the save waits to commit, is in the save.
         Tap(SettingsButton);
-        Tap(SettingsPanel + "Exit");
+        Assert.True(Simulation.Tap(SettingsPanel + "Music"));
+        Assert.True(Simulation.Tap(SettingsPanel + "Exit"));
         Assert.True(Simulation.QuitRequested);
+        GameSession.Start(folder, "Game");
+        Assert.False(Settings.Instance.data.isMusicOn);
 
         // The leaving question opens on the phone's back key.
         Simulation.PressKey(KeyCode.Escape);
@@ -249,6 +253,7 @@ public class ShopAndSettingsTests
         Simulation.PressKey(KeyCode.Escape);
         Simulation.Run(1f);
         Tap(Leaving + "/Yes");
+        Assert.True(Simulation.QuitRequested);
         Assert.True(LeavingGame.gameWasClosed);
         LeavingGame.gameWasClosed = false;
     }

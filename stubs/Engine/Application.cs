@@ -44,9 +44,10 @@ namespace UnityEngine
             Simulation.OpenedUrls.Add(url);
         }
 
+        // Unity sends OnApplicationQuit as the app closes.
         public static void Quit()
         {
-            Simulation.QuitRequested = true;
+            Simulation.Quit();
         }
     }
 }

@@ -306,8 +306,14 @@ namespace UnityEngine
             EngineLoop.Broadcast("OnApplicationFocus", true);
         }
 
+        // The app closes: OnApplicationQuit is sent once, however many times it is asked.
         public static void Quit()
         {
+            if (QuitRequested)
+            {
+                return;
+            }
+            QuitRequested = true;
             EngineLoop.Broadcast("OnApplicationQuit");
             PlayerPrefs.Save();
         }
