@@ -43,6 +43,27 @@ public class StartTests
         Assert.Equal("Ten nick jest już zajęty.", Simulation.Texts("Canvas/errorText").Single());
     }
 
+    // Job 6: offline, Register asks for the internet; once back, the same nick registers.
+    [Fact]
+    public void NickSentOfflineAsksForTheInternetAndRegistersOnceBack()
+    {
+        GameSession.Start(GameSession.NewDataFolder(), "Register");
+        Simulation.InternetReachable = false;
+        // Past the connection check's 5 s cache of the start's online result.
+        Simulation.Run(5f);
+
+        Simulation.Type("Canvas/nickInputField", "Bezsieci1");
+        Simulation.Tap("Canvas/submitButton");
+        Simulation.Run(3f);
+        Assert.Equal("Sprawdź czy jesteś połączony z internetem.", Simulation.Texts("Canvas/errorText").Single());
+        Assert.False(GameSession.Server.Tokens.ContainsKey("Bezsieci1"));
+
+        Simulation.InternetReachable = true;
+        Simulation.Tap("Canvas/submitButton");
+        Assert.True(Simulation.RunUntil(() => SceneManager.GetActiveScene().name == "Game", 30f));
+        Assert.True(GameSession.Server.Tokens.ContainsKey("Bezsieci1"));
+    }
+
     [Fact]
     public void GoodNickReachesGameWithStartMoneyAndStoresTheServersToken()
     {
