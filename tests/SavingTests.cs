@@ -250,21 +250,14 @@ public class SavingTests
     }
 
     [Fact]
-    public void AdminOverrideIsAppliedOnTheNextStart()
+    public void AdminOverrideIsAppliedOnTheNextStartOnly()
     {
         var folder = GameSession.StartRegistered("Zwrot1");
         GameSession.Server.AdminOverrides["Zwrot1"] = JsonNode.Parse(
             "{\"money\":1000,\"crystals\":5,\"prestige_level\":3,\"highest_car_researched\":3,\"highest_building_lvl\":2}").AsObject();
         Simulation.Quit();
-        try
-        {
-            GameSession.Start(folder, "Game");
-            Simulation.Run(3f);
-        }
-        finally
-        {
-            GameSession.Server.AdminOverrides.Remove("Zwrot1");
-        }
+        GameSession.Start(folder, "Game");
+        Simulation.Run(3f);
 
         Assert.Equal(new Big_Integer(11000), Player.Instance.money);
         Assert.Equal(50, Player.Instance.crystals);
@@ -273,6 +266,13 @@ public class SavingTests
         Assert.All(UnityEngine.Object.FindObjectsOfType<Stand>(), stand => Assert.Equal(2, stand.level));
         Assert.Equal(2, Parking.Instance.level);
         Assert.Equal(2, Storehouse.Instance.level);
+
+        // The server serves an override once: the start after that pays nothing again.
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Simulation.Run(3f);
+        Assert.Equal(new Big_Integer(11000), Player.Instance.money);
+        Assert.Equal(50, Player.Instance.crystals);
     }
 
     // Job 5: a player reaches only the read on sign-in; the load is what LoginManager's cloud panel calls.

@@ -25,7 +25,7 @@ public class GameServerStandIn
     /// <summary>Nick to the player's data: "nick" and every field as last sent.</summary>
     public readonly Dictionary<string, JsonObject> Players = new Dictionary<string, JsonObject>();
 
-    /// <summary>Nick to what players/{nick}/admin_overrides gives; an empty object when none is set.</summary>
+    /// <summary>Nick to what players/{nick}/admin_overrides gives once; then, or when none is set, an empty answer.</summary>
     public readonly Dictionary<string, JsonObject> AdminOverrides = new Dictionary<string, JsonObject>();
 
     public readonly List<JsonObject> ErrorReports = new List<JsonObject>();
@@ -124,7 +124,7 @@ public class GameServerStandIn
             {
                 status = Route(request.HttpMethod, request.Url.AbsolutePath, request.Headers["Authorization"], body, out answer);
             }
-            text = answer.ToJsonString();
+            text = answer == null ? string.Empty : answer.ToJsonString();
         }
 
         var bytes = Encoding.UTF8.GetBytes(text);
@@ -178,7 +178,7 @@ public class GameServerStandIn
                     return Unauthorized(out answer);
 
                 JsonObject overrides;
-                answer = AdminOverrides.TryGetValue(segments[2], out overrides) ? overrides : new JsonObject();
+                answer = AdminOverrides.Remove(segments[2], out overrides) ? overrides : null;
                 return 200;
             }
         }
