@@ -1,6 +1,7 @@
 // The host: starts the game-server stand-in, loads scene 0 and steps frames on simulated time,
-// reading typed commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back
-// (the Android back key), network off|on, pause, resume, quit.
+// reading typed commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, drag
+// <from x> <from y> <to x> <to y> (a finger drag), back (the Android back key), network off|on, pause,
+// resume, quit.
 using System;
 using System.Globalization;
 using System.IO;
@@ -21,7 +22,7 @@ Simulation.Reset(dataFolder);
 GameStart.Register();
 SceneManager.LoadScene(0);
 Simulation.Step();
-Console.WriteLine("Started. Commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, back, network off|on, pause, resume, quit");
+Console.WriteLine("Started. Commands: tap <path>, type <path> [=] <text>, wait <seconds>, show <path>, drag <x1> <y1> <x2> <y2>, back, network off|on, pause, resume, quit");
 
 string line;
 while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
@@ -56,6 +57,13 @@ while (!Simulation.QuitRequested && (line = Console.ReadLine()) != null)
         case "network":
             Simulation.InternetReachable = argument != "off";
             Simulation.Step();
+            break;
+        case "drag":
+            // drag <from x> <from y> <to x> <to y>, screen pixels.
+            var pixels = Array.ConvertAll(argument.Split(' ', StringSplitOptions.RemoveEmptyEntries), number => float.Parse(number, CultureInfo.InvariantCulture));
+            Simulation.Drag(new Vector2(pixels[0], pixels[1]), new Vector2(pixels[2], pixels[3]));
+            if (Camera.main != null)
+                Console.WriteLine("camera at " + Camera.main.transform.localPosition);
             break;
         case "back":
             Simulation.PressKey(KeyCode.Escape);

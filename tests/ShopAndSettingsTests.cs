@@ -324,7 +324,7 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void CameraZoomsInFiveStepsAndBackWithinItsLimits()
+    public void CameraZoomsInFiveStepsAndBackAndScrollsByDragWithinItsLimits()
     {
         NewPlayer("Kamera1");
         var camera = Camera.main;
@@ -342,6 +342,13 @@ public class ShopAndSettingsTests
         Assert.Equal(size, camera.orthographicSize);
         Simulation.Run(10f);
         Assert.InRange(camera.transform.localPosition.x, -4.5f - 7.45f, 0.1f);
+
+        // A finger drag moves the camera against the finger (0.01 a pixel), up to its limit.
+        float x = camera.transform.localPosition.x;
+        Simulation.Drag(new Vector2(1000, 500), new Vector2(1100, 500));
+        Assert.Equal(x - 1f, camera.transform.localPosition.x, 2);
+        Simulation.Drag(new Vector2(1900, 500), new Vector2(100, 500));
+        Assert.Equal(0.1f, camera.transform.localPosition.x, 2);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input, Touch, TouchPhase and KeyCode: headless, so nothing is touched; a key
-// (the Android back key is Escape) is down for the one frame after Simulation.PressKey.
+// Stand-in for UnityEngine.Input, Touch, TouchPhase and KeyCode: headless; a finger is on the screen only
+// while Simulation.Drag holds it (one touch, a phase a frame); a key (the Android back key is Escape) is
+// down for the one frame after Simulation.PressKey.
 namespace UnityEngine
 {
     public enum TouchPhase
@@ -26,9 +27,11 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
+        internal static Touch[] held = new Touch[0];
 
-        public static Touch[] touches { get { return new Touch[0]; } }
+        public static int touchCount { get { return held.Length; } }
+
+        public static Touch[] touches { get { return held; } }
 
         public static bool anyKey { get { return false; } }
 

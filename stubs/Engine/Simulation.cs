@@ -63,6 +63,7 @@ namespace UnityEngine
             OpenedUrls.Clear();
             QuitRequested = false;
             InternetReachable = true;
+            Input.held = new Touch[0];
             PlayerPrefs.Load();
             Raise(WasReset);
         }
@@ -91,6 +92,22 @@ namespace UnityEngine
         public static void PressKey(KeyCode key)
         {
             Input.keyDown = key;
+        }
+
+        /// <summary>A finger drag in screen pixels: the touch begins at from, moves to to over that many
+        /// frames, ends there and is lifted.</summary>
+        public static void Drag(Vector2 from, Vector2 to, int moves = 5)
+        {
+            Input.held = new[] { new Touch { position = from, phase = TouchPhase.Began } };
+            Step();
+            for (int i = 1; i <= moves; i++)
+            {
+                Input.held[0] = new Touch { position = Vector2.Lerp(from, to, i / (float)moves), phase = TouchPhase.Moved };
+                Step();
+            }
+            Input.held[0] = new Touch { position = to, phase = TouchPhase.Ended };
+            Step();
+            Input.held = new Touch[0];
         }
 
         static void WaitForPendingOperations()
