@@ -61,11 +61,12 @@ public class RewardsTests : IDisposable
         InGame("Zadania1");
         BuildStand1();
         Open("Tasks");
-        // The offer is random: the first task is made a 5-tap task for 3 crystals.
+        // The offer is random: the first task is made a 5-tap task for 100 money and 3 crystals.
         Task task = Tasks.Instance.tasksToSelectFrom[0];
         task.type = TaskType.Tap;
         task.numberOfCarsToBuild = task.numberOfWorkersToTrain = task.numberOfBuildingsToUpgrade = 0;
         task.numberOfRequiredTaps = 5;
+        task.priceMoney = 100;
         task.priceCrystals = 3;
 
         Assert.True(Simulation.Tap(Panels + "Tasks/Select task(Clone)/Tasks/Task 1/Accept"));
@@ -80,7 +81,7 @@ public class RewardsTests : IDisposable
         Simulation.Run(1f);
 
         Assert.Equal(crystals + 3, Player.Instance.crystals);
-        Assert.StartsWith("Zadanie wykonane", Mailbox.Instance.messages[0].text);
+        Assert.Equal("Zadanie wykonane. Otrzymałeś 100 " + Sprites.moneySprite + " oraz 3 " + Sprites.crystalsSprite, Mailbox.Instance.messages[0].text);
         Assert.Equal(TasksState.WaitingForNewTask, Tasks.Instance.state);
         Assert.InRange((Tasks.Instance.timeWhenNewTasksWillBeAvailable - Player.DateTimeUtcNow()).TotalHours, 5.9, 6);
         Assert.NotNull(Simulation.Find(Panels + "Tasks/Waiting for a new task(Clone)/Left time"));
@@ -336,11 +337,13 @@ public class RewardsTests : IDisposable
         Assert.True(Simulation.Tap("Canvas/Merchant/Mechant animation(Clone)/Merchant"));
         Simulation.Run(1f);
         long money = Money();
+        string offer = Simulation.Texts(Panels + "Merchant offer/Panel(Clone)/Offer").Single();
         Assert.True(Simulation.Tap(Panels + "Merchant offer/Panel(Clone)/Yes"));
 
         var sold = Parking.Instance.parkingCars.Where(c => c.soldToMerchant).ToList();
         Assert.InRange(sold.Count, 1, 5);
         Assert.Equal(money + Parking.Instance.GetPriceOfCars(sold), Money());
+        Assert.EndsWith(" od ciebie " + sold.Count + " samochodów za " + DisplayedAmount.GetDisplayedAmount(Parking.Instance.GetPriceOfCars(sold)) + ".", offer);
         Assert.All(sold, c => Assert.True(c.data.isMovingAway));
         Assert.False(Merchant.Instance.AnimationIsVisible());
         Assert.True(Merchant.Instance.data.nextDateTimeOfAppearance > Player.Instance.dateTime);

@@ -1,4 +1,10 @@
-// Stands in for I2 Localization (I2.Loc): the terms are the game's Polish texts, so each term translates to itself.
+// Stands in for I2 Localization (I2.Loc): the terms are the game's Polish texts, so a term translates to
+// itself unless the game's term table (its language source, Resources/I2Languages.json next to the game:
+// language -> term -> text) gives its text in the current language.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using TMPro;
 using UnityEngine;
 
@@ -9,6 +15,7 @@ namespace I2.Loc
         // The chosen language is remembered between starts, in the player's prefs.
         private const string languageKey = "I2 Language";
         private static string currentLanguage;
+        private static Dictionary<string, Dictionary<string, string>> source;
 
         static LocalizationManager()
         {
@@ -27,12 +34,17 @@ namespace I2.Loc
 
         public static string GetTextTranslation(string text)
         {
-            return text;
+            return GetTermTranslation(text);
         }
 
         public static string GetTermTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false)
         {
-            return Term;
+            if (source == null)
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, "Resources", "I2Languages.json");
+                source = File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path)) : new Dictionary<string, Dictionary<string, string>>();
+            }
+            return Term != null && source.TryGetValue(CurrentLanguage, out Dictionary<string, string> texts) && texts.TryGetValue(Term, out string text) ? text : Term;
         }
 
         public static string GetTerm(string term)
