@@ -240,13 +240,17 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void ExitInSettingsAndYesWhenLeavingQuitTheGame()
+    public void ExitInSettingsAndYesWhenLeavingQuitTheGameAndSaveIt()
     {
-        NewPlayer("Opcje2");
+        var folder = NewPlayer("Opcje2");
 
+        // Music toggled right before the exit, while the save waits to commit, is in the save.
         Tap(SettingsButton);
-        Tap(SettingsPanel + "Exit");
+        Assert.True(Simulation.Tap(SettingsPanel + "Music"));
+        Assert.True(Simulation.Tap(SettingsPanel + "Exit"));
         Assert.True(Simulation.QuitRequested);
+        GameSession.Start(folder, "Game");
+        Assert.False(Settings.Instance.data.isMusicOn);
 
         // The leaving question opens on the phone's back key.
         Simulation.PressKey(KeyCode.Escape);
@@ -256,6 +260,7 @@ public class ShopAndSettingsTests
         Simulation.PressKey(KeyCode.Escape);
         Simulation.Run(1f);
         Tap(Leaving + "/Yes");
+        Assert.True(Simulation.QuitRequested);
         Assert.True(LeavingGame.gameWasClosed);
         LeavingGame.gameWasClosed = false;
     }
@@ -343,7 +348,7 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void CameraZoomsInFiveStepsAndBackWithinItsLimits()
+    public void CameraZoomsInFiveStepsAndBackAndScrollsByDragWithinItsLimits()
     {
         NewPlayer("Kamera1");
         var camera = Camera.main;
@@ -361,6 +366,13 @@ public class ShopAndSettingsTests
         Assert.Equal(size, camera.orthographicSize);
         Simulation.Run(10f);
         Assert.InRange(camera.transform.localPosition.x, -4.5f - 7.45f, 0.1f);
+
+        // A finger drag moves the camera against the finger (0.01 a pixel), up to its limit.
+        float x = camera.transform.localPosition.x;
+        Simulation.Drag(new Vector2(1000, 500), new Vector2(1100, 500));
+        Assert.Equal(x - 1f, camera.transform.localPosition.x, 2);
+        Simulation.Drag(new Vector2(1900, 500), new Vector2(100, 500));
+        Assert.Equal(0.1f, camera.transform.localPosition.x, 2);
     }
 
     [Fact]
