@@ -94,10 +94,11 @@ namespace UnityEngine
             Input.keyDown = key;
         }
 
-        /// <summary>A finger drag in screen pixels: the touch begins at from, moves to to over that many
+        /// <summary>A finger drag in screen pixels: the touch begins at from, moves to to over five
         /// frames, ends there and is lifted.</summary>
-        public static void Drag(Vector2 from, Vector2 to, int moves = 5)
+        public static void Drag(Vector2 from, Vector2 to)
         {
+            const int moves = 5;
             Input.held = new[] { new Touch { position = from, phase = TouchPhase.Began } };
             Step();
             for (int i = 1; i <= moves; i++)
