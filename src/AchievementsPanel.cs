@@ -38,15 +38,10 @@ public class AchievementsPanel : Singleton<AchievementsPanel>
 
         Sprite[] sprites = Resources.LoadAll<Sprite>("Sprites/achievements");
 
-        // The id is counted before the skip check, so finished achievements still take up their
-        // sprite slot. For example, the third achievement always uses sprites[2], even when the
-        // first one is hidden.
-        int id = 0;
-        
+        // The sprites follow the full default list, whose order the types keep, so each
+        // achievement takes the sprite of its type, even after entries before it were removed.
         foreach (Achievement achievement in Singleton<Achievements>.Instance.data.achievements)
         {
-            id++;
-
             if (achievement.NoMoreLevels())
             {
                 continue;
@@ -56,7 +51,7 @@ public class AchievementsPanel : Singleton<AchievementsPanel>
             // after the loop so it never shows as an empty row.
             GameObject achievementContainer = Instantiate(achievementContainerPrefab, achievementContainerPrefab.transform.parent);
 
-            achievementContainer.transform.Find("Image").GetComponent<Image>().sprite = sprites[id - 1];
+            achievementContainer.transform.Find("Image").GetComponent<Image>().sprite = sprites[(int)achievement.type];
 
             achievement.container = achievementContainer;
             InformationInAchievementContainer(achievement);

@@ -134,6 +134,12 @@ public class BonusesPanel : Singleton<BonusesPanel>
             {
                 if (shouldWatchAd)
                 {
+                    // Removed while the bonus could not be bought; back, it follows the ad's
+                    // availability again.
+                    if (buy.GetComponent<AdButton>() == null)
+                    {
+                        buy.gameObject.AddComponent<AdButton>();
+                    }
                     buy.onClick.AddListener(() =>
                     {
                         Singleton<Ads>.Instance.ShowAd(() =>

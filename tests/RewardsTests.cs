@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class RewardsTests : IDisposable
@@ -223,6 +224,10 @@ public class RewardsTests : IDisposable
         Assert.Equal(1, taps.level);
         Assert.False(taps.rewardCanBeCollected);
         Assert.Contains("0/1K", Simulation.Texts(container));
+        // Icons follow the full list: two achievements before the captain's are no longer offered.
+        Sprite[] icons = Resources.LoadAll<Sprite>("Sprites/achievements");
+        int captain = Achievements.GetAchievementsData().achievements.FindIndex(a => a.type == AchievementType.CaptainLevel);
+        Assert.Same(icons[captain], Achievements.Instance.data.achievements.Single(a => a.type == AchievementType.CaptainLevel).container.transform.Find("Image").GetComponent<Image>().sprite);
         Assert.Empty(Simulation.Errors);
     }
 
@@ -298,6 +303,14 @@ public class RewardsTests : IDisposable
         Simulation.Run(1f);
         Assert.Equal(crystals - 10, Player.Instance.crystals);
         Assert.NotNull(Simulation.Find(Panels + "Buying crystals/Panel container(Clone)"));
+
+        // The ad's bonus can't be bought while its time runs; once the time is up, by ad again.
+        Assert.False(Simulation.Find(Bonus(1)).GetComponent<Button>().interactable);
+        Bonuses.Instance.bonuses[0].endDate = DateTime.UtcNow;
+        Simulation.Run(2f);
+        Assert.True(Simulation.Tap(Bonus(1)));
+        Simulation.Run(1f);
+        Assert.InRange((Bonuses.Instance.bonuses[0].endDate - DateTime.UtcNow).TotalHours, 3.9, 4);
         Assert.Empty(Simulation.Errors);
     }
 
