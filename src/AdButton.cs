@@ -20,6 +20,11 @@ public class AdButton : MonoBehaviour
         EventManager.AddListener("adAvailabilityChanged", UpdateButton);
 	}
 
+	void OnDestroy()
+	{
+		EventManager.RemoveListener("adAvailabilityChanged", UpdateButton);
+	}
+
 	void UpdateButton()
 	{
 		button.interactable = Singleton<Ads>.Instance.IsAdAvailable();

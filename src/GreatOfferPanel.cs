@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -51,7 +52,7 @@ public class GreatOfferPanel : MonoBehaviour
             }
         }
 
-        return float.Parse(toBeChanged.Replace(",", "."));
+        return float.Parse(toBeChanged.Replace(",", "."), CultureInfo.InvariantCulture);
     }
 
     private bool IsCharPartOfPrice(char c)

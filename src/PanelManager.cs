@@ -222,6 +222,10 @@ public class PanelManager : Singleton<PanelManager>
         {
             StartCoroutine(Singleton<PanelAnimation>.Instance.Animation(panelBackground, panel_, direction, onFinished));
         }
+        else if (onFinished != null)
+        {
+            onFinished();
+        }
 
         ToggleScrollingScreenAndParkingProgressbarButton(false);
 

@@ -31,9 +31,16 @@ public class PayButton : MonoBehaviour, IPointerDownHandler
         SetInteractable();
 
         string eventName = type == PayButtonType.Money ? "moneyAmountChanged" : "crystalsAmountChanged";
-        // Re-checks affordability whenever the matching currency changes; each call adds another
-        // listener.
+        // Re-checks affordability whenever the matching currency changes; a listener from an
+        // earlier call is replaced, and released when the button is destroyed.
+        EventManager.RemoveListener(eventName, SetInteractable);
         EventManager.AddListener(eventName, SetInteractable);
+    }
+
+    void OnDestroy()
+    {
+        EventManager.RemoveListener("moneyAmountChanged", SetInteractable);
+        EventManager.RemoveListener("crystalsAmountChanged", SetInteractable);
     }
 
     public IEnumerator UpdateSetInteractable(PayButtonType payButtonType, float frequency)

@@ -98,11 +98,21 @@ public class RecruitmentDepartmentPanel : Singleton<RecruitmentDepartmentPanel>
                 Singleton<HumanResources>.Instance.EmployWorker(workers[worker]);
                 Singleton<PanelManager>.Instance.TryToClosePanel(Panel.RecruitmentDepartment);
             });
+            // The slot keeps its PayButton while it holds a candidate asking for crystals and drops
+            // it, with the price, once a refresh puts a free candidate there.
+            var payButton = employButton.GetComponent<PayButton>();
             if (workers[worker].hiredByPayingCrystals) {
                 employButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = LocalizationManager.GetTextTranslation("Zatrudnij") + " "
                     + Singleton<HumanResources>.Instance.hiringWorkerPriceInCrystals.ToString() + " " + Sprites.crystalsSprite;
-                var payButton = employButton.gameObject.AddComponent<PayButton>();
+                if (payButton == null) {
+                    payButton = employButton.gameObject.AddComponent<PayButton>();
+                }
                 payButton.SetTypeAndPrice(PayButtonType.Crystals, Singleton<HumanResources>.Instance.hiringWorkerPriceInCrystals);
+            }
+            else if (payButton != null) {
+                Destroy(payButton);
+                employButton.interactable = true;
+                employButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = LocalizationManager.GetTextTranslation("Zatrudnij");
             }
         }
     }

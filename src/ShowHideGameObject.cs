@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Hides with a CanvasGroup at alpha 0 and shows again by destroying it. Hide is meant to be paired
-/// with Show, since each Hide adds another group.
+/// Hides with a CanvasGroup at alpha 0 that takes no clicks, and shows again by destroying it. Hide
+/// is meant to be paired with Show, since each Hide adds another group.
 /// </summary>
 public class ShowHideGameObject : Singleton<ShowHideGameObject>
 {
@@ -10,6 +10,8 @@ public class ShowHideGameObject : Singleton<ShowHideGameObject>
     {
         CanvasGroup panelCanvasGroup = gameObject.AddComponent<CanvasGroup>();
         panelCanvasGroup.alpha = 0;
+        panelCanvasGroup.interactable = false;
+        panelCanvasGroup.blocksRaycasts = false;
     }
 
 

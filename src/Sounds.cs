@@ -134,7 +134,9 @@ public class Sounds : Singleton<Sounds>
                 ANAMusic.setLooping(musicId, true);
                 ANAMusic.play(musicId);
             }
-            else if (!audioSourceMusic.isPlaying)
+            // A paused source reports not playing, so the assigned clip tells a first start from a
+            // resume.
+            else if (audioSourceMusic.clip != musicAudioClip)
             {
                 audioSourceMusic.clip = musicAudioClip;
                 audioSourceMusic.loop = true;

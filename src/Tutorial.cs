@@ -142,7 +142,10 @@ public class Tutorial : Singleton<Tutorial>
 
     IEnumerator ShowAssistant(float delay)
     {
+        TutorialMessageData step = currentlyVisibleTutorialStep;
         yield return new WaitForSeconds(delay);
+        // A step hidden or replaced during the delay gets no assistant.
+        if (!isVisible || currentlyVisibleTutorialStep != step) yield break;
         GameObject assistantAnimation = (GameObject)Instantiate(Resources.Load("Animations/Assistant animation"), transform);
 
         var message = assistantAnimation.transform.Find("Message").gameObject;

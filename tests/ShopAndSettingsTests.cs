@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -48,7 +49,8 @@ public class ShopAndSettingsTests
         Tap("Canvas/Panels/Quick upgrades/Panel container(Clone)/piggybank");
     }
 
-    /// <summary>The great offer shows after 5 minutes of play; the play time follows the server time.</summary>
+    /// <summary>The great offer shows after 5 minutes of play; the play time follows the server time.
+    /// It is opened on a Polish phone, whose decimal separator is a comma.</summary>
     static void OpenGreatOffer()
     {
         Player.serverTimeOffsetInSeconds += 301;
@@ -60,7 +62,16 @@ public class ShopAndSettingsTests
         {
             Player.serverTimeOffsetInSeconds -= 301;
         }
-        Tap("Canvas/Great offer/Button");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+        try
+        {
+            Tap("Canvas/Great offer/Button");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -92,7 +103,7 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
-    public void SecondBoxIsBoughtWithMoneyAndRaisesTheOfflineCapWhileAllBoxesEndUnpaid()
+    public void SecondBoxIsBoughtWithMoneyAndRaisesTheOfflineCapAndAllBoxesOnceTheStorePays()
     {
         NewPlayer("Sklep3");
 
@@ -108,6 +119,14 @@ public class ShopAndSettingsTests
         Tap(RawPanel + "Buy all boxes");
         Assert.Equal(new[] { "allboxes" }, BillingStandIn.Purchases);
         Assert.Equal(RawMaterialBoxes.Two, RawMaterials.Instance.GetState());
+
+        BillingStandIn.PayNextPurchases = true;
+        Tap(RawPanel + "Buy all boxes");
+        Assert.True(RawMaterials.Instance.AllBoxesWereBought());
+        // The bought offer is hidden in the open panel and takes no more taps.
+        Assert.False(Simulation.Tap(RawPanel + "Buy all boxes"));
+        Simulation.Run(1f);
+        Assert.Equal(new[] { "allboxes", "allboxes" }, BillingStandIn.Purchases);
     }
 
     [Fact]

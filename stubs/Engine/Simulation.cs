@@ -170,13 +170,24 @@ namespace UnityEngine
         }
 
         // Delivers a tap: pointer down, up and click handlers (the nearest object upwards that has
-        // them, as the event system does) and OnMouseDown of the object's behaviours.
+        // them, as the event system does) and OnMouseDown of the object's behaviours. An object
+        // under a CanvasGroup that blocks no raycasts takes no tap.
         public static bool Tap(string path)
         {
             GameObject target = Find(path);
             if (target == null || !target.activeInHierarchy)
             {
                 return false;
+            }
+            for (Transform t = target.transform; (object)t != null; t = t.parentTransform)
+            {
+                foreach (Component component in t.go.components)
+                {
+                    if (component is CanvasGroup group && !group.isDestroyed && group.enabled && !group.blocksRaycasts)
+                    {
+                        return false;
+                    }
+                }
             }
             PointerEventData data = new PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
             bool taken = Send<IPointerDownHandler>(target, handler => handler.OnPointerDown(data));
