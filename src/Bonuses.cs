@@ -258,7 +258,8 @@ public class Bonuses : Singleton<Bonuses>
 
     public float GetReduceTimeOfProductPreparationInStorehouse()
     {
-        return GetImprovement(GetBonusesImprovement(GetBonusIndices("Czas przygotowania magazynu")));
+        // The bonus's feature is negative (a shorter time), so its sum is turned into a reduction.
+        return GetImprovement(-GetBonusesImprovement(GetBonusIndices("Czas przygotowania magazynu")));
     }
 
     public float GetBonusToEarnings()

@@ -63,8 +63,9 @@ public class MaintenancePerson : Singleton<MaintenancePerson>
                 foreach (Transform pathPoint in pathContainer.transform) {
                     selectedPath.Add(pathPoint.transform.position);
                 }
-                // Paths run from the office or the lower-numbered stand outwards, so they are
-                // reversed when heading to the office or from a lower stand to a higher one.
+                // Paths run from the office to a stand or from the higher-numbered stand to the
+                // lower, so they are reversed when heading to the office or from a lower stand to a
+                // higher one.
                 bool reverse = target == office || (currentLocation.Equals(office) == false && GoesToStandWithHigherNumber());
                 if (reverse) { selectedPath.Reverse(); }
                 break;
@@ -139,6 +140,7 @@ public class MaintenancePerson : Singleton<MaintenancePerson>
         if (isPresent) { Hide(); }
         isPresent = false;
         isWalkingToOrFromStand = false;
+        isWalkingInOffice = false;
     }
 
     void Hide() {
@@ -178,8 +180,8 @@ public class MaintenancePerson : Singleton<MaintenancePerson>
         } else {
             isWalkingToOrFromStand = false;
             if (isWalkingInOffice) {
-                // The office walk loops forever by resetting the step. Only TryToMoveToStand
-                // clears isWalkingInOffice to break out.
+                // The office walk loops forever by resetting the step. TryToMoveToStand, or the
+                // worker leaving, clears isWalkingInOffice to break out.
                 pathStep = 0;
                 Walk();
             } else {

@@ -138,18 +138,15 @@ public class QuickUpgrades : Singleton<QuickUpgrades>
     }
 
     /// <summary>
-    /// Keeps the saved level by matching on era and pay type. Only two entries per era can carry a
-    /// level over, and a Money match is found only when the era has a single Money entry. In eras
-    /// with several Money entries, each new one takes the level of the first saved Money entry in
-    /// that era.
+    /// Keeps the saved level by matching on era, pay type and upgrade type.
     /// </summary>
     void AddUpgrade(QuickUpgradeData quickUpgradeData)
     {
-        bool upgradeExists = data.upgrades.Any(upgrade => upgrade.era == quickUpgradeData.era && upgrade.payButtonType == quickUpgradeData.payButtonType);
+        bool upgradeExists = data.upgrades.Any(upgrade => upgrade.era == quickUpgradeData.era && upgrade.payButtonType == quickUpgradeData.payButtonType && upgrade.type == quickUpgradeData.type);
 
         if (upgradeExists)
         {
-            QuickUpgradeData existingUpgrade = data.upgrades.First(upgrade => upgrade.era == quickUpgradeData.era && upgrade.payButtonType == quickUpgradeData.payButtonType);
+            QuickUpgradeData existingUpgrade = data.upgrades.First(upgrade => upgrade.era == quickUpgradeData.era && upgrade.payButtonType == quickUpgradeData.payButtonType && upgrade.type == quickUpgradeData.type);
             quickUpgradeData.level = existingUpgrade.level;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// One quick upgrade. The reward for a level is feature × level, and the price grows once per level
@@ -28,26 +29,26 @@ public class QuickUpgradeData
         description = title;
         // The unit comes from the text: "%" means Percent and "s" means Seconds. Otherwise
         // PlayersTapingPower shows one fraction digit and every other type is an integer.
-        // float.Parse uses the current culture.
+        // The texts are parsed with the invariant culture, as they are written with a dot.
         if (feature.Contains("%"))
         {
             featureType = QuickUpgradeFeatureType.Percent;
-            this.feature = float.Parse(feature.Replace("%", string.Empty));
+            this.feature = float.Parse(feature.Replace("%", string.Empty), CultureInfo.InvariantCulture);
         }
         else if (feature.Contains("s"))
         {
             featureType = QuickUpgradeFeatureType.Seconds;
-            this.feature = float.Parse(feature.Replace("s", string.Empty));
+            this.feature = float.Parse(feature.Replace("s", string.Empty), CultureInfo.InvariantCulture);
         }
         else if (type == QuickUpgradeType.PlayersTapingPower)
         {
             featureType = QuickUpgradeFeatureType.NumberWithAFraction;
-            this.feature = float.Parse(feature);
+            this.feature = float.Parse(feature, CultureInfo.InvariantCulture);
         }
         else
         {
             featureType = QuickUpgradeFeatureType.Integer;
-            this.feature = float.Parse(feature);
+            this.feature = float.Parse(feature, CultureInfo.InvariantCulture);
         }
 
         this.maxLevel = maxLevel;

@@ -49,7 +49,6 @@ public class Storehouse: Singleton<Storehouse>
             ContinueUpgrading();
         }
 
-        // Must run after data is assigned, because GetCapacity reads capacity from data.
         maxCapacity = GetCapacity(maxLevel);
         
         maxCapacitiesOnEraChange = new List<int>() {0, 190, 940, 3940, 12690, 28190}; // max pojemność na początku ery (jakby cos psulo sie za bardzo z tym calym addedCapacities, to mozna tutaj wpisac recznie potrzebne max pojemnosci)
@@ -234,9 +233,8 @@ public class Storehouse: Singleton<Storehouse>
 
     private int GetCapacity(int maxLevel) // zwraca cała capacity na danym level
     {
-        // Starts from the current capacity, not the start capacity, so the result depends on when
-        // this is called. It runs in Start while the level is still 0.
-        int capacity = this.capacity;
+        // Starts from a new storehouse's capacity, as the loop adds every level's gain.
+        int capacity = new StorehouseData().capacity;
 
         for(int i = 0; i < maxLevel - 1; i++) // wylicz wszsytkie 'add capacity'
         {

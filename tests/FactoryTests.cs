@@ -187,8 +187,9 @@ public class FactoryTests
         GameSession.StartRegistered("Fabryka6");
         // The maintenance person can be hired once the last stand is built.
         BuildWholeLine();
+        const string row = "Canvas/Panels/All workers/All workers(Clone)/Mask/Content/Maintenance person/";
         Tap("Canvas/Menu/Left menu/Human resources button");
-        Tap("Canvas/Panels/All workers/All workers(Clone)/Mask/Content/Maintenance person/No worker/Employ");
+        Tap(row + "No worker/Employ");
         Tap("Canvas/Panels/Recruitment department/Recruitment Department(Clone)/Workers/Worker 1/Employ");
         Assert.True(HumanResources.Instance.MaintenancePersonIsHired());
         var stand = StandNumber(1);
@@ -198,6 +199,16 @@ public class FactoryTests
         Assert.True(Simulation.RunUntil(() => stand.state == StandState.Broken, 5f));
         Assert.True(Simulation.RunUntil(() => stand.state != StandState.Broken, 60f));
         Assert.Equal(0, stand.unitsProduced);
+
+        // Dismissed while walking in the office, then hired again while a stand needs repair.
+        Simulation.Run(30f);
+        Tap(row + "Worker employed/Buttons/Dismiss");
+        Tap("Canvas/Panels/Dismiss/Dismissal panel(Clone)/Advertisement/Button");
+        Assert.False(HumanResources.Instance.MaintenancePersonIsHired());
+        stand.data.unitsProduced = 19;
+        Tap(row + "No worker/Employ");
+        Tap("Canvas/Panels/Recruitment department/Recruitment Department(Clone)/Workers/Worker 1/Employ");
+        Assert.True(Simulation.RunUntil(() => stand.unitsProduced == 0, 60f));
         Assert.Empty(Simulation.Errors);
     }
 
@@ -233,7 +244,8 @@ public class FactoryTests
     [Fact]
     public void StorehouseUpgradeShowsPriceAndTimeMoneyStartsItAnAdCutsItCrystalsSkipItAndCapacityGrows()
     {
-        GameSession.StartRegistered("Fabryka8");
+        var folder = GameSession.StartRegistered("Fabryka8");
+        int maxCapacity = Storehouse.Instance.maxCapacity;
         Player.SetMoney(10000);
         Tap("Factory/Storehouse/upgradeButton");
         Assert.Contains("Czas modernizacji poziom 1: [02m00s]", Texts(StorehousePanel));
@@ -255,6 +267,11 @@ public class FactoryTests
         Assert.Equal(70, Storehouse.Instance.capacity);
         Assert.Equal(45 - 10, Player.Instance.crystals);
         Assert.Empty(Simulation.Errors);
+
+        // The largest capacity, of the last level, is the same after a restart.
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(maxCapacity, Storehouse.Instance.maxCapacity);
     }
 
     [Fact]

@@ -268,6 +268,12 @@ public class RewardsTests : IDisposable
         Assert.Equal(crystals - 15, Player.Instance.crystals);
         Assert.Equal(1, Bonuses.Instance.bonuses[10].level);
         Assert.Equal(0.5f, Bonuses.Instance.GetPlayersTapingPower());
+
+        // "Czas przygotowania magazynu" (-5% a level): the storehouse prepares a product sooner.
+        Assert.True(Simulation.Tap(Bonus(4)));
+        Simulation.Run(1f);
+        Assert.Equal(1, Bonuses.Instance.bonuses[3].level);
+        Assert.Equal(0.975f, Bonuses.Instance.GetReduceTimeOfProductPreparationInStorehouse(), 4);
         Assert.Empty(Simulation.Errors);
     }
 

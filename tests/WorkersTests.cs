@@ -422,6 +422,42 @@ public class WorkersTests
     }
 
     [Fact]
+    public void OnAPolishDeviceResearchReadsItsDotDecimalValues()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+        try
+        {
+            GameSession.StartRegistered("Research17c");
+            Assert.Equal(0.1f, QuickUpgrades.Instance.GetUpgradeData(1).feature);
+            Assert.Equal(-1.5f, QuickUpgrades.Instance.GetUpgradeData(20).feature);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void ASaveOfAnotherResearchCatalogueKeepsEachLevelOnItsUpgrade()
+    {
+        string folder = GameSession.StartRegistered("Research17d");
+        Tap("Canvas/Tutorial/Skip button");
+        Tap(Menu + "Quick upgrades button");
+        Tap(Era1 + "Upgrade 1/Buy");
+        Tap(Era1 + "Upgrade 1/Buy");
+        Tap(Era1 + "Upgrade 3/Buy");
+
+        // A save from a catalogue one upgrade shorter is rebuilt on the next start.
+        Player.Instance.quickUpgradesData.upgrades.RemoveAt(55);
+        Player.Instance.SaveQuickUpgrades(Player.Instance.quickUpgradesData);
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        Assert.Equal(new[] { 2, 0, 1, 0, 0, 0 }, Enumerable.Range(0, 6).Select(i => QuickUpgrades.Instance.GetUpgradeData(i).level));
+        Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
     public void MoreThan35ResearchLevelsOpenTheSecondEra()
     {
         GameSession.StartRegistered("Research17b");
