@@ -391,6 +391,25 @@ public class ShopAndSettingsTests
     }
 
     [Fact]
+    public void AnalyticsGetTheParametersValuesAndWhereTheCrystalShopWasOpenedFrom()
+    {
+        var events = Firebase.Analytics.FirebaseAnalytics.LoggedEvents;
+        NewPlayer("Analityka1");
+        // The tutorial's first step goes with its name.
+        Assert.Contains(events, e => e.Name == "Tutorial_Complete" && (string)e.Parameters.Single().Value == TutorialStep.EnteringNick.ToString());
+
+        Tap(ShopButton);
+        Simulation.PressKey(KeyCode.Escape);
+        Simulation.Run(1f);
+        Tap("Canvas/Menu/Left menu/Bonuses button");
+        // 110 crystals are more than the player has: the shop opens from the bonuses panel.
+        Tap("Canvas/Panels/Bonuses/Panel container(Clone)/Mask/Content/Bonus 17/Buy");
+
+        Assert.Equal(new[] { "Crystals_panel_opened_by_top_bar_button", "Crystals_panel_opened_by_bonuses_panel" },
+            events.Select(e => e.Name).Where(name => name.StartsWith("Crystals_panel_opened")));
+    }
+
+    [Fact]
     public void TimeInSquareBracketsKeepsTheDays()
     {
         Assert.Equal("[45s]", DisplayedLeftTime.WithSquareBrackets(45));

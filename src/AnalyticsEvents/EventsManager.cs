@@ -45,8 +45,7 @@ namespace AnalyticsEvents
                 }
                 else
                 {                    
-                    // Converts the whole key/value pair to a string, not just the value.
-                    eventParameters[i] = new Parameter(parameter.Key, parameter.ToString());                    
+                    eventParameters[i] = new Parameter(parameter.Key, parameter.Value.ToString());                    
                 }
 
                 i++;

@@ -10,9 +10,10 @@ namespace AnalyticsEvents
     {
         public static void OnBuyingCrystalsPanelWasShown(bool panelWasOpenedByPlusButton)
         {
-            // The event name itself records the opening source, not a parameter.
-            EventsManager.SendAnalyticsEvent("Buying crystals panel was opened by " +
-                (panelWasOpenedByPlusButton ? "button in top bar" : "button in bonuses panel"));
+            // The event name itself records the opening source, not a parameter, within the 40
+            // characters a name keeps.
+            EventsManager.SendAnalyticsEvent("Crystals panel opened by " +
+                (panelWasOpenedByPlusButton ? "top bar button" : "bonuses panel"));
         }
 
         public static void OnPanelWasShown(string panelName)
