@@ -546,13 +546,13 @@ public class ApiManager : Singleton<ApiManager>
 
         // A BestHTTP timeout also ends in the Error state. The message check sends it to the
         // branches below, where Response is null. IsServerError treats a null response as an
-        // error, so a timeout reaches onError with no connectivity check.
+        // error, so a timeout reaches onError, with an empty text, and no connectivity check.
         if (request.State == HTTPRequestStates.Error && request.Exception.Message != timeoutError)
             CheckInternetConnectionToHandleResult(request, onError, onNoInternetConnection);
         else if (IsServerError(request.Response))
         {
             if (onError != null)
-                onError(request.Response.DataAsText);
+                onError(request.Response != null ? request.Response.DataAsText : string.Empty);
         }
         else
         {
@@ -570,7 +570,7 @@ public class ApiManager : Singleton<ApiManager>
         else if (IsServerError(request.Response))
         {
             if (onError != null)
-                onError(request.Response.DataAsText);
+                onError(request.Response != null ? request.Response.DataAsText : string.Empty);
         }
         else
         {
@@ -731,9 +731,8 @@ public class ApiManager : Singleton<ApiManager>
             });
         }
         catch { 
-        // This message reads onServerError.Method, so it depends on onServerError not being null
-        // inside the catch.
-        Crashlytics.LogException(new Exception("CheckInternetConnectionToHandleResult " + onServerError.Method.Name + " " + onServerError.Method.ReflectedType.FullName));
+        // This message names onServerError's method when the caller passed one.
+        Crashlytics.LogException(new Exception("CheckInternetConnectionToHandleResult " + onServerError?.Method.Name + " " + onServerError?.Method.ReflectedType.FullName));
             ReportProblem.Instance.ReportKnownProblem(Problem.CheckInternetConnection);
         }
     }

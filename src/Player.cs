@@ -205,6 +205,7 @@ public class Player : Singleton<Player>
         if (_collectedPiggyBankCrystals > 0)
         {
             quickUpgradesData.Init(_collectedPiggyBankCrystals);
+            _collectedPiggyBankCrystals = 0;
         }
 
         string buyingCrystalsString = SaveGame.GetString("buyingCrystals");

@@ -161,7 +161,9 @@ public class ReportProblem : Singleton<ReportProblem>
         // capture.
         File.Delete(filePath);
 
-        return System.Convert.ToBase64String(screenshotTexture.EncodeToPNG());
+        string screenshot = System.Convert.ToBase64String(screenshotTexture.EncodeToPNG());
+        Destroy(screenshotTexture);
+        return screenshot;
     }
     #endregion
 }

@@ -277,7 +277,7 @@ public class SaveGame : Singleton<SaveGame>
             Instance._saveGameData.dictionary[key] = value;   
         }
         
-        PlayerPrefs.SetString($"{_SAVE_GAME_KEY} {key}", XORCipher.Encrypt(JsonConvert.SerializeObject(value.ToString())));
+        PlayerPrefs.SetString($"{_SAVE_GAME_KEY} {key}", XORCipher.Encrypt(JsonConvert.SerializeObject(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture))));
     }
 
     public void Remove(string key)
@@ -328,7 +328,7 @@ public class SaveGame : Singleton<SaveGame>
 
         foreach (var keyValuePair in saveGameData.dictionary)
         {
-            PlayerPrefs.SetString($"{_SAVE_GAME_KEY} {keyValuePair.Key}", XORCipher.Encrypt(JsonConvert.SerializeObject(keyValuePair.Value.ToString())));
+            PlayerPrefs.SetString($"{_SAVE_GAME_KEY} {keyValuePair.Key}", XORCipher.Encrypt(JsonConvert.SerializeObject(Convert.ToString(keyValuePair.Value, System.Globalization.CultureInfo.InvariantCulture))));
         }
 
         PlayerPrefs.Save();

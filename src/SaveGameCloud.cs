@@ -91,6 +91,12 @@ public class SaveGameCloud : Singleton<SaveGameCloud>
 
     private static void OnSavedGameWritten(SavedGameRequestStatus status, ISavedGameMetadata game)
     {
+        if (status != SavedGameRequestStatus.Success)
+        {
+            ErrorSavingGameToCloud(status);
+            return;
+        }
+
         SettingsPanel.Instance.OnSaveSucces();
     }
 

@@ -51,7 +51,7 @@ public class iOSReviewPrompt : MonoBehaviour {
 
         DateTime initialPlayDate;
 
-        if (!DateTime.TryParse(initialPlayDateStr, out initialPlayDate))
+        if (!DateTime.TryParse(initialPlayDateStr, null, System.Globalization.DateTimeStyles.RoundtripKind, out initialPlayDate))
             return 0;
 
         TimeSpan timeSinceFirstReviewPromptWasShown = System.DateTime.UtcNow - initialPlayDate;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -110,19 +111,31 @@ public class SavingTests
         Assert.Equal(new[] { 0 }, Player.Instance.productionData.developedCars);
     }
 
-    [Fact]
-    public void TimeAwayIsMeasuredFromTheSavedTime()
+    // A device set to Polish writes dates and decimals its own way; the save reads them back.
+    [Theory]
+    [InlineData("Zapis3", "")]
+    [InlineData("Zapis4", "pl-PL")]
+    public void TimeAwayIsMeasuredFromTheSavedTime(string nick, string culture)
     {
-        var folder = GameSession.StartRegistered("Zapis3");
-        var offset = Player.serverTimeOffsetInSeconds;
-        Player.serverTimeOffsetInSeconds = offset - 3600;
-        Simulation.Quit();
-        Player.serverTimeOffsetInSeconds = offset;
+        var deviceCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            var folder = GameSession.StartRegistered(nick);
+            var offset = Player.serverTimeOffsetInSeconds;
+            Player.serverTimeOffsetInSeconds = offset - 3600;
+            Simulation.Quit();
+            Player.serverTimeOffsetInSeconds = offset;
 
-        GameSession.Start(folder, "Game");
+            GameSession.Start(folder, "Game");
 
-        Assert.InRange(OfflineIncomeManager.Instance.lastSecondsOffline, 3595, 3610);
-        Assert.True(PanelManager.Instance.IsPanelVisible(Panel.OfflineIncome));
+            Assert.InRange(OfflineIncomeManager.Instance.lastSecondsOffline, 3595, 3610);
+            Assert.True(PanelManager.Instance.IsPanelVisible(Panel.OfflineIncome));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = deviceCulture;
+        }
     }
 
     [Fact]
@@ -311,9 +324,12 @@ public class SavingTests
 
         GameSession.Start(folder, "Game");
         Player.SetMoney(5);
+        // Fans came after the cloud save: the load leaves none of them.
+        Player.SetFans(7);
         InSettings("Load");
         Assert.True(Simulation.Tap(Settings + "Load Save from cloud question(Clone)/Yes"));
         Assert.True(Simulation.RunUntil(() => Player.Instance.money == new Big_Integer(4321), 10f));
+        Assert.Equal(0, Player.Instance.fans);
 
         GameSession.Start(newDevice, "Register");
         Assert.True(Simulation.RunUntil(() => Simulation.Find("Canvas/loadingFromCloud").activeInHierarchy, 5f));
@@ -323,6 +339,20 @@ public class SavingTests
         Assert.Equal("Chmura1", Player.Instance.nick);
         Assert.Equal(new Big_Integer(4321), Player.Instance.money);
         Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
+    public void CloudSaveThatCannotBeWrittenIsToldAsFailed()
+    {
+        var folder = GameSession.StartRegistered("Chmura2");
+        Assert.True(Simulation.Tap("Canvas/Tutorial/Skip button"));
+        // The saved game's place is taken by a folder, so the commit fails.
+        Directory.CreateDirectory(Path.Combine(folder, "cloud", "savegame.dat"));
+        InSettings("Save");
+        Assert.True(Simulation.Tap(Settings + "Load Save from cloud question(Clone)/Yes"));
+        Simulation.Run(2f);
+
+        Assert.Contains("Nie udało się nadpisać stanu gry", Simulation.Texts(Settings + "Save game cloud information(Clone)"));
     }
 
     [Fact]

@@ -33,7 +33,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
     public enum SavedGameRequestStatus
     {
-        Success
+        Success,
+        InternalError
     }
 
     public enum ConflictResolutionStrategy
@@ -124,7 +125,8 @@ namespace GooglePlayGames
 
         /// <summary>
         /// Each saved game is the file persistentDataPath/cloud/<name>. Opening a name nobody saved
-        /// gives an empty game; results come on the next frame.
+        /// gives an empty game; a file that can't be written ends the commit in InternalError;
+        /// results come on the next frame.
         /// </summary>
         private class SavedGameFolder : ISavedGameClient
         {
@@ -142,9 +144,17 @@ namespace GooglePlayGames
             public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
             {
                 string path = PathOf(metadata);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllBytes(path, updatedBinaryData);
-                Simulation.Post(() => callback(SavedGameRequestStatus.Success, metadata));
+                var status = SavedGameRequestStatus.Success;
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    File.WriteAllBytes(path, updatedBinaryData);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    status = SavedGameRequestStatus.InternalError;
+                }
+                Simulation.Post(() => callback(status, metadata));
             }
 
             public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
