@@ -75,6 +75,8 @@ public class CarSeller : Singleton<CarSeller>
         if (nextCar != null)
         {
             data.nextCarId = nextCar.id;
+            // A new sale: the new car's selling time is still to be reduced.
+            data.sellingTimeWasReduced = false;
 
             // true resets timeLeft to the full selling time of the new car.
             StartCoroutine(StartOrContinueSelling(nextCar, true));

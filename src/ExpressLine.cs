@@ -73,8 +73,7 @@ public class ExpressLine : Singleton<ExpressLine>
 
     public void Accelerate()
     {
-        // Global static state: the speed-up ends only when the countdown finishes, so a scene
-        // unload in the middle leaves it at 2.
+        // Global static state: the speed-up ends when the countdown finishes or the scene unloads.
         OfflineIncomeManager.timeScale = speedMultiplier;
         button.gameObject.SetActive(false);
         counter.gameObject.SetActive(true);
@@ -99,6 +98,11 @@ public class ExpressLine : Singleton<ExpressLine>
         counter.gameObject.SetActive(false);
         OfflineIncomeManager.timeScale = 1;
         StartBoxAnimation();
+    }
+
+    private void OnDestroy()
+    {
+        OfflineIncomeManager.timeScale = 1;
     }
 
     /// <summary>

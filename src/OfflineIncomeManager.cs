@@ -64,10 +64,11 @@ public class OfflineIncomeManager : Singleton<OfflineIncomeManager>
             Player.Instance.SaveOfflineIncomeManager(data);
             OfflineIncomePanel.Instance.ShowPanel(data.secondOfflineForNotCollectedIncome);
             // Income and scientist points are capped by how long raw materials could last, but the
-            // panel still shows the full uncollected time.
+            // panel still shows the full uncollected time. The points of earlier uncollected
+            // seconds were added then, so only this absence adds more.
             int offlineTimeForExpenses = Math.Min(data.secondOfflineForNotCollectedIncome, RawMaterials.Instance.GetMaxOfflineTime());
             ulong income = GetOfflineIncome(offlineTimeForExpenses);
-            int scientistsPoints = Scientists.Instance.GetAndAddPointsInOfflineTime(offlineTimeForExpenses);
+            int scientistsPoints = Scientists.Instance.GetAndAddPointsInOfflineTime(Math.Min(secondsOffline, offlineTimeForExpenses));
             // Worker expenses are passed as zero here; the panel receives them only through this
             // argument.
             OnOfflineIncomeWasCalculated(income, 0, scientistsPoints);

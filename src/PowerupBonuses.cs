@@ -209,6 +209,7 @@ public class PowerupBonuses : Singleton<PowerupBonuses>
 
         DeactivateKiteBonus();
         kiteBonusIsActive = false;
+        SavePowerupsState();
     }
 
     private IEnumerator RoeBonusCoroutine()
@@ -229,6 +230,7 @@ public class PowerupBonuses : Singleton<PowerupBonuses>
 
         DeactivateRoeBonus();
         roeBonusIsActive = false;
+        SavePowerupsState();
     }
 
     private void UpdateBonusesPanelKite()

@@ -40,6 +40,7 @@ public class Stand : MonoBehaviour
     private float timeOfFinishingSingleWork = defaultTimeOfFinishingSingleWork;
     public const float defaultTimeOfFinishingSingleWork = 3f;
     private float currentWorkerTap = 0f;
+    private Coroutine workOfWorker;
     private const float tapUpdateTime = 0.05f;
     private int repairClick;
     private bool offlineTimeForBuildingWasAdded;
@@ -121,7 +122,7 @@ public class Stand : MonoBehaviour
 
     public float BuildingTimeLeft()
     {
-        return buildingTimeInSeconds - buildingTimePassed;
+        return finalBuildingTimeInSeconds - buildingTimePassed;
     }
 
     public float UpgradingTimeLeft()
@@ -736,7 +737,13 @@ public class Stand : MonoBehaviour
         if (worker != null && !worker.trains && IsSubassemblyAtStand())
         {
             appearance.workerAnimation.StartWorkingAnimation();
-            StartCoroutine(WorkOfWorker());
+            // One worker loop at a time: a replaced worker's loop would otherwise go on beside
+            // the new one.
+            if (workOfWorker != null)
+            {
+                StopCoroutine(workOfWorker);
+            }
+            workOfWorker = StartCoroutine(WorkOfWorker());
         }
     }
 

@@ -96,9 +96,8 @@ public class Subassemblies : Singleton<Subassemblies>
         Storehouse.Instance.appearance.CreateNewSubassemblyStarted();
 
         float updateFequency = 0.05f;
-        // Dividing by timeScale shortens the total, and the loop below also scales each tick by
-        // timeScale.
-        float timeOfPreparingRawMaterial = GetTimeOfPreparingRawMaterial() / OfflineIncomeManager.timeScale * Bonuses.Instance.GetReduceTimeOfProductPreparationInStorehouse() * QuickUpgrades.Instance.GetUpgrade(QuickUpgradeType.StorehouseWorkTime);
+        // The loop below scales each tick by timeScale, which shortens the preparation.
+        float timeOfPreparingRawMaterial = GetTimeOfPreparingRawMaterial() * Bonuses.Instance.GetReduceTimeOfProductPreparationInStorehouse() * QuickUpgrades.Instance.GetUpgrade(QuickUpgradeType.StorehouseWorkTime);
 
         // Only a fresh countdown starts at the full time; a resumed one keeps the saved remaining
         // time.
@@ -233,7 +232,7 @@ public class SubassemblyData
     {
         // The sale price is twice the materials spent, for example 1500 in materials sells for
         // 3000.
-        return Mathf.RoundToInt(priceOfMaterials * 2);
+        return priceOfMaterials * 2;
     }
 
     public void OnMaterialsWereSubtracted()

@@ -85,6 +85,21 @@ public class FactoryTests
     }
 
     [Fact]
+    public void ABodyThatSkippedTheLineButWasNotPaidIsPaidTwiceItsMaterialsOnTheNextStart()
+    {
+        string folder = GameSession.StartRegistered("Fabryka1b");
+        var body = new SubassemblyData { skipRestOfStands = true, priceOfMaterials = 1500000000, carInformation = Production.Instance.GetCarInformation(0) };
+        Subassemblies.Instance.data.subassemblies.Add(body);
+        Subassemblies.Instance.Save();
+        var money = Player.Instance.money;
+        Simulation.Quit();
+
+        GameSession.Start(folder, "Game");
+        Assert.Equal(money + (Big_Integer)3000000000L, Player.Instance.money);
+        Assert.Empty(Subassemblies.Instance.data.subassemblies);
+    }
+
+    [Fact]
     public void OnTheWholeLineABodyGoesStandToStandThroughQualityControlAndParks()
     {
         GameSession.StartRegistered("Fabryka2");

@@ -142,6 +142,27 @@ public class RewardsTests : IDisposable
         Assert.Empty(Simulation.Errors);
     }
 
+    [Fact]
+    public void TaskForACarNotYetDevelopedPaysTheMostItCanWhenTenTimesItsRewardPassesTheLimit()
+    {
+        InGame("Zadania4");
+        // Raw materials so dear that even the smallest reward times ten passes int's range.
+        foreach (RawMaterial material in Storehouse.Instance.rawMaterials.Values)
+        {
+            material.price = 1000000;
+        }
+        Open("Tasks");
+        for (int ad = 0; ad < 40 && !Tasks.Instance.tasksToSelectFrom.Any(task => task.type == TaskType.ProduceNotDevelopedCars); ad++)
+        {
+            Simulation.Tap(Panels + "Tasks/Select task(Clone)/Change tasks");
+            Simulation.Run(1f);
+        }
+
+        Task notDeveloped = Tasks.Instance.tasksToSelectFrom.First(task => task.type == TaskType.ProduceNotDevelopedCars);
+        Assert.Equal(int.MaxValue, notDeveloped.priceMoney);
+        Assert.Empty(Simulation.Errors);
+    }
+
     // 21: daily login
 
     /// <summary>Moves the clock just past the time the next daily reward can be collected and collects it in the panel.</summary>
@@ -445,6 +466,20 @@ public class RewardsTests : IDisposable
         Assert.Equal(twoHours, threeHours);
     }
 
+    [Fact]
+    public void IncomeLeftUncollectedAtQuitIsCountedOnceWithTheNextAbsence()
+    {
+        string folder = InGame("Offline3");
+        // Six minutes away: 1 research point per 7 s and the income stay in the panel, not taken.
+        ulong first = ComeBackAfter(folder, 0.1);
+        float points = Scientists.Instance.data.points;
+        ulong both = ComeBackAfter(folder, 0.1);
+
+        Assert.InRange((double)both / first, 1.95, 2.05);
+        Assert.InRange(Scientists.Instance.data.points - points, 45, 58);
+        Assert.Empty(Simulation.Errors);
+    }
+
     // 26: notifications and return rewards
 
     [Fact]
@@ -557,6 +592,7 @@ public class RewardsTests : IDisposable
     {
         InGame("Ekspres1");
         Assert.False(Simulation.Find("Canvas/Express line/Button").activeSelf);
+        BuildStand1();
         Simulation.Run(120f);
         Assert.True(Simulation.Tap("Canvas/Express line/Button"));
         Simulation.Run(1f);
@@ -566,6 +602,22 @@ public class RewardsTests : IDisposable
         Assert.Equal(2, OfflineIncomeManager.timeScale);
         Assert.True(Simulation.Find("Canvas/Express line/Counter").activeSelf);
         Assert.False(Simulation.Find("Canvas/Express line/Button").activeSelf);
+        // The body done and more raw material bought, the storehouse prepares the next one in half its 5 s.
+        var progressbar = Storehouse.Instance.appearance.storehouseProgressbar.gameObject;
+        while (ProductionController.Instance.stands[0].subassembly != null)
+        {
+            Simulation.Tap("Factory/Stand 1/workButton");
+            Simulation.Run(0.1f);
+        }
+        Assert.True(Simulation.Tap("Factory/Stand 1/Quick buttons/buttonMedium"));
+        Assert.True(Simulation.RunUntil(() => progressbar.activeInHierarchy, 5f));
+        // Frames of 0.01 s, so each of its 0.05 s ticks takes its own time.
+        float start = Time.time;
+        while (progressbar.activeInHierarchy && Time.time - start < 5f)
+        {
+            Simulation.Step(0.01f);
+        }
+        Assert.InRange(Time.time - start, 2.3f, 2.7f);
         Simulation.Run(300f);
         Assert.Equal(1, OfflineIncomeManager.timeScale);
         Assert.True(Simulation.Find("Canvas/Express line/Button").activeSelf);

@@ -50,6 +50,8 @@ public class WorkersTests
     public void HiredWorkerIsListedAndRunsStandOneByHimself()
     {
         StartWithStand1("Work18");
+        // Hired while a body is at the stand, he works it at his own pace only.
+        Assert.True(Simulation.RunUntil(() => Stand1.subassembly != null, 30f));
         Tap(Menu + "Human resources button");
         Tap(Stand1Row + "No worker/Employ");
         var offer = Simulation.Texts(Recruitment);
