@@ -15,7 +15,7 @@ public class Task
     public int numberOfRequiredTaps;
     public float time;
     public DateTime startedAt;
-    public int priceMoney;
+    public long priceMoney;
     public int priceFans;
     public int priceCrystals;
 
@@ -23,7 +23,7 @@ public class Task
     /// <summary>
     /// taskWorkUnits goes to the count field for the type; other types keep every count at zero.
     /// </summary>
-    public Task(TaskType type, int typeOfCarId, string carName, int taskWorkUnits, float time, int priceMoney, int priceCrystals)
+    public Task(TaskType type, int typeOfCarId, string carName, int taskWorkUnits, float time, long priceMoney, int priceCrystals)
     {
         this.type = type;
         carId = typeOfCarId;

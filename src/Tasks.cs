@@ -208,8 +208,9 @@ public class Tasks : Singleton<Tasks>
         // example, a material price of 1000 with factor 20 and 8 cars gives 160000.
         var randomMoneyMultiplier = UnityEngine.Random.Range(minMoneyRewardFactor, maxMoneyRewardFactor);
         var carPrice = car.GetPriceOfMaterials();
-        // A product past int's range, for instance with very expensive cars, pays int's maximum.
-        var moneyRewardToEarn = System.Convert.ToInt32(System.Math.Min((double)carPrice * randomMoneyMultiplier * numberOfCarsToBuild, int.MaxValue));
+        // A long, as the product can pass int's range, for instance with very expensive cars or
+        // the tenfold multiplier below.
+        var moneyRewardToEarn = System.Convert.ToInt64(carPrice * randomMoneyMultiplier * numberOfCarsToBuild);
 
         const float crystalChanceToEarn = 0.05f;
         var randomChance = UnityEngine.Random.Range(0, 1f);
@@ -222,9 +223,9 @@ public class Tasks : Singleton<Tasks>
 
         if (!carWasDeveloped)
         {
-            // An undeveloped car pays ten times as much, at most int's maximum. Crystals stay 0
-            // unless the 5% roll succeeded.
-            moneyRewardToEarn = (int)System.Math.Min((long)moneyRewardToEarn * notDevelopedCarRewardMultiplier, int.MaxValue);
+            // An undeveloped car pays ten times as much. Crystals stay 0 unless the 5% roll
+            // succeeded.
+            moneyRewardToEarn *= notDevelopedCarRewardMultiplier;
             crystalRewardToEarn *= notDevelopedCarRewardMultiplier;
         }
 

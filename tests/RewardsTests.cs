@@ -144,7 +144,7 @@ public class RewardsTests : IDisposable
     }
 
     [Fact]
-    public void TaskForACarNotYetDevelopedPaysTheMostItCanWhenTenTimesItsRewardPassesTheLimit()
+    public void TaskForACarNotYetDevelopedPaysTenTimesEvenPastIntsRange()
     {
         InGame("Zadania4");
         // Raw materials so dear that even the smallest reward times ten passes int's range.
@@ -160,7 +160,7 @@ public class RewardsTests : IDisposable
         }
 
         Task notDeveloped = Tasks.Instance.tasksToSelectFrom.First(task => task.type == TaskType.ProduceNotDevelopedCars);
-        Assert.Equal(int.MaxValue, notDeveloped.priceMoney);
+        Assert.True(notDeveloped.priceMoney > int.MaxValue, notDeveloped.priceMoney.ToString());
         Assert.Empty(Simulation.Errors);
     }
 
