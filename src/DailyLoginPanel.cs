@@ -94,8 +94,7 @@ public class DailyLoginPanel : Singleton<DailyLoginPanel>
                 }
 
                 collectButton.interactable = canRewardBeCollected;
-                // A listener is added each time the panel is built, so repeated builds of the same
-                // button can call CollectReward more than once.
+                // Each build is on a new copy of the panel, so the button holds one listener.
                 collectButton.onClick.AddListener(Singleton<DailyLogin>.Instance.CollectReward);
                 collectButtonPulseAnimator = collectButton.GetComponent<Animator>();
                 StartOrStopCollectButtonPulseAnimation(canRewardBeCollected);

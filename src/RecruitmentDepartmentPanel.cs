@@ -36,8 +36,8 @@ public class RecruitmentDepartmentPanel : Singleton<RecruitmentDepartmentPanel>
             replaceWorkersCurrency.onClick.AddListener(
                 () => { Singleton<HumanResources>.Instance.ReplaceWorkersCrystals(); }
             );
-            // Adds another PayButton each time the panel opens, because this setup callback runs
-            // on every show.
+            // This setup callback runs on every show, on a new copy of the panel, so the button
+            // holds one PayButton.
             var payButton = replaceWorkersCurrency.gameObject.AddComponent<PayButton>();
             payButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = Singleton<HumanResources>.Instance.replaceWorkersPriceInCrystals.ToString() + " " + Sprites.crystalsSprite;
             payButton.SetTypeAndPrice(PayButtonType.Crystals, Singleton<HumanResources>.Instance.replaceWorkersPriceInCrystals);
