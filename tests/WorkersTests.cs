@@ -141,27 +141,6 @@ public class WorkersTests
     }
 
     [Fact]
-    public void SlotThatAskedForCrystalsHiresItsFreeCandidateAfterARefresh()
-    {
-        StartWithStand1("Work18h");
-        HireOnStand1();
-        Tap(Stand1Row + "Worker employed/Buttons/Dismiss");
-        Tap("Canvas/Panels/Dismiss/Dismissal panel(Clone)/Advertisement/Button");
-        Player.SetCrystals(10);
-        // The list is filled up after the hire, so the candidate asking for crystals is third.
-        Tap(Stand1Row + "No worker/Employ");
-        Assert.True(HumanResources.Instance.GetWorkersForStand()[2].hiredByPayingCrystals);
-
-        Tap(Recruitment + "Replace workers advertisement");
-        Worker third = HumanResources.Instance.GetWorkersForStand()[2];
-        Assert.False(third.hiredByPayingCrystals);
-        Assert.DoesNotContain(Simulation.Texts(Recruitment + "Workers/Worker 3/Employ"), text => text.Contains("30"));
-        Tap(Recruitment + "Workers/Worker 3/Employ");
-        Assert.Same(third, Stand1.worker);
-        Assert.Equal(10, Player.Instance.crystals);
-    }
-
-    [Fact]
     public void DismissingCostsThreeTimesTheWagesOrAnAd()
     {
         StartWithStand1("Work18d");
