@@ -40,7 +40,7 @@ public class Stand : MonoBehaviour
     private float timeOfFinishingSingleWork = defaultTimeOfFinishingSingleWork;
     public const float defaultTimeOfFinishingSingleWork = 3f;
     private float currentWorkerTap = 0f;
-    private Coroutine workOfWorker;
+    private Coroutine workOfWorkerCoroutine;
     private const float tapUpdateTime = 0.05f;
     private int repairClick;
     private bool offlineTimeForBuildingWasAdded;
@@ -739,11 +739,11 @@ public class Stand : MonoBehaviour
             appearance.workerAnimation.StartWorkingAnimation();
             // One worker loop at a time: a replaced worker's loop would otherwise go on beside
             // the new one.
-            if (workOfWorker != null)
+            if (workOfWorkerCoroutine != null)
             {
-                StopCoroutine(workOfWorker);
+                StopCoroutine(workOfWorkerCoroutine);
             }
-            workOfWorker = StartCoroutine(WorkOfWorker());
+            workOfWorkerCoroutine = StartCoroutine(WorkOfWorker());
         }
     }
 
