@@ -100,7 +100,7 @@ public class Prestige : Singleton<Prestige>
 
                 // Ratio of earned to required money, so it passes 1 once the threshold is reached.
                 unlockingCityUI.progress.value =
-                    (float) (Big_Integer.ConvertToDecimal(Player.Instance.earnedMoneyCurrentPrestige) / Big_Integer.ConvertToDecimal((Big_Integer) moneyRequired));
+                    (float) (Big_Integer.ConvertToDecimal(Player.Instance.earnedMoneyCurrentPrestige) / Big_Integer.ConvertToDecimal(moneyRequired));
                 
                 unlockingCityUI.progress.enabled = false;
 
@@ -180,7 +180,7 @@ public class Prestige : Singleton<Prestige>
 
     private bool CanSellFactory()
     {
-        return Player.Instance.earnedMoneyCurrentPrestige >= (Big_Integer) moneyRequired;
+        return Player.Instance.earnedMoneyCurrentPrestige >= moneyRequired;
     }
 
     private float GetPercentOfIncreasePriceOfCars(int prestige)

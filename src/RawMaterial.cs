@@ -44,7 +44,7 @@ public class RawMaterial : MonoBehaviour
     {
         if(startPrice)
         {
-            return Convert.ToInt32(price);
+            return price;
         }
 
         // Uses price multipliers from powerups and quick upgrades; Convert.ToInt32 rounds to the

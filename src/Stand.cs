@@ -203,7 +203,7 @@ public class Stand : MonoBehaviour
     public void TapByPlayer()
     {
         Tap(false);
-        Achievements.Instance.AddAmountToAchievement((long)1, AchievementType.Tap);
+        Achievements.Instance.AddAmountToAchievement(1, AchievementType.Tap);
     }
 
     public void Tap(bool workOfWorker, float workerTaps = 0f)
@@ -313,7 +313,7 @@ public class Stand : MonoBehaviour
         {
             previousStand.ContinueWorkOfProductionLine();
         }
-        Achievements.Instance.AddAmountToAchievement((long)1, AchievementType.ProductionLine);
+        Achievements.Instance.AddAmountToAchievement(1, AchievementType.ProductionLine);
         Sounds.Instance.PlaySound(SoundName.BuildingOrUpgradingFinished);
         AnalyticsEvents.EventsManagerMethods.BuildingConstructed(standName);
         HumanResources.Instance.EmployWorkerOnStand(number, IsFinalStand());

@@ -164,7 +164,7 @@ public class Storehouse: Singleton<Storehouse>
 
         Singleton<ProductionController>.Instance.UpdateQuickButtonsForAllStands();
         Singleton<Sounds>.Instance.PlaySound(SoundName.BuildingOrUpgradingFinished);
-        Singleton<Achievements>.Instance.SetAmountForAchievement(data.level + 1, global::AchievementType.Storehouse);
+        Singleton<Achievements>.Instance.SetAmountForAchievement(data.level + 1, AchievementType.Storehouse);
         Singleton<Tasks>.Instance.BuidlingWasUpgraded();
     }
 
