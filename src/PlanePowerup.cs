@@ -35,10 +35,10 @@ public class PlanePowerup : DefaultPowerup
     
     protected override void OnActivateBonus()
     {
-        long sum = Singleton<Production>.Instance.currentlyManufacturedCar.MaxPrice();
+        long maxCarPrice = Singleton<Production>.Instance.currentlyManufacturedCar.MaxPrice();
         // Bonus = max car price × multiplier × combo, e.g. 1,000 × 5 × 1.5 = 7,500.
         // Convert.ToInt64 rounds to the nearest whole number instead of truncating.
-        long bonus = Convert.ToInt64(sum * _bonusMultiplier * Singleton<Combo>.Instance.GetMultiplier());
+        long bonus = Convert.ToInt64(maxCarPrice * _bonusMultiplier * Singleton<Combo>.Instance.GetMultiplier());
         
         if (_isFastPlane)
         {//superPlane bonus
@@ -93,8 +93,8 @@ public class PlanePowerup : DefaultPowerup
         int side = UnityEngine.Random.Range(1, 4);
         side = side == 1 ? 0 : side;
         //left = 0; up = 1; right = 2; down = 3
-        float xEnd = -11f;
-        float xStart = 11f;
+        float xStart = -11f;
+        float xEnd = 11f;
         float yStart = -8f;
         float yEnd = 7f;
 
@@ -102,9 +102,9 @@ public class PlanePowerup : DefaultPowerup
         
         if (side == 0)
         {//left
-            startPositionX = xEnd;
+            startPositionX = xStart;
             startPositionY = UnityEngine.Random.Range(yStart, yEnd);
-            endPositionX = xStart;
+            endPositionX = xEnd;
             
             // lerp is 0 at the top edge and 1 at the bottom, e.g. y = −5 gives 12/15 = 0.8, so the
             // plane ends in the upper half. The path always crosses the vertical middle.
@@ -124,27 +124,27 @@ public class PlanePowerup : DefaultPowerup
         
         else if (side == 1)
         {//up
-            startPositionX = UnityEngine.Random.Range(xEnd, xStart);
+            startPositionX = UnityEngine.Random.Range(xStart, xEnd);
             startPositionY = yEnd;
             endPositionY = yStart;
             
-            float lerp = (xStart - startPositionX) / (xStart - xEnd);
+            float lerp = (xEnd - startPositionX) / (xEnd - xStart);
             if (lerp >= 0.5)
             {
-                endPositionX = UnityEngine.Random.Range(0f, xStart);
+                endPositionX = UnityEngine.Random.Range(0f, xEnd);
             }
             else
             {
-                endPositionX = UnityEngine.Random.Range(xEnd, 0f);
+                endPositionX = UnityEngine.Random.Range(xStart, 0f);
             }
             
         }
         
         else if (side == 2)
         {//right
-            startPositionX = xStart;
+            startPositionX = xEnd;
             startPositionY = UnityEngine.Random.Range(yStart, yEnd);
-            endPositionX = xEnd;
+            endPositionX = xStart;
             
             float lerp = (yEnd - startPositionY) / (yEnd - yStart);
             if (lerp >= 0.5)
@@ -162,21 +162,21 @@ public class PlanePowerup : DefaultPowerup
         
         else
         {//down
-            startPositionX = UnityEngine.Random.Range(xEnd, xStart);
+            startPositionX = UnityEngine.Random.Range(xStart, xEnd);
             startPositionY = yStart;
             endPositionY = yEnd;
             
             // The same idea applies on x: starting at x = −5 gives 16/22 ≈ 0.73, so the plane ends
             // on the right half. The image is flipped only when the plane heads left.
-            float lerp = (xStart - startPositionX) / (xStart - xEnd);
+            float lerp = (xEnd - startPositionX) / (xEnd - xStart);
             if (lerp >= 0.5)
             {
-                endPositionX = UnityEngine.Random.Range(0f, xStart);
+                endPositionX = UnityEngine.Random.Range(0f, xEnd);
                 ResetFlip();
             }
             else
             {
-                endPositionX = UnityEngine.Random.Range(xEnd, 0f);
+                endPositionX = UnityEngine.Random.Range(xStart, 0f);
                 FlipHorizontally();
             }
             

@@ -275,9 +275,9 @@ public class Production : Singleton<Production>
         var carInfoString = carInformation.carType.ToString();
         // Inserts a space before every capital except the first, e.g. "SportCar" becomes "Sport
         // Car". The result is used as the translation key.
-        var translatedString = Regex.Replace(carInfoString, "(?!^)([A-Z])", " $1");
+        var translationKey = Regex.Replace(carInfoString, "(?!^)([A-Z])", " $1");
 
-        return LocalizationManager.GetTextTranslation(translatedString);
+        return LocalizationManager.GetTextTranslation(translationKey);
     }
 
     
@@ -290,7 +290,7 @@ public class Production : Singleton<Production>
     public CarInformation GetNotDevelopedCar()
     {
         // Ordering by new GUIDs shuffles the list. First() throws when nothing is left to develop.
-        var list = cars.Where(car => car.carStatus == CarStatus.CanBeDeveloped).OrderBy(guid => System.Guid.NewGuid()).Take(1);
+        var list = cars.Where(car => car.carStatus == CarStatus.CanBeDeveloped).OrderBy(car => System.Guid.NewGuid()).Take(1);
         return list.First();
     }
 

@@ -109,9 +109,9 @@ public class RawMaterial : MonoBehaviour
 
         // Tests the parameter, not the stock: only additions start the forklift, while
         // subtractions go through Add with a negative amount.
-        bool newVolumeIsSmallerThanZero = quantity < 0;
+        bool quantityIsNegative = quantity < 0;
         
-        if (!newVolumeIsSmallerThanZero)
+        if (!quantityIsNegative)
         {
             Forklift.Instance.TryToDrive();
         }

@@ -49,9 +49,9 @@ public class RoutesTracer : Singleton<RoutesTracer>
 
             // Spots 1..18 lie in the first two lines; the rest are reached by a different path
             // that skips waypoints 19 and 20.
-            bool notAll = parkingSpotNumber <= spotsInFirstLine + spotsInSecondOrThirdLine;
+            bool line1and2 = parkingSpotNumber <= spotsInFirstLine + spotsInSecondOrThirdLine;
 
-            if (notAll)
+            if (line1and2)
             {
                 route.AddRange(new List<string>() { "waypoint19", "waypoint20" });
             }
@@ -59,7 +59,7 @@ public class RoutesTracer : Singleton<RoutesTracer>
             int backFrom = 1;
 
             // Spots beyond line two start counting waypoints at 11.
-            if (!notAll)
+            if (!line1and2)
             {
                 backFrom += spotsInFirstLine;
             }
@@ -107,18 +107,18 @@ public class RoutesTracer : Singleton<RoutesTracer>
 
             route.Add("parkingSpot" + parkingSpotNumber.ToString("00"));
 
-            bool notAll = parkingSpotNumber <= spotsInFirstLine + spotsInSecondOrThirdLine;
+            bool line1and2 = parkingSpotNumber <= spotsInFirstLine + spotsInSecondOrThirdLine;
             int preParkingSpotWaypoint = GetPreParkingSpotWaypoint(parkingSpotNumber);
 
             // Lines one and two drive out to waypoint 10; the rest drive out to waypoint 18.
-            int backTo = notAll ? spotsInFirstLine : spotsInFirstLine + spotsInSecondOrThirdLine;
+            int backTo = line1and2 ? spotsInFirstLine : spotsInFirstLine + spotsInSecondOrThirdLine;
 
             for (int waypoint = preParkingSpotWaypoint; waypoint <= backTo; waypoint++)
             {
                 route.Add("waypoint" + waypoint.ToString("00"));
             }
 
-            if (notAll)
+            if (line1and2)
             {
                 route.AddRange(new string[2] { "waypoint21", "waypoint22" });
             }

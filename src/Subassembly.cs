@@ -336,13 +336,13 @@ public class Subassembly : CarPartGraphics
             {
                 // A skipped car is paid at the final stand, ten times its normal price, adjusted
                 // by the car seller; wasPaid stops a second payout on restart.
-                long halfprice = data.GetPrice() * 10;
+                long price = data.GetPrice() * 10;
                 PaymentAnimation.Instance.DoNotShowNextAnimation();
-                halfprice = CarSeller.Instance.GetCarOrSubassemblyPrice(halfprice);
-                Player.AddMoney(halfprice);
+                price = CarSeller.Instance.GetCarOrSubassemblyPrice(price);
+                Player.AddMoney(price);
                 data.wasPaid = true;
-                ShowPrice(halfprice);
-                EarningsAnimatorManager.Instance.PlayCurrencyEarnAnimation(halfprice, PositionsConverter.ConvertCurrentWorldPositionToScreenPosition(transform.position), CurrencyAnimType.Money,CanvasType.BelowUI);
+                ShowPrice(price);
+                EarningsAnimatorManager.Instance.PlayCurrencyEarnAnimation(price, PositionsConverter.ConvertCurrentWorldPositionToScreenPosition(transform.position), CurrencyAnimType.Money,CanvasType.BelowUI);
             }
 
             MoveToNextWaypoint(false);

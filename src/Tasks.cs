@@ -185,9 +185,8 @@ public class Tasks : Singleton<Tasks>
         return (TaskType)taskTypes.GetValue(UnityEngine.Random.Range(0, taskTypes.Length));
     }
 
-    private void CreateProduceCarsTask(CarInformation mostExpensiveCar, int taskNumber, bool carWasDeveloped = true)
+    private void CreateProduceCarsTask(CarInformation car, int taskNumber, bool carWasDeveloped = true)
     {
-        var car = mostExpensiveCar;
         var carId = car.id;
         var carName = Production.Instance.GetHumanizedCarType(car);
 
