@@ -129,8 +129,7 @@ public class ParkingDriver : Singleton<ParkingDriver>
             route = RoutesTracer.Instance.GetRouteFromParkingSpotToAwayWaypoint(parkingSpot);
         }
 
-        Waypoint nextWaypoint = GetNextWaypoint(route, sourceWaypoint);
-        return nextWaypoint;
+        return GetNextWaypoint(route, sourceWaypoint);
     }
 
     internal Waypoint GetParkingSpotByNumber(int parkingSpotNumber)
@@ -142,8 +141,7 @@ public class ParkingDriver : Singleton<ParkingDriver>
 
         // Spot ids are zero-padded to two digits, e.g. 7 becomes parkingSpot07.
         var id = "parkingSpot" + parkingSpotNumber.ToString().PadLeft(2, '0');
-        var spot = GetWaypointInList(parkingSpots, id);
-        return spot;
+        return GetWaypointInList(parkingSpots, id);
     }
 
     Waypoint GetNextWaypoint(List<string> route, Waypoint currentWaypoint)

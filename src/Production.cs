@@ -290,8 +290,7 @@ public class Production : Singleton<Production>
     public CarInformation GetNotDevelopedCar()
     {
         // Ordering by new GUIDs shuffles the list. First() throws when nothing is left to develop.
-        var list = cars.Where(car => car.carStatus == CarStatus.CanBeDeveloped).OrderBy(car => System.Guid.NewGuid()).Take(1);
-        return list.First();
+        return cars.Where(car => car.carStatus == CarStatus.CanBeDeveloped).OrderBy(car => System.Guid.NewGuid()).Take(1).First();
     }
 
     public Sprite GetCarSprite(int carId)

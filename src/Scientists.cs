@@ -86,7 +86,6 @@ public class Scientists : Singleton<Scientists>
 	
 	public int GetTotalPercentIncreaseOfPoints()
 	{
-		int prestigeLevel = Player.Instance.prestige;
 		int totalPercentIncrease = 0;
 		// Sums the bonus of every prestige level below the current one; prestige 2 gives 20 + 30 =
 		// 50%.
@@ -142,7 +141,6 @@ public class Scientists : Singleton<Scientists>
 		{
 			addingPointsStart = Player.DateTimeUtcNow();
 			addingPointsEnd = Player.DateTimeUtcNow().AddSeconds(data.time);
-			var startTimeLeft = data.time;
 			float timeLeft = data.time;
 
 			// A skip request from offline catch-up ends the wait early; the offline points were

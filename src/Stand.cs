@@ -751,7 +751,6 @@ public class Stand : MonoBehaviour
     {
         while (productionTaps < productionTapsNeeded && worker != null && !worker.trains && subassembly != null && state == StandState.Production)
         {
-            var waitTime = timeOfFinishingSingleWork;
             var time = timeOfFinishingSingleWork;
             float tapsAdded = Bonuses.Instance.GetStrongerWorkersMultiplier();
             while (time >= 0f && subassembly != null && productionTaps < productionTapsNeeded && worker != null && !worker.trains)
