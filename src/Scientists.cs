@@ -282,7 +282,7 @@ public class Scientists : Singleton<Scientists>
 
 	private long GetHireScientistPrice(int numberOfScientists)
 	{
-		if (numberOfScientists == 1)
+		if (numberOfScientists == startNumberOfScientists)
 		{
 			// Prices grow by 1.3 per scientist already hired: 3000, 3900, 5070, and so on, each
 			// step rounded.
@@ -327,7 +327,7 @@ public class Scientists : Singleton<Scientists>
 	public bool CanReduceTime()
 	{
 		// Allows a reduction while time is at least 1.2 s.
-		return data.time - 1 >= timeSubtrahend;
+		return data.time - minTime >= timeSubtrahend;
 	}
 
 	public float GetAddingPointsProgress()
@@ -371,7 +371,7 @@ public class Scientists : Singleton<Scientists>
 
 	public void OnResetFactory()
 	{
-		data.numberOfScientists = 1;
+		data.numberOfScientists = startNumberOfScientists;
 		data.points = 0;
 		Save();
 	}

@@ -1,7 +1,7 @@
 public class ScientistsData
 {
     public float points = 0;
-    public int numberOfScientists = 1;
-    public float time = 7f;
+    public int numberOfScientists = Scientists.startNumberOfScientists;
+    public float time = Scientists.startTime;
     public bool unlockingIsInProgress = true;
 }

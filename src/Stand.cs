@@ -214,7 +214,7 @@ public class Stand : MonoBehaviour
         {
             return;
         }
-        data.productionTaps += workOfWorker ? workerTaps : 1f;
+        data.productionTaps += workOfWorker ? workerTaps : playersDefaultTapingPower;
         if (!workOfWorker)
         {
             // Each player tap adds 1, plus the tapping bonus scaled by the powerup factor plus

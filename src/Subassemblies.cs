@@ -134,7 +134,7 @@ public class Subassemblies : Singleton<Subassemblies>
 
         for (int i = 0; i < Storehouse.Instance.level; i++)
         {
-            timeOfPreparingRawMaterial *= 0.98f;
+            timeOfPreparingRawMaterial *= Storehouse.levelWorkTimeMultiplier;
         }
 
         return timeOfPreparingRawMaterial;

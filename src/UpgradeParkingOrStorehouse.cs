@@ -115,7 +115,7 @@ public class UpgradeParkingOrStorehouse : MonoBehaviour
             float preparingTime = Singleton<Subassemblies>.Instance.GetTimeOfPreparingRawMaterial();
             // This bar shows raw-material preparation time, not capacity. Example: 2 s gives 0.6;
             // 5 s or more empties a 0–1 slider.
-            panel.transform.Find("Progressbar").GetComponent<Slider>().value = 1 - preparingTime / 5;
+            panel.transform.Find("Progressbar").GetComponent<Slider>().value = 1 - preparingTime / Subassemblies.startTimeOfPreparingRawMaterial;
             panel.transform.Find("Progressbar/Fill Area/Fill/Current storehouse work time").GetComponent<Text>().text = DisplayedAmount.Get(preparingTime) + "s";
             panel.transform.Find("Upgrade time").GetComponent<TextMeshProUGUI>().text = (lastUpgrade == false ? LocalizationManager.GetTextTranslation("Czas modernizacji") + " " : string.Empty) + LocalizationManager.GetTextTranslation("poziom") + " " + (Singleton<Storehouse>.Instance.level + 1).ToString() +
                 (lastUpgrade == false ? ": " + DisplayedLeftTime.WithSquareBrackets(UpgradeTimeAndPrice.Instance.GetParkingAndStorehouseUpgradeTime(Singleton<Storehouse>.Instance.level + 1, UpgradeBuildingType.Storehouse)) : string.Empty);
