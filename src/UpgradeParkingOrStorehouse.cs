@@ -82,7 +82,7 @@ public class UpgradeParkingOrStorehouse : MonoBehaviour
 
             // Stored on the building on every open, before the PayButton below is given the price.
             Singleton<Parking>.Instance.upgradingPrice = UpgradeTimeAndPrice.Instance.GetParkingAndStorehouseUpgradePrice(Singleton<Parking>.Instance.level + 1);
-            panel.transform.Find("Upgrade button/Pay").GetComponent<TextMeshProUGUI>().text = lastUpgrade == false ? LocalizationManager.GetTextTranslation("Ulepsz") + " " + DisplayedAmount.GetDisplayedAmount(Singleton<Parking>.Instance.upgradingPrice) + " " + Sprites.moneySprite : LocalizationManager.GetTermTranslation("MAX", true, 0, true, false);
+            panel.transform.Find("Upgrade button/Pay").GetComponent<TextMeshProUGUI>().text = lastUpgrade == false ? LocalizationManager.GetTextTranslation("Ulepsz") + " " + DisplayedAmount.GetDisplayedAmount(Singleton<Parking>.Instance.upgradingPrice) + " " + Sprites.moneySprite : LocalizationManager.GetTermTranslation("MAX");
 
             var upgradeButton = panel.transform.Find("Upgrade button").GetComponent<Button>();
             if (lastUpgrade == false)
