@@ -353,7 +353,7 @@ public class Stand : MonoBehaviour
         Tasks.Instance.BuidlingWasUpgraded();
     }
 
-    private Building GetStand()
+    private Building GetBuilding()
     {
         if (number == 1)
         {
