@@ -38,7 +38,7 @@ public class LoginManager : Singleton<LoginManager>
 
         // Limits typing in the field to 16 characters. Validation below enforces only the minimum
         // length of 3.
-        nickInputField.characterLimit = 16;
+        nickInputField.characterLimit = RegexConstantsAndFunction.MAX_LENGTH;
         nickInputField.onEndEdit.AddListener(nick => {
             if (_errorIsActive)
                 errorText.text = string.Empty;
@@ -90,7 +90,7 @@ public class LoginManager : Singleton<LoginManager>
 
     bool PreValidateNick(string nick)
     {
-        if (nick.Length < 3)
+        if (nick.Length < RegexConstantsAndFunction.MIN_LENGTH)
         {
             ShowNickIsTooShortError();
             return false;
