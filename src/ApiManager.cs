@@ -761,7 +761,7 @@ public class ApiManager : Singleton<ApiManager>
 
     public string GetUrlWithArguments(string url, Dictionary<string, string> arguments) // Get
     {
-        var number = 0;
+        var argumentNumber = 0;
         var fullUrl = new StringBuilder(url);
 
         // With null or no arguments the URL is returned unchanged.
@@ -769,12 +769,12 @@ public class ApiManager : Singleton<ApiManager>
         {
             foreach (var argument in arguments)
             {
-                number++;
+                argumentNumber++;
 
                 // The first argument gets "?" and the rest get "&". Values are URL-escaped as
                 // UTF-8, but keys are not. For example, {search:"a b", random_order:"true"} gives
                 // url?search=a+b&random_order=true.
-                fullUrl.Append(number == 1 ? "?" : "&");
+                fullUrl.Append(argumentNumber == 1 ? "?" : "&");
                 fullUrl.Append(argument.Key + "=" + WWW.EscapeURL(argument.Value, Encoding.UTF8));
             }
         }

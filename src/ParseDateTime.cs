@@ -16,13 +16,13 @@ public class ParseDateTime
         int hour = Convert.ToInt32(created_at.Substring(11, 2));
         int minute = Convert.ToInt32(created_at.Substring(14, 2));
         int secund = Convert.ToInt32(created_at.Substring(17, 2));
-        int typeHoure = Convert.ToInt32(created_at.Substring(created_at.Length - 5, 2));
-        bool plusOrMinus = created_at.Substring(created_at.Length - 6, 1).Equals("-");
+        int offsetHours = Convert.ToInt32(created_at.Substring(created_at.Length - 5, 2));
+        bool offsetIsNegative = created_at.Substring(created_at.Length - 6, 1).Equals("-");
 
         DateTime dateTime = new DateTime(year, month, day, hour, minute, secund);
         // Subtracts a positive offset and adds a negative one, so the result is UTC; offset
         // minutes are ignored.
-        return dateTime.AddHours(typeHoure * (plusOrMinus ? 1 : -1));
+        return dateTime.AddHours(offsetHours * (offsetIsNegative ? 1 : -1));
     }
 
     public static DateTime GetDate(string date)

@@ -262,8 +262,8 @@ public class Player : Singleton<Player>
         
         Singleton<ApiManager>.Instance.GetPlayersCompany(nick, (JObject playersData) =>
         {
-            var _response = JsonConvert.DeserializeObject<PlayerJSON>(playersData.ToString(Formatting.None));
-            company = _response.company_name;
+            var response = JsonConvert.DeserializeObject<PlayerJSON>(playersData.ToString(Formatting.None));
+            company = response.company_name;
 
             SaveGame.SaveString("company", company);
         });

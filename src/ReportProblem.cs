@@ -26,7 +26,7 @@ public class ReportProblem : Singleton<ReportProblem>
     /// Automatic exception reports are sent at most once per hour.
     /// </summary>
     private const int minReportExceptionIntervalnHours = 1;
-    private DateTime logMessageReceived;
+    private DateTime lastExceptionReportTime;
 
     #region Unity Methods
     private void Start()
@@ -45,9 +45,9 @@ public class ReportProblem : Singleton<ReportProblem>
     {
         if (type.Equals(LogType.Exception))
         {
-            if ((Player.DateTimeUtcNow() - logMessageReceived).TotalHours >= minReportExceptionIntervalnHours)
+            if ((Player.DateTimeUtcNow() - lastExceptionReportTime).TotalHours >= minReportExceptionIntervalnHours)
             {
-                logMessageReceived = Player.DateTimeUtcNow();
+                lastExceptionReportTime = Player.DateTimeUtcNow();
 
                 StartCoroutine(ApiManager.Instance.AddErrorReport(condition + " " + stackTrace, SaveGame.GetSaveGameData(), null, null, null));
             }

@@ -341,8 +341,8 @@ public class SaveGame : Singleton<SaveGame>
     
     public SaveGameData GetSaveGameData(string dataString)
     {
-        var array = Convert.FromBase64String(dataString);
-        var data = CryptographyClass.Decrypt(array);
+        var encryptedData = Convert.FromBase64String(dataString);
+        var data = CryptographyClass.Decrypt(encryptedData);
 
         var stream = new MemoryStream(data);
         return (SaveGameData) _binaryFormatter.Deserialize(stream);
@@ -380,8 +380,8 @@ public class SaveGame : Singleton<SaveGame>
             }
             else if (IsBig_IntegerType(key))
             {
-                string s = value.Replace("\"", string.Empty);
-                if (s.All(char.IsDigit))
+                string unquotedValue = value.Replace("\"", string.Empty);
+                if (unquotedValue.All(char.IsDigit))
                 {
                     try
                     {
@@ -603,8 +603,8 @@ public class SaveGame : Singleton<SaveGame>
 
         try
         {
-            TimeSpan offlineTime = (Bonuses.Instance.timeWhenBonusToEarningsWillFinish - savedAt);
-            return Convert.ToInt32(offlineTime.TotalSeconds);
+            TimeSpan bonusTimeLeftAtSave = (Bonuses.Instance.timeWhenBonusToEarningsWillFinish - savedAt);
+            return Convert.ToInt32(bonusTimeLeftAtSave.TotalSeconds);
         }
         catch
         {

@@ -141,10 +141,10 @@ public class SaveGameCloud : Singleton<SaveGameCloud>
 
         var saveGameData = SaveGame.Instance.GetSaveGameData(Convert.ToBase64String(data));
 
-        bool company = string.IsNullOrEmpty(thisCompany)
+        bool takeCompanyFromCloud = string.IsNullOrEmpty(thisCompany)
                        && saveGameData.dictionary.ContainsKey(SaveKeyName.COMPANY)
                        && !string.IsNullOrEmpty((string) saveGameData.dictionary[SaveKeyName.COMPANY]);
-        if (!company)
+        if (!takeCompanyFromCloud)
         {
             SaveData(SaveKeyName.COMPANY, thisCompany, saveGameData);
             SaveData(SaveKeyName.LEAVE_COMPANY, leaveCompany, saveGameData);

@@ -62,8 +62,8 @@ public class Testing : Singleton<Testing> {
         AddButton("Unlock all cars", UnlockAllCars);
         AddButton("Error", () => {
             int zero = 0;
-            int one = 0;
-            var dividedByZero = one / zero;
+            int dividend = 0;
+            var dividedByZero = dividend / zero;
         });
     }
 
