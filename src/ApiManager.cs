@@ -120,7 +120,7 @@ public class ApiManager : Singleton<ApiManager>
     public void GetCompanyMembers(UnityAction<JObject> onSuccess, UnityAction onNoInternetConnection, UnityAction onServerError)
     {
         // The too-long check only runs when the caller handles server errors.
-        var coroutine = Get(ApiUrls.GetCompanyMembers(), onSuccess, onNoInternetConnection, onServerError, onServerError != null ? true : false);
+        var coroutine = Get(ApiUrls.GetCompanyMembers(), onSuccess, onNoInternetConnection, onServerError, onServerError != null);
         StartCoroutine(coroutine);
     }
 
@@ -184,7 +184,7 @@ public class ApiManager : Singleton<ApiManager>
         JObject data = new JObject();
         data.Add(new JProperty("country_code", countryCode));
 
-        var coroutine = Put(ApiUrls.GetOrSetPlayerData(Player.Instance.nick), data.ToString(), onSuccess, onNoInternetConnection, onServerError, onServerError != null ? true : false);
+        var coroutine = Put(ApiUrls.GetOrSetPlayerData(Player.Instance.nick), data.ToString(), onSuccess, onNoInternetConnection, onServerError, onServerError != null);
         StartCoroutine(coroutine);
     }
 

@@ -566,8 +566,7 @@ public class ImportData
             Player.Instance.SaveDateTime(dataFromFile.gameTime);
             Player.Instance.SaveProductionController(dataFromFile.productionController);
             Player.Instance.SaveStorehouse(dataFromFile.storehouse);
-            EraData eraData;
-            eraData = new EraData();
+            EraData eraData = new EraData();
             eraData.era = GetEra(dataFromFile);
             Player.Instance.SaveEra(eraData);
             Player.Instance.SaveMerchant(dataFromFile.merchant);

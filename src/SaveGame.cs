@@ -70,9 +70,7 @@ public class SaveKeyName
 
     public static List<FieldInfo> GetAllFields()
     {
-        var type = new SaveKeyName();
-
-        return type
+        return new SaveKeyName()
             .GetType()
             .GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
             .Where(field => field.IsLiteral && !field.IsInitOnly)
@@ -270,7 +268,7 @@ public class SaveGame : Singleton<SaveGame>
     {
         if (Instance.IsBig_IntegerType(key))
         {
-            Instance._saveGameData.dictionary[key] = new Big_Integer(Convert.FromBase64String((object)value as string));
+            Instance._saveGameData.dictionary[key] = new Big_Integer(Convert.FromBase64String(value as string));
         }
         else
         {
@@ -471,8 +469,7 @@ public class SaveGame : Singleton<SaveGame>
 
     private void SaveEncryptedDataToPlayerPrefs(byte[] encryptedData)
     {
-        string s = Convert.ToBase64String(encryptedData);
-        PlayerPrefs.SetString(_SAVE_GAME_KEY, s);
+        PlayerPrefs.SetString(_SAVE_GAME_KEY, Convert.ToBase64String(encryptedData));
 
         PlayerPrefs.Save();
     }
