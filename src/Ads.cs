@@ -35,7 +35,7 @@ public class Ads : Singleton<Ads>
         MobileAds.Initialize(appID);
         CreateAndLoadAd();
 
-        StartCoroutine(CheckIfUnityAdIsAvailable());
+        StartCoroutine(CheckIfAdIsAvailable());
     }
 
     void CreateAndLoadAd()
@@ -84,7 +84,7 @@ public class Ads : Singleton<Ads>
         EventManager.TriggerEvent("adAvailabilityChanged");
     }
 
-    IEnumerator CheckIfUnityAdIsAvailable()
+    IEnumerator CheckIfAdIsAvailable()
     {
         while (true)
         {
