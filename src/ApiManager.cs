@@ -120,7 +120,7 @@ public class ApiManager : Singleton<ApiManager>
     public void GetCompanyMembers(UnityAction<JObject> onSuccess, UnityAction onNoInternetConnection, UnityAction onServerError)
     {
         // The too-long check only runs when the caller handles server errors.
-        var coroutine = Get(ApiUrls.GetCompanyMembers(), onSuccess, onNoInternetConnection, onServerError, onServerError != null ? true : false);
+        var coroutine = Get(ApiUrls.GetCompanyMembers(), onSuccess, onNoInternetConnection, onServerError, onServerError != null);
         StartCoroutine(coroutine);
     }
 
@@ -184,7 +184,7 @@ public class ApiManager : Singleton<ApiManager>
         JObject data = new JObject();
         data.Add(new JProperty("country_code", countryCode));
 
-        var coroutine = Put(ApiUrls.GetOrSetPlayerData(Player.Instance.nick), data.ToString(), onSuccess, onNoInternetConnection, onServerError, onServerError != null ? true : false);
+        var coroutine = Put(ApiUrls.GetOrSetPlayerData(Player.Instance.nick), data.ToString(), onSuccess, onNoInternetConnection, onServerError, onServerError != null);
         StartCoroutine(coroutine);
     }
 
@@ -761,7 +761,7 @@ public class ApiManager : Singleton<ApiManager>
 
     public string GetUrlWithArguments(string url, Dictionary<string, string> arguments) // Get
     {
-        var number = 0;
+        var argumentNumber = 0;
         var fullUrl = new StringBuilder(url);
 
         // With null or no arguments the URL is returned unchanged.
@@ -769,12 +769,12 @@ public class ApiManager : Singleton<ApiManager>
         {
             foreach (var argument in arguments)
             {
-                number++;
+                argumentNumber++;
 
                 // The first argument gets "?" and the rest get "&". Values are URL-escaped as
                 // UTF-8, but keys are not. For example, {search:"a b", random_order:"true"} gives
                 // url?search=a+b&random_order=true.
-                fullUrl.Append(number == 1 ? "?" : "&");
+                fullUrl.Append(argumentNumber == 1 ? "?" : "&");
                 fullUrl.Append(argument.Key + "=" + WWW.EscapeURL(argument.Value, Encoding.UTF8));
             }
         }

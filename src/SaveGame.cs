@@ -70,9 +70,7 @@ public class SaveKeyName
 
     public static List<FieldInfo> GetAllFields()
     {
-        var type = new SaveKeyName();
-
-        return type
+        return new SaveKeyName()
             .GetType()
             .GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
             .Where(field => field.IsLiteral && !field.IsInitOnly)
@@ -270,7 +268,7 @@ public class SaveGame : Singleton<SaveGame>
     {
         if (Instance.IsBig_IntegerType(key))
         {
-            Instance._saveGameData.dictionary[key] = new Big_Integer(Convert.FromBase64String((object)value as string));
+            Instance._saveGameData.dictionary[key] = new Big_Integer(Convert.FromBase64String(value as string));
         }
         else
         {
@@ -341,8 +339,8 @@ public class SaveGame : Singleton<SaveGame>
     
     public SaveGameData GetSaveGameData(string dataString)
     {
-        var array = Convert.FromBase64String(dataString);
-        var data = CryptographyClass.Decrypt(array);
+        var encryptedData = Convert.FromBase64String(dataString);
+        var data = CryptographyClass.Decrypt(encryptedData);
 
         var stream = new MemoryStream(data);
         return (SaveGameData) _binaryFormatter.Deserialize(stream);
@@ -380,8 +378,8 @@ public class SaveGame : Singleton<SaveGame>
             }
             else if (IsBig_IntegerType(key))
             {
-                string s = value.Replace("\"", string.Empty);
-                if (s.All(char.IsDigit))
+                string unquotedValue = value.Replace("\"", string.Empty);
+                if (unquotedValue.All(char.IsDigit))
                 {
                     try
                     {
@@ -471,8 +469,7 @@ public class SaveGame : Singleton<SaveGame>
 
     private void SaveEncryptedDataToPlayerPrefs(byte[] encryptedData)
     {
-        string s = Convert.ToBase64String(encryptedData);
-        PlayerPrefs.SetString(_SAVE_GAME_KEY, s);
+        PlayerPrefs.SetString(_SAVE_GAME_KEY, Convert.ToBase64String(encryptedData));
 
         PlayerPrefs.Save();
     }
@@ -603,8 +600,8 @@ public class SaveGame : Singleton<SaveGame>
 
         try
         {
-            TimeSpan offlineTime = (Bonuses.Instance.timeWhenBonusToEarningsWillFinish - savedAt);
-            return Convert.ToInt32(offlineTime.TotalSeconds);
+            TimeSpan bonusTimeLeftAtSave = (Bonuses.Instance.timeWhenBonusToEarningsWillFinish - savedAt);
+            return Convert.ToInt32(bonusTimeLeftAtSave.TotalSeconds);
         }
         catch
         {
