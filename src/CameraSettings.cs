@@ -76,7 +76,7 @@ public class CameraSettings : Singleton<CameraSettings>
         float newMaxX = 5.6f;
         float newDeltaX = 0.675f;
 
-        screenAspect = (float)Screen.width / (float)Screen.height;
+        screenAspect = (float)Screen.width / Screen.height;
         float deltaScreenAspect = maxScreenAspect - minScreenAspect;
         float screenAspectDelta = screenAspect - minScreenAspect;
         // 1 at 4:3 (1.3333), 0 at 16:9 (1.7778); negative on wider screens, which are clamped to 0
@@ -123,7 +123,7 @@ public class CameraSettings : Singleton<CameraSettings>
     public static float GetAspectAbsoluteRange()
     {
         // Ratio of the screen aspect to 16:9, e.g. 1.0 on a 16:9 screen.
-        return (float)Screen.width / (float)Screen.height / CameraSettings.maxScreenAspect;
+        return (float)Screen.width / Screen.height / CameraSettings.maxScreenAspect;
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ public class CameraSettings : Singleton<CameraSettings>
     /// </summary>
     public static float GetAspectRange()
     {
-        return (((float)Screen.width / (float)Screen.height) - CameraSettings.minScreenAspect) / (CameraSettings.newMaxScreenAspect - CameraSettings.minScreenAspect);
+        return (((float)Screen.width / Screen.height) - CameraSettings.minScreenAspect) / (CameraSettings.newMaxScreenAspect - CameraSettings.minScreenAspect);
     }
 
     public void ZoomIn()

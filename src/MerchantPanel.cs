@@ -48,7 +48,7 @@ public class MerchantPanel : Singleton<MerchantPanel> {
     string GetOfferText() {
         string text = LocalizationManager.GetTextTranslation("Widzę, że na twoim parkingu zalega trochę samochodów. Jeśli potrzebujesz łatwej gotówki, to mogę kupić od ciebie /1/ ");
         text = text.Replace("/1/", parkingCars.Count.ToString());
-        text = text.Replace("/2/", DisplayedAmount.GetDisplayedAmount((long)price));
+        text = text.Replace("/2/", DisplayedAmount.GetDisplayedAmount(price));
         return text;
     }
 

@@ -62,7 +62,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
         else
         {
             // One box fills per hour offline, e.g. 5400 s gives 1.5 boxes.
-            ShowBoxes((float)secondsOffline / 3600f);
+            ShowBoxes(secondsOffline / 3600f);
         }
     }
 
@@ -118,7 +118,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
         this.workerWages = workerWages;
 
         offlineIncomePanelUI.money.text = DisplayedAmount.GetDisplayedAmount(income) + " " + Sprites.moneySprite;
-        offlineIncomePanelUI.points.text = DisplayedAmount.GetDisplayedAmount((long)scientistsPoints) + " " + Sprites.navyBlueBottleSprite;
+        offlineIncomePanelUI.points.text = DisplayedAmount.GetDisplayedAmount(scientistsPoints) + " " + Sprites.navyBlueBottleSprite;
 
         // Ends the digit animations at once and unlocks the buttons when income is above zero.
         stopAllAnimations = true;
