@@ -59,12 +59,12 @@ public class AchievementUnlockedAnimation : MonoBehaviour
 
         cup.transform.SetSiblingIndex(0);
 
-        Rigidbody2D rb = cup.GetComponent<Rigidbody2D>();
+        Rigidbody2D cupRigidbody = cup.GetComponent<Rigidbody2D>();
 
         const float forceX = 0.25f;
         // The upward push is 15000 with a sideways part of up to ±0.25 of it. The force is applied
         // at a point off the centre, which makes the trophies spin.
-        rb.AddForceAtPosition(new Vector2(Random.Range(-forceX, forceX), 1) * 15000, new Vector2(0, Random.Range(-0.5f, 0.5f)));
+        cupRigidbody.AddForceAtPosition(new Vector2(Random.Range(-forceX, forceX), 1) * 15000, new Vector2(0, Random.Range(-0.5f, 0.5f)));
     }
 
     void AddXPosition(GameObject gameObject, float addedXPosition)

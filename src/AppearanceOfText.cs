@@ -29,12 +29,12 @@ public class AppearanceOfText : Singleton<AppearanceOfText>
 
     public void ResizeAndColor(List<Text> listOfText, List<TextMeshProUGUI> listOfTextMeshProUGUI)
     {
-        float fontSizeIncreaser = 7.5f;
+        float heightIncrease = 7.5f;
         foreach (Text text in listOfText)
         {
             text.color = SharedData.ORANGE;
             // Only the rect height grows, by 7.5 units; the font size itself is untouched.
-            text.GetComponent<RectTransform>().sizeDelta += new Vector2(0f, fontSizeIncreaser);
+            text.GetComponent<RectTransform>().sizeDelta += new Vector2(0f, heightIncrease);
             // Every legacy Text passed in needs a Shadow component, or this line throws.
             text.GetComponent<Shadow>().enabled = true;
             text.font = exoBoldFont;
@@ -42,7 +42,7 @@ public class AppearanceOfText : Singleton<AppearanceOfText>
         foreach (TextMeshProUGUI text in listOfTextMeshProUGUI)
         {
             text.color = SharedData.ORANGE;
-            text.GetComponent<RectTransform>().sizeDelta += new Vector2(0f, fontSizeIncreaser);
+            text.GetComponent<RectTransform>().sizeDelta += new Vector2(0f, heightIncrease);
             text.font = exoBoldFontAsset;
         }
     }

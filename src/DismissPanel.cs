@@ -17,33 +17,33 @@ public class DismissPanel : Singleton<DismissPanel> {
         Singleton<PanelManager>.Instance.ShowPanel(gameObject, string.Empty, Background.Small, Panel.Dismiss, false, null, panel => {
 
             // Fee is three times the wages, e.g. wages of 40 cost 120.
-            int wages = selectedWorker.Wages() * 3;
+            int fee = selectedWorker.Wages() * 3;
 
             Button payButton = panel.transform.Find("Pay/Button").GetComponent<Button>();
-            payButton.onClick.AddListener(() => Pay(wages));
-            payButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = wages + " " + Sprites.moneySprite;
-            PayButton payButFun = payButton.gameObject.AddComponent<PayButton>();
-            payButFun.SetTypeAndPrice(PayButtonType.Money, wages);
+            payButton.onClick.AddListener(() => Pay(fee));
+            payButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = fee + " " + Sprites.moneySprite;
+            PayButton payButtonPrice = payButton.gameObject.AddComponent<PayButton>();
+            payButtonPrice.SetTypeAndPrice(PayButtonType.Money, fee);
 
             panel.transform.Find("Advertisement/Button").GetComponent<Button>().onClick.AddListener(Advertisement);
         }, null, null, null, null, false, false, false, true);
     }
 
     /// <summary>
-    /// Wages of zero, the default for the ad path, leave the money untouched.
+    /// A fee of zero, the default for the ad path, leaves the money untouched.
     /// </summary>
-    private void Dismiss(int wages = 0) {
+    private void Dismiss(int fee = 0) {
         Singleton<PanelManager>.Instance.TryToClosePanel(Panel.Dismiss);
         Singleton<HumanResources>.Instance.DismissWorker(selectedWorker);
         Singleton<PanelManager>.Instance.TryToRefreshPanel(Panel.AllWorkers);
         // The panel is closed and the staff list refreshed before any money is taken.
-        if (wages > 0) {
-            Player.SubtractMoney(wages);
+        if (fee > 0) {
+            Player.SubtractMoney(fee);
         }
     }
 
-    private void Pay(int wages) {
-        Dismiss(wages);
+    private void Pay(int fee) {
+        Dismiss(fee);
     }
 
     private void Advertisement() {

@@ -37,7 +37,7 @@ public class ExplanationOfPerksPanel : Singleton<ExplanationOfPerksPanel> {
                 }
 
                 // Pads the text to four lines, so two perks gain two blank lines.
-                for (int i = 4, j = descriptions.Length; j < i; j++) {
+                for (int minLines = 4, lines = descriptions.Length; lines < minLines; lines++) {
                     text += "\n";
                 }
 

@@ -7,7 +7,7 @@ public class FPSDisplay : MonoBehaviour
     public GameObject fpsPlaceholder;
 
     string text;
-    Text gt;
+    Text fpsText;
 
     float fps;
     bool AVERAGING_MODE;
@@ -42,13 +42,13 @@ public class FPSDisplay : MonoBehaviour
                 text = string.Format("{0:0.0} fps", fps);
             }
 
-            gt.text = text;
+            fpsText.text = text;
         }
     }
 
     private void Start()
     {
-        gt = fpsPlaceholder.GetComponent<Text>();
+        fpsText = fpsPlaceholder.GetComponent<Text>();
     }
 
 }

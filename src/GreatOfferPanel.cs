@@ -16,15 +16,15 @@ public class GreatOfferPanel : MonoBehaviour
             backgroundType: Background.MediumWithLines, panelType: Panel.GreatOffer, showAnimation: true, direction: Direction.Left,
             panelContent: (panel) =>
             {
-                GreatOfferPanelUI gop = panel.GetComponent<GreatOfferPanelUI>();
+                GreatOfferPanelUI panelUI = panel.GetComponent<GreatOfferPanelUI>();
                 // The old price is the two store prices added together; in the editor each falls
                 // back to the sample price, giving 10 + 10 = 20.
-                gop.oldPrice.text = DisplayedAmount.Get(GetPrice(gop.priceCrystals.text) + GetPrice(gop.priceBoxes.text));
+                panelUI.oldPrice.text = DisplayedAmount.Get(GetPrice(panelUI.priceCrystals.text) + GetPrice(panelUI.priceBoxes.text));
                 // One box owned gets 9 boxes; every other state gets 8.
-                gop.amountOfBoxes.text = (9 - (Singleton<RawMaterials>.Instance.GetState() == RawMaterialBoxes.One ? 0 : 1)).ToString();
+                panelUI.amountOfBoxes.text = (9 - (Singleton<RawMaterials>.Instance.GetState() == RawMaterialBoxes.One ? 0 : 1)).ToString();
 
                 // Adds a listener on each show; any earlier listener is not removed here.
-                gop.buy.onPurchaseComplete.AddListener((product) =>
+                panelUI.buy.onPurchaseComplete.AddListener((product) =>
                 {
                     Singleton<GreatOffer>.Instance.Buy(product);
                     StartCoroutine(Close());

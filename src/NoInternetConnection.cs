@@ -44,9 +44,9 @@ public class NoInternetConnection : Singleton<NoInternetConnection> {
         // with migration off, and the reward/stat uploads below run only on that non-migration
         // path.
         Singleton<ApiManager>.Instance.Register(Singleton<Player>.Instance.nick, migration, (json) => {
-            JToken jsonConvertToken = JObject.Parse(json.ToString());
+            JToken response = JObject.Parse(json.ToString());
 
-            string auth_token = (string)jsonConvertToken.SelectToken("auth_token");
+            string auth_token = (string)response.SelectToken("auth_token");
             bool tokenIsReceived = !string.IsNullOrEmpty(auth_token);
 
             if (tokenIsReceived) {
