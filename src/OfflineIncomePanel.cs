@@ -21,7 +21,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
     private int amountId;
     private bool stopAllAnimations = false;
     private bool animationsOfAmountsWillBeStoppedAtOnce = false;
-    private const float startDelayForAnimationFinish = 1.25f;
+    private const float pulseScale = 1.25f;
 
     private float digitAnimationFrequency = 0.05f;
     private List<Button> closeButtons = new List<Button>();
@@ -302,12 +302,10 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
 
         // The money text scales to 1.25 and back over two 0.5 s yoyo loops; the new amount is
         // written at the peak.
-        var pulseScale = startDelayForAnimationFinish;
         var pulseTime = 0.5f;
         offlineIncomePanelUI.money.transform.DOScale(new Vector3(pulseScale, pulseScale), pulseTime).SetLoops(2, LoopType.Yoyo).SetEase(Ease.Linear);
-        var waitTime = new WaitForSeconds(pulseTime);
 
-        yield return waitTime;
+        yield return new WaitForSeconds(pulseTime);
 
         offlineIncomePanelUI.money.text = DisplayedAmount.GetDisplayedAmount(income) + " " + Sprites.moneySprite;
     }
