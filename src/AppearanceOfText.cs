@@ -62,9 +62,8 @@ public class AppearanceOfText : Singleton<AppearanceOfText>
         yield return null;
 
         text.enableAutoSizing = false;
-        float currentValue = text.fontSize;
         // Truncates then shrinks by 2, e.g. an auto size of 23.8 becomes 21.
-        text.fontSize = (int)Math.Truncate(currentValue) - 2;
+        text.fontSize = (int)Math.Truncate(text.fontSize) - 2;
         text.enableWordWrapping = false;
         text.alignment = TextAlignmentOptions.Left;
     }

@@ -48,8 +48,7 @@ public class Congratulations : Singleton<Congratulations>
                 }
             }
             
-            TextMeshProUGUI text = panel.transform.Find("Information").GetComponent<TextMeshProUGUI>();
-            text.text = information;
+            panel.transform.Find("Information").GetComponent<TextMeshProUGUI>().text = information;
 
             panel.transform.Find("OK button").GetComponent<Button>().onClick.AddListener(() =>
             {

@@ -26,8 +26,7 @@ public class Flags : Singleton<Flags>
         for (int i = 1; i <= atlasesOfFlags; i++)
         {
             // Atlases are numbered from 1, as "Sprites/Flags 1" to "Sprites/Flags 3".
-            Sprite[] flagInstance = Resources.LoadAll<Sprite>("Sprites/Flags " + i);
-            flags.Add(flagInstance);
+            flags.Add(Resources.LoadAll<Sprite>("Sprites/Flags " + i));
         }
     }
 
