@@ -33,9 +33,9 @@ public class Congratulations : Singleton<Congratulations>
                     // cases ignore it.
                     addReward();
                     
-                    // Amounts here are fixed text, separate from what addReward actually grants.
-                    information = LocalizationManager.GetTextTranslation("Otrzymałeś /1/ oraz /2/").Replace("/1/", DisplayedAmount.GetDisplayedAmount(500000) 
-                                                                                      + " " + Sprites.moneySprite).Replace("/2/", DisplayedAmount.GetDisplayedAmount(200) 
+                    // Amounts shown are the notification rewards, not read from what addReward grants.
+                    information = LocalizationManager.GetTextTranslation("Otrzymałeś /1/ oraz /2/").Replace("/1/", DisplayedAmount.GetDisplayedAmount(Notifications.moneyReward) 
+                                                                                      + " " + Sprites.moneySprite).Replace("/2/", DisplayedAmount.GetDisplayedAmount(Notifications.crystalsReward) 
                                                                                                                                   + " " + Sprites.crystalsSprite);
                     break;
                 }
