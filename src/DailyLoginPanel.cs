@@ -15,7 +15,7 @@ public class DailyLoginPanel : Singleton<DailyLoginPanel>
     private TextMeshProUGUI timeLeft;
     private Animator collectButtonPulseAnimator;
     private float updateFrequency = 1f;
-    private string menuPulseAnimation = "Pulse";
+    private string pulseAnimation = "Pulse";
 
     private void Start()
     {
@@ -117,11 +117,11 @@ public class DailyLoginPanel : Singleton<DailyLoginPanel>
 
     private void StartOrStopMenuPulseAnimation(bool start)
     {
-        menuPulseAnimator.SetBool(menuPulseAnimation, start);
+        menuPulseAnimator.SetBool(pulseAnimation, start);
     }
     
     private void StartOrStopCollectButtonPulseAnimation(bool start)
     {
-        collectButtonPulseAnimator.SetBool(menuPulseAnimation, start);
+        collectButtonPulseAnimator.SetBool(pulseAnimation, start);
     }
 }
