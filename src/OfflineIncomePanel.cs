@@ -21,7 +21,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
     private int amountId;
     private bool stopAllAnimations = false;
     private bool animationsOfAmountsWillBeStoppedAtOnce = false;
-    private const float startDelayForAnimationFinish = 1.25f;
+    private const float pulseScale = 1.25f;
 
     private float digitAnimationFrequency = 0.05f;
     private List<Button> closeButtons = new List<Button>();
@@ -62,7 +62,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
         else
         {
             // One box fills per hour offline, e.g. 5400 s gives 1.5 boxes.
-            ShowBoxes((float)secondsOffline / 3600f);
+            ShowBoxes(secondsOffline / 3600f);
         }
     }
 
@@ -118,7 +118,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
         this.workerWages = workerWages;
 
         offlineIncomePanelUI.money.text = DisplayedAmount.GetDisplayedAmount(income) + " " + Sprites.moneySprite;
-        offlineIncomePanelUI.points.text = DisplayedAmount.GetDisplayedAmount((long)scientistsPoints) + " " + Sprites.navyBlueBottleSprite;
+        offlineIncomePanelUI.points.text = DisplayedAmount.GetDisplayedAmount(scientistsPoints) + " " + Sprites.navyBlueBottleSprite;
 
         // Ends the digit animations at once and unlocks the buttons when income is above zero.
         stopAllAnimations = true;
@@ -302,12 +302,10 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
 
         // The money text scales to 1.25 and back over two 0.5 s yoyo loops; the new amount is
         // written at the peak.
-        var pulseScale = startDelayForAnimationFinish;
         var pulseTime = 0.5f;
         offlineIncomePanelUI.money.transform.DOScale(new Vector3(pulseScale, pulseScale), pulseTime).SetLoops(2, LoopType.Yoyo).SetEase(Ease.Linear);
-        var waitTime = new WaitForSeconds(pulseTime);
 
-        yield return waitTime;
+        yield return new WaitForSeconds(pulseTime);
 
         offlineIncomePanelUI.money.text = DisplayedAmount.GetDisplayedAmount(income) + " " + Sprites.moneySprite;
     }
