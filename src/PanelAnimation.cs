@@ -30,8 +30,8 @@ public class PanelAnimation : Singleton<PanelAnimation>
             panelBackgroundRectTransform.anchoredPosition = panelRectTransform.anchoredPosition = new Vector2(panelRectTransform.anchoredPosition.x, -animationDistance);
         }
 
-        var forStart = panelRectTransform.anchoredPosition;
-        var forEnd = panelRectTransform.anchoredPosition + (isLeftOrRightDirection ? new Vector2(((direction == Direction.Left && direction != null) ? 1 : -1) * animationDistance, 0) : new Vector2(0, animationDistance));
+        var startPosition = panelRectTransform.anchoredPosition;
+        var endPosition = panelRectTransform.anchoredPosition + (isLeftOrRightDirection ? new Vector2(((direction == Direction.Left && direction != null) ? 1 : -1) * animationDistance, 0) : new Vector2(0, animationDistance));
         float t = 0f;
 
         // Lasts about 1/speed seconds, about 0.43 s by default; the first frame draws t = 0.
@@ -40,14 +40,14 @@ public class PanelAnimation : Singleton<PanelAnimation>
             // A destroyed panel compares equal to null in Unity, so the coroutine stops without
             // invoking onFinished.
             if(WasPanelClosed(panelRectTransform)) yield break;
-            panelBackgroundRectTransform.anchoredPosition = panelRectTransform.anchoredPosition = Vector2.Lerp(forStart, forEnd, t);
+            panelBackgroundRectTransform.anchoredPosition = panelRectTransform.anchoredPosition = Vector2.Lerp(startPosition, endPosition, t);
             yield return null;
 
             t += Time.deltaTime * speed;
         }
 
         // Snaps to the end because t usually steps past 1.
-        if(!WasPanelClosed(panelRectTransform)) panelBackgroundRectTransform.anchoredPosition = panelRectTransform.anchoredPosition = forEnd;
+        if(!WasPanelClosed(panelRectTransform)) panelBackgroundRectTransform.anchoredPosition = panelRectTransform.anchoredPosition = endPosition;
         // Called even when the panel was destroyed after the final frame.
         onFinished?.Invoke();
     }

@@ -140,7 +140,7 @@ public class PanelManager : Singleton<PanelManager>
             TryToClosePanel(Panel.Hidden);
         }
 
-        GameObject panelBehindPanel = Instantiate(Resources.Load("Panels/Background/Background behind panel") as GameObject, container.transform);
+        GameObject backgroundBehindPanel = Instantiate(Resources.Load("Panels/Background/Background behind panel") as GameObject, container.transform);
 
         GameObject panelBackground;
         if (backgroundType == Background.Hidden)
@@ -171,14 +171,14 @@ public class PanelManager : Singleton<PanelManager>
             }
         }
 
-        GameObject panel_;
+        GameObject panel;
         if (panelType == Panel.Hidden)
         {
-            panel_ = null;
+            panel = null;
         }
         else
         {
-            panel_ = Instantiate(Resources.Load("Panels/" + panelFileNames[panelType]) as GameObject, container.transform);
+            panel = Instantiate(Resources.Load("Panels/" + panelFileNames[panelType]) as GameObject, container.transform);
         }
         PanelContainer panelContainer;
         // A container is kept per panel type and reused after closing, so state such as the saved
@@ -192,9 +192,9 @@ public class PanelManager : Singleton<PanelManager>
             panelContainer = new PanelContainer();
         }
         panelContainer.type = panelType;
-        panelContainer.panelGameObjectsContainer.backgroundBehindPanel = panelBehindPanel;
+        panelContainer.panelGameObjectsContainer.backgroundBehindPanel = backgroundBehindPanel;
         panelContainer.panelGameObjectsContainer.panelBackground = panelBackground;
-        panelContainer.panelGameObjectsContainer.panel = panel_;
+        panelContainer.panelGameObjectsContainer.panel = panel;
         panelContainer.refreshPanel = refreshPanel;
         panelContainer.refreshInformationInPanel = refreshInformationInPanel;
         panelContainer.onClosePanel = onClosePanel;
@@ -207,20 +207,20 @@ public class PanelManager : Singleton<PanelManager>
 
         if (panelContent != null)
         {
-            panelContent(panel_);
+            panelContent(panel);
         }
 
         // Hiding uses a CanvasGroup with alpha 0, so the panel still exists and takes part in
         // layout; it needs a non-null panel, so it cannot be used with Panel.Hidden.
         if (hidePanelContent)
         {
-            CanvasGroup canvasGroup = panel_.AddComponent<CanvasGroup>();
+            CanvasGroup canvasGroup = panel.AddComponent<CanvasGroup>();
             canvasGroup.alpha = 0;
         }
 
         if (showAnimation)
         {
-            StartCoroutine(Singleton<PanelAnimation>.Instance.Animation(panelBackground, panel_, direction, onFinished));
+            StartCoroutine(Singleton<PanelAnimation>.Instance.Animation(panelBackground, panel, direction, onFinished));
         }
         else if (onFinished != null)
         {
