@@ -21,8 +21,8 @@ public class RecruitmentDepartmentPanel : Singleton<RecruitmentDepartmentPanel>
         panel => {
             // The maintenance job key is translated as it stands. Other stands get a "Stanowisko -
             // " prefix before the translation lookup.
-            string standName = Singleton<HumanResources>.Instance.selectedStandName == "Konserwator" ? string.Empty : "Stanowisko - ";
-            panel.transform.Find("Title").GetComponent<TextMeshProUGUI>().text = LocalizationManager.GetTextTranslation(standName + Singleton<HumanResources>.Instance.selectedStandName);
+            string standNamePrefix = Singleton<HumanResources>.Instance.selectedStandName == "Konserwator" ? string.Empty : "Stanowisko - ";
+            panel.transform.Find("Title").GetComponent<TextMeshProUGUI>().text = LocalizationManager.GetTextTranslation(standNamePrefix + Singleton<HumanResources>.Instance.selectedStandName);
 
             replaceWorkersAnimation = panel.GetComponent<Animator>();
             panel.transform.Find("Replace workers advertisement").GetComponent<Button>().onClick.AddListener(
@@ -78,30 +78,30 @@ public class RecruitmentDepartmentPanel : Singleton<RecruitmentDepartmentPanel>
     }
 
     void WorkerInformationInPanel(List<Worker> workers, GameObject panel) {
-        foreach (Transform workerPrefab in panel.transform.Find("Workers")) {
+        foreach (Transform workerSlot in panel.transform.Find("Workers")) {
             // The slot's sibling index picks the candidate, so the list must have at least as many
             // entries as there are slots under "Workers".
-            int worker = workerPrefab.GetSiblingIndex();
-            workerPrefab.transform.Find("Image/Worker image").GetComponent<Image>().sprite = Singleton<HumanResources>.Instance.GetWorkerSprite(workers[worker]);
+            int workerIndex = workerSlot.GetSiblingIndex();
+            workerSlot.transform.Find("Image/Worker image").GetComponent<Image>().sprite = Singleton<HumanResources>.Instance.GetWorkerSprite(workers[workerIndex]);
 
-            GameObject information = workerPrefab.transform.Find("Information").gameObject;
-            information.transform.Find("Worker name").GetComponent<Text>().text = workers[worker].name;
-            information.transform.Find("Available training").GetComponent<Text>().text = Singleton<HumanResources>.Instance.GetTrainingInformation(workers[worker]);
-            information.transform.Find("Perk").GetComponent<TextMeshProUGUI>().text = Singleton<HumanResources>.Instance.GetPerkInformation(workers[worker]);
-            information.transform.Find("Wages").GetComponent<TextMeshProUGUI>().text = Singleton<HumanResources>.Instance.GetWagesInformation(workers[worker], true);
+            GameObject information = workerSlot.transform.Find("Information").gameObject;
+            information.transform.Find("Worker name").GetComponent<Text>().text = workers[workerIndex].name;
+            information.transform.Find("Available training").GetComponent<Text>().text = Singleton<HumanResources>.Instance.GetTrainingInformation(workers[workerIndex]);
+            information.transform.Find("Perk").GetComponent<TextMeshProUGUI>().text = Singleton<HumanResources>.Instance.GetPerkInformation(workers[workerIndex]);
+            information.transform.Find("Wages").GetComponent<TextMeshProUGUI>().text = Singleton<HumanResources>.Instance.GetWagesInformation(workers[workerIndex], true);
 
-            Button employButton = workerPrefab.transform.Find("Employ").gameObject.GetComponent<Button>();
+            Button employButton = workerSlot.transform.Find("Employ").gameObject.GetComponent<Button>();
             // Old listeners are removed because slots are reused across refreshes and would
             // otherwise hire several workers.
             employButton.onClick.RemoveAllListeners();
             employButton.onClick.AddListener(() => {
-                Singleton<HumanResources>.Instance.EmployWorker(workers[worker]);
+                Singleton<HumanResources>.Instance.EmployWorker(workers[workerIndex]);
                 Singleton<PanelManager>.Instance.TryToClosePanel(Panel.RecruitmentDepartment);
             });
             // The slot keeps its PayButton while it holds a candidate asking for crystals and drops
             // it, with the price, once a refresh puts a free candidate there.
             var payButton = employButton.GetComponent<PayButton>();
-            if (workers[worker].hiredByPayingCrystals) {
+            if (workers[workerIndex].hiredByPayingCrystals) {
                 employButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = LocalizationManager.GetTextTranslation("Zatrudnij") + " "
                     + Singleton<HumanResources>.Instance.hiringWorkerPriceInCrystals.ToString() + " " + Sprites.crystalsSprite;
                 if (payButton == null) {

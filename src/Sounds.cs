@@ -196,10 +196,10 @@ public class Sounds : Singleton<Sounds>
                 }
                 try
                 {
-                    int stmId = AndroidNativeAudio.play(soundIds[soundName], soundVolume, soundVolume, 1, 0, 1);
+                    int streamId = AndroidNativeAudio.play(soundIds[soundName], soundVolume, soundVolume, 1, 0, 1);
                     // A stream id of 0 means the sound is still loading; playback is retried each
                     // frame until it starts.
-                    if (stmId == 0) // sound is loading so play it in next frame
+                    if (streamId == 0) // sound is loading so play it in next frame
                     {
                         StartCoroutine(PlaySoundInNextFrame(soundName));
                     }

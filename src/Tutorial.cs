@@ -165,18 +165,18 @@ public class Tutorial : Singleton<Tutorial>
     /// </summary>
     public void UpdateButtons(bool enable)
     {
-        int multipleObjUsedButton = 0;
+        int buttonNumber = 0;
         foreach (var button in disabledButtons)
         {
             // Incremented before the comparison, so the count is 1-based.
-            multipleObjUsedButton++;
+            buttonNumber++;
             if (enable)
             {
-                EnableButton(button, multipleObjUsedButton <= disabledButtons.Count - disabledButtonImages.Count);
+                EnableButton(button, buttonNumber <= disabledButtons.Count - disabledButtonImages.Count);
             }
             else
             {
-                DisableButton(button, multipleObjUsedButton <= disabledButtons.Count - disabledButtonImages.Count);
+                DisableButton(button, buttonNumber <= disabledButtons.Count - disabledButtonImages.Count);
             }
         }
         foreach (var buttonImage in disabledButtonImages)
