@@ -40,7 +40,7 @@ public class ProductionPanel : Singleton<ProductionPanel> {
     /// Upgrade ids bought since the last refresh. An id is added on purchase and removed when the
     /// rebuilt panel plays the bonus pulse, so the pulse plays once per purchase.
     /// </summary>
-    private List<string> upgradesForWhichPulseWasShown = new List<string>();
+    private List<string> upgradesForWhichPulseWillBeShown = new List<string>();
 
 
     private string pulseNotLoopAnimation = "Pulse not loop";
@@ -318,13 +318,13 @@ public class ProductionPanel : Singleton<ProductionPanel> {
     }
 
     /// <summary>
-    /// isMaxLevel also picks the currency: money upgrades have a level cap, while crystal upgrades
-    /// (isMaxLevel false) never show MAX. The bonus shown is percent × level, e.g. 5 × 3 gives
+    /// hasMaxLevel also picks the currency: money upgrades have a level cap, while crystal upgrades
+    /// (hasMaxLevel false) never show MAX. The bonus shown is percent × level, e.g. 5 × 3 gives
     /// "+15%".
     /// </summary>
     private void UpgradeOfCarValue(GameObject container, int level, string title, string sign, long price,
-        AddLevelDelegate AddLevel, bool isMaxLevel = true, int upgradeOfCarPercentForLevel = 5) {
-        bool priceInCrystals = !isMaxLevel;
+        AddLevelDelegate AddLevel, bool hasMaxLevel = true, int upgradeOfCarPercentForLevel = 5) {
+        bool priceInCrystals = !hasMaxLevel;
 
         container.transform.Find("Information/Title").GetComponent<TextMeshProUGUI>().text =
             LocalizationManager.GetTextTranslation(title) + " " + (level + 1);
@@ -335,8 +335,8 @@ public class ProductionPanel : Singleton<ProductionPanel> {
         // The pulse id includes the currency, so the money and crystal versions of one title are
         // tracked separately.
         string upgradeId = title + " " + priceInCrystals;
-        if (upgradesForWhichPulseWasShown.Contains(upgradeId)) {
-            upgradesForWhichPulseWasShown.Remove(upgradeId);
+        if (upgradesForWhichPulseWillBeShown.Contains(upgradeId)) {
+            upgradesForWhichPulseWillBeShown.Remove(upgradeId);
             StartPulseNotLoopAnimation(currentBonus.GetComponent<Animator>());
         }
 
@@ -345,7 +345,7 @@ public class ProductionPanel : Singleton<ProductionPanel> {
         Button upgradeButton = container.transform.Find("Upgrade").GetComponent<Button>();
         TextMeshProUGUI textInUpgradeButton = upgradeButton.transform.Find("Text").GetComponent<TextMeshProUGUI>();
 
-        if (isMaxLevel && level >= Production.Instance.maxUpgradeOfCarLevel) {
+        if (hasMaxLevel && level >= Production.Instance.maxUpgradeOfCarLevel) {
             textInUpgradeButton.text = LocalizationManager.GetTextTranslation("MAX");
             upgradeButton.interactable = false;
         }
@@ -356,7 +356,7 @@ public class ProductionPanel : Singleton<ProductionPanel> {
             // Rebuilding the panel with the refresh below discards this listener and PayButton, so
             // listeners never pile up on one button.
             upgradeButton.onClick.AddListener(() => {
-                upgradesForWhichPulseWasShown.Add(upgradeId);
+                upgradesForWhichPulseWillBeShown.Add(upgradeId);
 
                 // The level is raised before the price is subtracted. The price was captured when
                 // the panel was built.
