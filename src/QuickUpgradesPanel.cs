@@ -55,12 +55,12 @@ public class QuickUpgradesPanel : Singleton<QuickUpgradesPanel>
                     // Every era from the current one upward gets its buy buttons disabled. At
                     // maxEra, all eras stay buyable.
                     bool completingTheErasNeedLevelForUnclock = currentEra >= era && !isMaxEra;
-                    int number = QuickUpgrades.Instance.UpgradesInEra(currentEra + 1);
+                    int upgradesInEra = QuickUpgrades.Instance.UpgradesInEra(currentEra + 1);
 
-                    var tmp = Instantiate(quickUpgradePanelUI.GetEraContainer(number), quickUpgradePanelUI.eraContainersParent.transform);
-                    tmp.gameObject.SetActive(true);
+                    var eraContainer = Instantiate(quickUpgradePanelUI.GetEraContainer(upgradesInEra), quickUpgradePanelUI.eraContainersParent.transform);
+                    eraContainer.gameObject.SetActive(true);
 
-                    EraContainerUI eraContainerUI = tmp.GetComponent<EraContainerUI>();
+                    EraContainerUI eraContainerUI = eraContainer.GetComponent<EraContainerUI>();
                     eraContainerUI.era.text =LocalizationManager.GetTextTranslation("Era") + " " + (currentEra + 1);
                                    
                     for (int j = 0; j < eraContainerUI.upgrades.Count; j++)
@@ -86,7 +86,7 @@ public class QuickUpgradesPanel : Singleton<QuickUpgradesPanel>
 
                     if (containterForCurrentEra)
                     {
-                        lockedEra = tmp;
+                        lockedEra = eraContainer;
                         lockedText = eraContainerUI.era;
                         lockedText.color = SharedData.GREEN;
                         UpdateMissingUpgradesForNextEra();
@@ -98,8 +98,8 @@ public class QuickUpgradesPanel : Singleton<QuickUpgradesPanel>
                         bool futureEra = currentEra > era;
                         if (futureEra)
                         {
-                            tmp.gameObject.SetActive(false);
-                            hiddenEraContainers.Add(tmp);
+                            eraContainer.gameObject.SetActive(false);
+                            hiddenEraContainers.Add(eraContainer);
                         }
                     }
                 }
@@ -150,8 +150,7 @@ public class QuickUpgradesPanel : Singleton<QuickUpgradesPanel>
 
     void UpdateMissingUpgradesForNextEra()
     {
-        // maxEra
-        if (QuickUpgrades.Instance.GetEra() == 10)
+        if (QuickUpgrades.Instance.GetEra() == QuickUpgrades.maxEra)
         {
             return;
         }
@@ -253,8 +252,7 @@ public class QuickUpgradesPanel : Singleton<QuickUpgradesPanel>
                     era = currentEra;
                     UpdateLockedEraContainer();
 
-                    // maxEra
-                    if (currentEra != 10)
+                    if (currentEra != QuickUpgrades.maxEra)
                     {
                         ShowHiddenEraContainer();
                     }
