@@ -286,10 +286,10 @@ public class StandAppearance : MonoBehaviour
 
     public void UpdateBuildingTimeLeft() // potrzebne w innych podklasach
     {
-        float UpgradingTimeLeft = stand.finalBuildingTimeInSeconds - stand.buildingTimePassed;
+        float buildingTimeLeft = stand.finalBuildingTimeInSeconds - stand.buildingTimePassed;
         if(timeLeft != null)
         {
-            timeLeft.text = DisplayedLeftTime.WithoutSquareBrackets(UpgradingTimeLeft);
+            timeLeft.text = DisplayedLeftTime.WithoutSquareBrackets(buildingTimeLeft);
         }
     }
 

@@ -134,34 +134,34 @@ public class StorehouseAppearance: MonoBehaviour
         const int amountOfSpritesInSecond = 15;
         const int amountOfSpritesInThird = 12;
 
-        int levelSpecial;
-        int sprite;
+        int spriteIndex;
+        int sheet;
 
         // Level bands of 21, 15 and 12 choose sheets 1-3 and the index inside the chosen sheet.
         // Example: level 25 gives sheet 2, index 4. Levels 48 and above fall to sheet 4.
         if(level < amountOfSpritesInFirst)
         {
-            levelSpecial = level;
-            sprite = 1;
+            spriteIndex = level;
+            sheet = 1;
         }
         else if(level < amountOfSpritesInFirst + amountOfSpritesInSecond)
         {
-            levelSpecial = level - amountOfSpritesInFirst;
-            sprite = 2;
+            spriteIndex = level - amountOfSpritesInFirst;
+            sheet = 2;
         }
         else if(level < amountOfSpritesInFirst + amountOfSpritesInSecond + amountOfSpritesInThird)
         {
-            levelSpecial = level - amountOfSpritesInFirst - amountOfSpritesInSecond;
-            sprite = 3;
+            spriteIndex = level - amountOfSpritesInFirst - amountOfSpritesInSecond;
+            sheet = 3;
         }
         else
         {
-            levelSpecial = level - amountOfSpritesInFirst - amountOfSpritesInSecond - amountOfSpritesInThird;
-            sprite = 4;
+            spriteIndex = level - amountOfSpritesInFirst - amountOfSpritesInSecond - amountOfSpritesInThird;
+            sheet = 4;
         }
 
-        Sprite[] allSprites = Resources.LoadAll<Sprite>("Sprites/Storehouse/Storehouse " + sprite); 
-        return allSprites[levelSpecial];
+        Sprite[] allSprites = Resources.LoadAll<Sprite>("Sprites/Storehouse/Storehouse " + sheet); 
+        return allSprites[spriteIndex];
     }
 
     public void CreateNewSubassemblyStarted()
