@@ -174,7 +174,7 @@ public class TrainingPanel : Singleton<TrainingPanel>
     void SetSkipCrystalsButtonText(float progress) {
         // The price falls linearly with progress and is rounded up, between 1 and the maximum. For
         // example, a max of 10 at 0.35 progress gives ceil(6.5) = 7.
-        crystalsForSkip = System.Convert.ToInt32(Mathf.Clamp(Mathf.CeilToInt((1f - progress) * maxCrystalsForSkip), 1, maxCrystalsForSkip));        
+        crystalsForSkip = Mathf.Clamp(Mathf.CeilToInt((1f - progress) * maxCrystalsForSkip), 1, maxCrystalsForSkip);        
         skipCrystalsButtonText.text = crystalsForSkip.ToString() + " " + Sprites.crystalsSprite;
         payButton.price = System.Convert.ToUInt64(crystalsForSkip);
     }
