@@ -95,14 +95,14 @@ public class ParkingAppearance : MonoBehaviour
     /// </summary>
     public int GetParkingAppearanceLevel(int level)
     {
-        int level5 = 5;
+        int firstLevelOfSharedAppearances = 5;
 
-        if (level < level5)
+        if (level < firstLevelOfSharedAppearances)
         {
             return level;
         }
 
-        return level5 + (level - level5) / 2;
+        return firstLevelOfSharedAppearances + (level - firstLevelOfSharedAppearances) / 2;
     }
 
     internal IEnumerator UpdateUpgradingUI()
