@@ -14,7 +14,7 @@ public class Bonus
     public readonly int price;
     public int level;
     public readonly int? maxLevel;
-    public bool isMaxLevel;
+    public bool hasMaxLevel;
     public DateTime endDate;
     public long moneyPrice;
     public readonly float feature;
@@ -34,7 +34,7 @@ public class Bonus
         this.maxLevel = maxLevel;
         // Any bonus given a max level counts as capped; a null max level means it can be bought
         // without limit.
-        isMaxLevel = maxLevel != null ? true : false;
+        hasMaxLevel = maxLevel != null;
         endDate = Singleton<Player>.Instance.GetBonusEndDate(this);
         this.feature = feature;
         // Bonuses with a "/1/" placeholder get both a plus sign and a percent sign when their
@@ -107,7 +107,7 @@ public class Bonus
     {
         // Only level-based types can reach a cap; a timed bonus with a max level never counts as
         // maxed.
-        return isMaxLevel && 
+        return hasMaxLevel && 
             (type == BonusType.Integer || type == BonusType.Percent) && 
             maxLevel != null && level >= maxLevel;
     }

@@ -94,7 +94,7 @@ public class Bonuses : Singleton<Bonuses>
                 return true;
             default:
                 // Passes when below a set cap, or when there is no cap at all.
-                return (bonus.maxLevel != null && bonus.level < bonus.maxLevel) || !bonus.isMaxLevel;
+                return (bonus.maxLevel != null && bonus.level < bonus.maxLevel) || !bonus.hasMaxLevel;
         }
     }
 
@@ -229,69 +229,68 @@ public class Bonuses : Singleton<Bonuses>
         float seconds = 3600;
         // Whole cars of the most expensive kind built in the given hours, for example 2 h with a
         // 30 s build time gives 240.
-        long incomingPerHour = Convert.ToInt64(hours * seconds / car.GetCarConstructionTime());
-        // The factor of 2 is written directly here and does not read bonusToEarningsMultiplier.
-        return car.MinPrice() * incomingPerHour * (BonusToEarningsIsOn() ? 2 : 1);
+        long numberOfCars = Convert.ToInt64(hours * seconds / car.GetCarConstructionTime());
+        return car.MinPrice() * numberOfCars * (BonusToEarningsIsOn() ? bonusToEarningsMultiplier : 1);
     }
 
     public float GetPlayersTapingPower()
     {
-        return GetBonusesImprovement(GetBonusIndices("Siła kliknięć gracza"));
+        return GetBonusesImprovement(GetBonusesByTitle("Siła kliknięć gracza"));
     }
 
     public int GetAddedWorkStationQuality()
     {
-        return (int)GetBonusesImprovement(GetBonusIndices("Zwiększenie jakości stanowisk"));
+        return (int)GetBonusesImprovement(GetBonusesByTitle("Zwiększenie jakości stanowisk"));
     }
 
     public float GetSpeedingUpCarSales()
     {
         // Substring matching makes the permanent variant and any per-prestige variant add
         // together.
-        return GetImprovement(GetBonusesImprovement(GetBonusIndices("Szybsza sprzedaż samochodów")));
+        return GetImprovement(GetBonusesImprovement(GetBonusesByTitle("Szybsza sprzedaż samochodów")));
     }
 
     public float GetReduceConstrucionTime()
     {
-        return GetImprovement(GetBonusesImprovement(GetBonusIndices("Szybsza budowa budynków")));
+        return GetImprovement(GetBonusesImprovement(GetBonusesByTitle("Szybsza budowa budynków")));
     }
 
     public float GetReduceTimeOfProductPreparationInStorehouse()
     {
         // The bonus's feature is negative (a shorter time), so its sum is turned into a reduction.
-        return GetImprovement(-GetBonusesImprovement(GetBonusIndices("Czas przygotowania magazynu")));
+        return GetImprovement(-GetBonusesImprovement(GetBonusesByTitle("Czas przygotowania magazynu")));
     }
 
     public float GetBonusToEarnings()
     {
         // Returns a multiplier: a 15 percent total gives 1.15.
-        return (100 + GetBonusesImprovement(GetBonusIndices(bonusToEarnings))) / 100;
+        return (100 + GetBonusesImprovement(GetBonusesByTitle(bonusToEarnings))) / 100;
     }
 
     public float GetProductionLineSpeed()
     {
         // Inverts the reduction factor into a speedup; a factor of 0.8 gives 1.2.
-        return 1 + (1 - GetImprovement(GetBonusesImprovement(GetBonusIndices("Szybsza linia produkcyjna"))));
+        return 1 + (1 - GetImprovement(GetBonusesImprovement(GetBonusesByTitle("Szybsza linia produkcyjna"))));
     }
 
     public float GetFasterWorkersMultiplier()
     {
-        return GetImprovement(GetBonusesImprovement(GetBonusIndices("Szybsi pracownicy")));
+        return GetImprovement(GetBonusesImprovement(GetBonusesByTitle("Szybsi pracownicy")));
     }
 
     public float GetStrongerWorkersMultiplier()
     {
-        return (100 + GetBonusesImprovement(GetBonusIndices("Efektywniejsi pracownicy"))) / 100;
+        return (100 + GetBonusesImprovement(GetBonusesByTitle("Efektywniejsi pracownicy"))) / 100;
     }
 
     public int GetComboMultiplier()
     {
-        return Convert.ToInt32(GetBonusesImprovement(GetBonusIndices("Mnożnik combo zostanie zwiększony")));
+        return Convert.ToInt32(GetBonusesImprovement(GetBonusesByTitle("Mnożnik combo zostanie zwiększony")));
     }
 
     public int GetExtraCar()
     {
-        return Convert.ToInt32(GetBonusesImprovement(GetBonusIndices("Podwójna sprzedaż samochodów")));
+        return Convert.ToInt32(GetBonusesImprovement(GetBonusesByTitle("Podwójna sprzedaż samochodów")));
     }
 
     private float GetBonusesImprovement(List<Bonus> selectedBonuses)
@@ -322,9 +321,9 @@ public class Bonuses : Singleton<Bonuses>
     }
 
     /// <summary>
-    /// The name says indices, but this returns every bonus whose title contains the given text.
+    /// Every bonus whose title contains the given text.
     /// </summary>
-    private List<Bonus> GetBonusIndices(string title)
+    private List<Bonus> GetBonusesByTitle(string title)
     {
         return bonuses.Where(bonus => bonus.title.Contains(title)).ToList();
     }
