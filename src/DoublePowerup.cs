@@ -47,7 +47,7 @@ public class DoublePowerup : Singleton<DoublePowerup>
                     }, true);
                 });
 
-                panelUI.doubleButtonText.text = (duration * 2).ToString() + "s " + Sprites.advertisementSprite;
+                panelUI.doubleButtonText.text = (duration * multiplier).ToString() + "s " + Sprites.advertisementSprite;
 
                 panelUI.noDoubleButton.onClick.AddListener(() =>
                 {

@@ -58,10 +58,10 @@ public class GnomePowerup : DefaultPowerup
     private void CurrencyAnimation()
     {
         GameObject currencyObject = Instantiate(_currency);
-        Transform transformComponent = _currency.transform;
+        Transform currencyTransform = _currency.transform;
         
-        currencyObject.transform.SetParent(transformComponent.parent);
-        currencyObject.transform.position = transformComponent.position;
+        currencyObject.transform.SetParent(currencyTransform.parent);
+        currencyObject.transform.position = currencyTransform.position;
         currencyObject.SetActive(true);
     }
 
