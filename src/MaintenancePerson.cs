@@ -59,7 +59,7 @@ public class MaintenancePerson : Singleton<MaintenancePerson>
         foreach (var pathContainer in pathContainers) {
             // A container is chosen when its name holds both the current location and the target,
             // so each container serves one pair in both directions. The first match wins.
-            if (pathContainer.name.Contains(currentLocation.ToString()) && pathContainer.name.Contains(target.ToString())) {
+            if (pathContainer.name.Contains(currentLocation) && pathContainer.name.Contains(target)) {
                 foreach (Transform pathPoint in pathContainer.transform) {
                     selectedPath.Add(pathPoint.transform.position);
                 }

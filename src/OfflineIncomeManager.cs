@@ -151,7 +151,6 @@ public class OfflineIncomeManager : Singleton<OfflineIncomeManager>
     /// </summary>
     private double TrainingTimeLeft(Worker worker, int secondsOffline)
     {
-        double wholeTrainingTimeInSeconds = (worker.trainingInformation.endDate - worker.trainingInformation.startDate).TotalSeconds;
         DateTime currentTime = DateTime.UtcNow - new TimeSpan(0, 0, secondsOffline);
 
         return (worker.trainingInformation.endDate - currentTime).TotalSeconds;

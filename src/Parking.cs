@@ -577,8 +577,7 @@ public class Parking : Singleton<Parking>
 
     public bool HasFreeParkingSpots()
     {
-        int numberOfParkingCars = GetParkingCarsNumber();
-        return numberOfParkingCars < NumberOfParkingSpots();
+        return GetParkingCarsNumber() < NumberOfParkingSpots();
     }
 
     /// <summary>

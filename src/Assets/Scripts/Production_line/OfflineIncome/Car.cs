@@ -256,9 +256,8 @@ namespace Assets.Scripts.Production_line.OfflineIncome
             // Integer math, multiplying before dividing: a Compact costs 1000, range 2000, so 3
             // perfect parts give 1200 and value 3200.
             var carValue = range * _numOfIdealParts / TotalParts;
-            var carSellValue = minimalValue + carValue;
 
-            return carSellValue;
+            return minimalValue + carValue;
         }
 
         public void SetIdealPartsNumber(int numOfIdealParts)
