@@ -17,7 +17,7 @@ public class Achievements : Singleton<Achievements>
     /// Time of the last accepted save; it starts at DateTime.MinValue, so the first Save call
     /// always goes through.
     /// </summary>
-    DateTime save;
+    DateTime lastSave;
     /// <summary>
     /// Seconds that must pass between two writes to Player.
     /// </summary>
@@ -282,12 +282,12 @@ public class Achievements : Singleton<Achievements>
     /// </summary>
     public void Save()
     {
-        if ((Player.DateTimeUtcNow() - save).TotalSeconds < minSaveFrequency)
+        if ((Player.DateTimeUtcNow() - lastSave).TotalSeconds < minSaveFrequency)
         {
             return;
         }
 
-        save = Player.DateTimeUtcNow();
+        lastSave = Player.DateTimeUtcNow();
         Singleton<Player>.Instance.SaveAchievements(data);
     }
 }

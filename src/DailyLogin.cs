@@ -140,16 +140,16 @@ public class DailyLogin : Singleton<DailyLogin>
 
         // Prefers the next pending reward, then the one collectible now, otherwise the first
         // reward.
-        if (rewards.Any(reward2 => reward2.WillCanCollect()) == false)
+        if (rewards.Any(candidate => candidate.WillCanCollect()) == false)
         {
-            if (rewards.Any(reward2 => reward2.state == RewardState.CanCollect))
+            if (rewards.Any(candidate => candidate.state == RewardState.CanCollect))
             {
-                reward = rewards.First(reward2 => reward2.state == RewardState.CanCollect);
+                reward = rewards.First(candidate => candidate.state == RewardState.CanCollect);
             }
         }
         else
         {
-            reward = rewards.First(reward2 => reward2.WillCanCollect());
+            reward = rewards.First(candidate => candidate.WillCanCollect());
         }
 
         nearestTimeWhenPlayerCanCollectReward = reward.nearestTimeWhenPlayerCanCollectReward;

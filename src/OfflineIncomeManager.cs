@@ -241,9 +241,9 @@ public class OfflineIncomeManager : Singleton<OfflineIncomeManager>
     private ulong GetOfflineIncome(int secondsOffline)
     {
         CarInformation carInformation = Production.Instance.currentlyManufacturedCar;
-        int numberOfTapsToCreateCarInOneSecond = carInformation.features[CarParams.Taps] * ProductionController.Instance.numberOfStands;
+        int numberOfTapsToCreateCar = carInformation.features[CarParams.Taps] * ProductionController.Instance.numberOfStands;
         // The float factor is truncated to 3, e.g. 10 taps with 5 stands gives 3 * 50 = 150.
-        int maxTapsToCalculateEfficiency = Convert.ToInt32(productionTimeScaleFactor) * numberOfTapsToCreateCarInOneSecond;
+        int maxTapsToCalculateEfficiency = Convert.ToInt32(productionTimeScaleFactor) * numberOfTapsToCreateCar;
         long carPrice = (carInformation.MinPrice() + carInformation.MaxPrice()) / 2;
         carPrice = CarSeller.Instance.GetCarOrSubassemblyPrice(carPrice);
 

@@ -658,25 +658,25 @@ public class Parking : Singleton<Parking>
     /// </summary>
     public List<ParkingCar> GetRandomParkingCars(float percent)
     {
-        List<ParkingCar> carsToMerge = new List<ParkingCar>();
-        int numberOfCarsToMerge = Convert.ToInt32(parkingCars.Count * percent);
+        List<ParkingCar> selectedCars = new List<ParkingCar>();
+        int numberOfSelectedCars = Convert.ToInt32(parkingCars.Count * percent);
 
-        if (numberOfCarsToMerge == 0)
+        if (numberOfSelectedCars == 0)
         {
-            numberOfCarsToMerge++;
+            numberOfSelectedCars++;
         }
 
-        while (carsToMerge.Count < numberOfCarsToMerge)
+        while (selectedCars.Count < numberOfSelectedCars)
         {
             int index = UnityEngine.Random.Range(0, parkingCars.Count);
 
-            if (!carsToMerge.Contains(parkingCars[index]) && !Singleton<CarSeller>.Instance.IsCurrentlySellingCar(parkingCars[index]))
+            if (!selectedCars.Contains(parkingCars[index]) && !Singleton<CarSeller>.Instance.IsCurrentlySellingCar(parkingCars[index]))
             {
-                carsToMerge.Add(parkingCars[index]);
+                selectedCars.Add(parkingCars[index]);
             }
         }
 
-        return carsToMerge;
+        return selectedCars;
     }
 
     public long GetPriceOfCars(List<ParkingCar> cars)
