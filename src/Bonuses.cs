@@ -226,10 +226,10 @@ public class Bonuses : Singleton<Bonuses>
     public long GetIncome(int hours)
     {
         CarInformation car = Singleton<Production>.Instance.GetMostExpensiveCar();
-        float seconds = 3600;
+        float secondsInHour = 3600;
         // Whole cars of the most expensive kind built in the given hours, for example 2 h with a
         // 30 s build time gives 240.
-        long numberOfCars = Convert.ToInt64(hours * seconds / car.GetCarConstructionTime());
+        long numberOfCars = Convert.ToInt64(hours * secondsInHour / car.GetCarConstructionTime());
         return car.MinPrice() * numberOfCars * (BonusToEarningsIsOn() ? bonusToEarningsMultiplier : 1);
     }
 
