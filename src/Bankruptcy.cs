@@ -35,7 +35,7 @@ public class Bankruptcy : Singleton<Bankruptcy>
     {
         // Compares against the first raw material only; a negative balance always counts as not
         // enough.
-        return !Singleton<Player>.Instance.hasNegativeAmountOfMoney && Singleton<Player>.Instance.money >= (Big_Integer)Convert.ToUInt64(Singleton<Storehouse>.Instance.rawMaterials.Values.ToList()[0].GetPrice(false));
+        return !Singleton<Player>.Instance.hasNegativeAmountOfMoney && Singleton<Player>.Instance.money >= Convert.ToUInt64(Singleton<Storehouse>.Instance.rawMaterials.Values.ToList()[0].GetPrice(false));
     }
 
     private bool PlayerCanEarnMoney()
