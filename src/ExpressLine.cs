@@ -89,7 +89,7 @@ public class ExpressLine : Singleton<ExpressLine>
         // frame boundaries.
         while (timeLeft > 0f)
         {
-            timeLeft -= 1f;
+            timeLeft -= updateTime;
             timeLeftText.text = DisplayedLeftTime.WithoutSquareBracketsOnlyMinutesAndSeconds(timeLeft);
             yield return updateFrequency;
         }
