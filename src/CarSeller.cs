@@ -83,7 +83,7 @@ public class CarSeller : Singleton<CarSeller>
         }
     }
 
-    private IEnumerator StartOrContinueSelling(ParkingCar carToSell, bool continueSelling)
+    private IEnumerator StartOrContinueSelling(ParkingCar carToSell, bool startNewSale)
     {
         CarToSell = carToSell;
         data.isCurrentlySellingCar = true;
@@ -106,7 +106,7 @@ public class CarSeller : Singleton<CarSeller>
             Singleton<Player>.Instance.SaveParking(Singleton<Parking>.Instance.data);
         }
 
-        if (continueSelling)
+        if (startNewSale)
         {
             data.timeLeft = CarToSell.sellingTime;
         }

@@ -18,9 +18,9 @@ public class DailyLoginReward
 
     public long Money()
     {
-        int percentOfIncomePerSecond = 5;
+        int developmentPriceDivisor = 5;
         // Base value is a fifth of the most expensive developed car's development price.
-        var moneyValue = Singleton<Production>.Instance.GetPriceOfDevelopmentOfMostExpensiveDevelopedCar() / percentOfIncomePerSecond;
+        var moneyValue = Singleton<Production>.Instance.GetPriceOfDevelopmentOfMostExpensiveDevelopedCar() / developmentPriceDivisor;
 
         int percentOfMoneyValueForEachPrestige = 10;
         // Each prestige level adds 10% of the base, e.g. base 1000 with prestige 3 gives 1300.

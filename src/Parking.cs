@@ -586,9 +586,9 @@ public class Parking : Singleton<Parking>
     /// </summary>
     public int NumberOfParkingSpots()
     {
-        int level4 = 4;
+        int firstLevelWithUndergroundSpots = 4;
 
-        if (level < level4)
+        if (level < firstLevelWithUndergroundSpots)
         {
             return Math.Min(maxNumberOfExternalParkingSpots, parkingSpotsNumber);
         }
