@@ -268,13 +268,11 @@ namespace Assets.Scripts.Production_line.OfflineIncome
         private int GetTotalResourceCost()
         {
             // Each resource has its own unit price; the third costs most, the second least.
-            var sum = _firstResourceRequired * 200
+            return _firstResourceRequired * 200
                       + _secondResourceRequired * 100
                       + _thirdResourceRequired * 300
                       + _fourthResourceRequired * 200
                       + _fifthResourceRequired * 200;
-
-            return sum;
         }
 
         public int GetNumOfIdealParts()
