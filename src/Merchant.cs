@@ -20,7 +20,7 @@ public class Merchant : Singleton<Merchant> {
     public MerchantData data = new MerchantData();
 
     /// <summary>
-    /// Read-through views of the saved data; the setters write into data so the change reaches the
+    /// Read-only views of the saved data; changes are written into data itself, so they reach the
     /// player's save.
     /// </summary>
     DateTime nextDateTimeOfAppearance { get => data.nextDateTimeOfAppearance; }
