@@ -153,7 +153,7 @@ public class PowerupBonuses : Singleton<PowerupBonuses>
 
         // The doubling is used once and cleared, so it applies to the next activated bonus of
         // either kind only. Example: duration 60 with doubling gives 120 s.
-        _kiteBonusTimeLeft = powerup.duration * (DoublePowerup.Instance.shouldDoubleDuration ? 2 : 1);
+        _kiteBonusTimeLeft = powerup.duration * (DoublePowerup.Instance.shouldDoubleDuration ? DoublePowerup.multiplier : 1);
         DoublePowerup.Instance.shouldDoubleDuration = false;
 
         if (powerupType == KitePowerupType.CheaperBuildingsUpgrade) {
@@ -173,7 +173,7 @@ public class PowerupBonuses : Singleton<PowerupBonuses>
 
         RoePowerupType powerupType = powerup.roePowerupType;
 
-        _roeBonusTimeLeft = powerup.duration * (DoublePowerup.Instance.shouldDoubleDuration ? 2 : 1);
+        _roeBonusTimeLeft = powerup.duration * (DoublePowerup.Instance.shouldDoubleDuration ? DoublePowerup.multiplier : 1);
         DoublePowerup.Instance.shouldDoubleDuration = false;
 
         if (powerupType == RoePowerupType.FasterCarsProduction) {
