@@ -1,5 +1,5 @@
 /// <summary>
-/// A worker's perk. SpeedAtOneShift must stay the sixth value (5): Worker reads it by number.
+/// A worker's perk.
 /// </summary>
 public enum Perks
 {

@@ -44,13 +44,12 @@ public partial class Worker
     }
 
     /// <summary>
-    /// Excluded from JSON so only the raw perk field is saved. SpeedAtOneShift is read back as enum
-    /// value 5.
+    /// Excluded from JSON so only the raw perk field is saved.
     /// </summary>
     [JsonIgnore]
     public Perks Perk {
         get {
-            return (Perks)(perk == Perks.SpeedAtOneShift ? 5 : (int)perk);
+            return perk;
         }
         set {
             perk = value;
