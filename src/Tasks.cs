@@ -197,7 +197,7 @@ public class Tasks : Singleton<Tasks>
         var numberOfCarsToBuild = UnityEngine.Random.Range(minCarsToBuild, maxCarsToBuild + 1);
         // The time limit is 1.5 times the pure build time. For example, a 20-second car times 8
         // cars gives 240 s.
-        var taskTimeInSeconds = car.GetCarConstructionTime() * numberOfCarsToBuild * tapsMoneyMultiplier;
+        var taskTimeInSeconds = car.GetCarConstructionTime() * numberOfCarsToBuild * 1.5f;
         if (Testing.Instance != null && Testing.Instance.shorterTime)
         {
             taskTimeInSeconds /= 125;
