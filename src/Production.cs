@@ -117,7 +117,7 @@ public class Production : Singleton<Production>
     /// </summary>
     public long GetPriceOfSellPriceUpgrade(int upgradeLevel)
     {
-        return Convert.ToInt64((upgradeLevel + 1) * 5);
+        return (upgradeLevel + 1) * 5;
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ public class Production : Singleton<Production>
     /// </summary>
     public long GetPriceOfSellTimeUpgrade(int upgradeLevel)
     {
-        return Convert.ToInt64((upgradeLevel + 1) * 4);
+        return (upgradeLevel + 1) * 4;
     }
 
     public CarInformation GetCarInformation(int id)

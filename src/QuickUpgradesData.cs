@@ -56,7 +56,7 @@ public class QuickUpgradeData
         this.priceMultiplierOrAddend = priceMultiplierOrAddend;
         this.payButtonType = payButtonType;
         // Money upgrades multiply the price each level; all other currencies add to it.
-        multipliyPrice = payButtonType == PayButtonType.Money ? true : false;
+        multipliyPrice = payButtonType == PayButtonType.Money;
     }
 
     public QuickUpgradeData()
@@ -79,7 +79,7 @@ public class QuickUpgradeData
 
         for (int i = 0; i < level; i++)
         {
-            price = Convert.ToInt64(multipliyPrice == true ? price * priceMultiplierOrAddend : price + priceMultiplierOrAddend);
+            price = Convert.ToInt64(multipliyPrice ? price * priceMultiplierOrAddend : price + priceMultiplierOrAddend);
         }
 
         return price;
