@@ -261,7 +261,7 @@ public class Production : Singleton<Production>
             var carInformation = cars.First(car => car.id == carId);
             carInformation.carStatus = CarStatus.Developed;
             // The analytics name is the translated, humanized type with spaces removed.
-            AnalyticsEvents.EventsManagerMethods.MotorBikeUnlocked(GetHumanizedCarType(carInformation).Replace(" ", string.Empty));
+            AnalyticsEvents.EventsManagerMethods.CarUnlocked(GetHumanizedCarType(carInformation).Replace(" ", string.Empty));
         }
         Save();
         

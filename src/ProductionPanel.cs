@@ -377,7 +377,7 @@ public class ProductionPanel : Singleton<ProductionPanel> {
 
                 string humanizedCarType = Production.Instance.GetHumanizedCarType(Production.Instance.selectedCar).Replace(" ", string.Empty);
                 OnUpgradeOfCarWasBought(title.Replace("poziom", string.Empty) + (priceInCrystals ? "Crystals" : "Money") + " " + humanizedCarType);
-                MotorBikeUpgraded(humanizedCarType + "_" + AnalyticsEvents.EventsManager.ReplaceSpaceWithUnderscoreAndRemovePolishCharacters(title));
+                CarUpgraded(humanizedCarType + "_" + AnalyticsEvents.EventsManager.ReplaceSpaceWithUnderscoreAndRemovePolishCharacters(title));
             });
 
             PayButton payButton = upgradeButton.gameObject.AddComponent<PayButton>();

@@ -129,7 +129,7 @@ namespace AnalyticsEvents
             FacebookManager.SendFacebookCustomEvent("Research_Completed", dictionary);
         }
 
-        public static void MotorBikeUnlocked(string name)
+        public static void CarUnlocked(string name)
         {
             var dictionary = new Dictionary<string, object> { { "Name", name } };
             EventsManager.SendAnalyticsEvent("Motorbike_Unlocked", dictionary);
@@ -139,7 +139,7 @@ namespace AnalyticsEvents
         /// <summary>
         /// Only Facebook receives this event, while unlocking is sent to both.
         /// </summary>
-        public static void MotorBikeUpgraded(string name)
+        public static void CarUpgraded(string name)
         {
             var dictionary = new Dictionary<string, object> { { "Name", name } };
             FacebookManager.SendFacebookCustomEvent("Motorbike_Upgraded", dictionary);
