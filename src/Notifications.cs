@@ -167,9 +167,9 @@ public class Notifications : Singleton<Notifications>
     }
 
     string GetFreeCrystalsMessage() {
-        List<string> strings = new List<string>() { "Odbierz premię: /1/ kryształów!" , "Czeka na Ciebie prezent: /1/ kryształów!", "Dziękujemy, że jesteś z nami: /1/ kryształów!" , "Doskonale Ci idzie, oto prezent: /1/ kryształów!" , "Czas na rozwój, odbierz: /1/ kryształów!" , "Prezent od JalriRen: /1/ kryształów!" , "Zwrot podatku, otrzymujesz: /1/ kryształów" , "Szef miesiąca, otrzymujesz: /1/ kryształów" , "Sprzedałeś złote auto, odbierz: /1/ kryształów" , "Wygrałeś plebiscyt, nagroda: /1/ kryształów" };
+        List<string> messages = new List<string>() { "Odbierz premię: /1/ kryształów!" , "Czeka na Ciebie prezent: /1/ kryształów!", "Dziękujemy, że jesteś z nami: /1/ kryształów!" , "Doskonale Ci idzie, oto prezent: /1/ kryształów!" , "Czas na rozwój, odbierz: /1/ kryształów!" , "Prezent od JalriRen: /1/ kryształów!" , "Zwrot podatku, otrzymujesz: /1/ kryształów" , "Szef miesiąca, otrzymujesz: /1/ kryształów" , "Sprzedałeś złote auto, odbierz: /1/ kryształów" , "Wygrałeś plebiscyt, nagroda: /1/ kryształów" };
         // The Polish source text is chosen first and then passed through translation as a key, so
         // each entry needs its own translation.
-        return strings[UnityEngine.Random.Range(0, strings.Count)];
+        return messages[UnityEngine.Random.Range(0, messages.Count)];
     }
 }

@@ -85,17 +85,17 @@ public class RefundFromApi : MonoBehaviour
             // Sounds are muted while many build and upgrade completions fire in a burst.
             StartCoroutine(Sounds.Instance.DisableSoundsForATime(secondsWhenSoundsAreNotPlayed));
 
-            foreach (Stand item in ProductionController.Instance.stands)
+            foreach (Stand stand in ProductionController.Instance.stands)
             {
-                if (item.state.Equals(StandState.Available) || item.state.Equals(StandState.Hidden))
+                if (stand.state.Equals(StandState.Available) || stand.state.Equals(StandState.Hidden))
                 {
-                    item.BuildingCompleted();
+                    stand.BuildingCompleted();
                 }
 
                 // Stops at the refunded level or at the building's cap, whichever comes first.
-                while (item.level < refund.highest_building_lvl && !item.IsAtMaxLevel())
+                while (stand.level < refund.highest_building_lvl && !stand.IsAtMaxLevel())
                 {
-                    item.UpgradingCompleted();
+                    stand.UpgradingCompleted();
                 }
             }
 
