@@ -321,8 +321,7 @@ public class CameraSettings : Singleton<CameraSettings>
 
         gameCamera.transform.localPosition = new Vector3(startX, gameCamera.transform.localPosition.y, gameCamera.transform.localPosition.z);
 
-        // The wait reuses the 0.1 value of minXForNoZoom as seconds.
-        yield return new WaitForSeconds(minXForNoZoom);
+        yield return new WaitForSeconds(0.1f);
         while (PanelManager.Instance.IsAnyPanelVisible())
         {
             yield return null;
