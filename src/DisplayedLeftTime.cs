@@ -60,7 +60,7 @@ public class DisplayedLeftTime : UnityEngine.MonoBehaviour
     public static string WithoutSquareBracketsAndWithoutZerosOnlyHoursAndMinutes(float timeLeft)
     {
         var ts = TimeSpan.FromSeconds(timeLeft + 0.25f);
-        var minutes = Convert.ToInt32(ts.Minutes) + "m";
+        var minutes = ts.Minutes + "m";
 
         if (ts.TotalHours < 1)
         {

@@ -134,7 +134,7 @@ public class OfflineIncomePanel : Singleton<OfflineIncomePanel>
         // days with days and hours. Days fold into hours here, e.g. 1 day 3 h gives "27".
         if (timeSpan.TotalHours < 100)
         {
-            var hours = Convert.ToInt32(timeSpan.Hours + 24 * (timeSpan.Days)).ToString("D2");
+            var hours = (timeSpan.Hours + 24 * timeSpan.Days).ToString("D2");
             var minutes = timeSpan.Minutes.ToString("D2");
             var seconds = timeSpan.Seconds.ToString("D2");
 
