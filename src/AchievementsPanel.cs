@@ -120,7 +120,7 @@ public class AchievementsPanel : Singleton<AchievementsPanel>
     bool ShouldRefreshAchievementContainer(long previousAmount, long previousLevel, Achievement achievement)
     {
         return !achievement.NoMoreLevels() &&
-            (previousAmount != achievement.amount || !(previousLevel == achievement.level));
+            (previousAmount != achievement.amount || previousLevel != achievement.level);
     }
 
     void PlayPulseAnimation()

@@ -19,7 +19,7 @@ public class NewGameOffer : MonoBehaviour {
         offerPPrefsClaimedKey = offerID + "claimed";
         offerPPrefsShowDateTimeKey = offerID + "showDateTime";
         if(PlayerPrefs.HasKey(offerPPrefsClaimedKey)){
-            offerClaimed = (PlayerPrefs.GetInt(offerPPrefsClaimedKey) == 1) ? true : false;
+            offerClaimed = PlayerPrefs.GetInt(offerPPrefsClaimedKey) == 1;
             if(offerClaimed){
                 Hide();
                 return;
