@@ -12,11 +12,11 @@ public class QuickUpgradePanelUI : MonoBehaviour
 
     
     /// <summary>
-    /// Returns the layout prefab for eras 3 to 6 and throws for any other value.
+    /// Returns the layout prefab for eras of 3 to 6 upgrades and throws for any other count.
     /// </summary>
-    public GameObject GetEraContainer(int era)
+    public GameObject GetEraContainer(int upgradesInEra)
     {
-        switch (era)
+        switch (upgradesInEra)
         {
             case 3:
                 return eraContainer3UpgradesPrefab;
