@@ -123,12 +123,12 @@ public class TasksPanel : Singleton<TasksPanel>
         var image = taskContainer.transform.Find("Image/Car image").GetComponent<UnityEngine.UI.Image>();
 
         var description = string.Empty;
-        var carName = string.Empty;
+        var taskSubject = string.Empty;
         if (task.type == TaskType.ProduceCars || task.type == TaskType.ProduceNotDevelopedCars)
         {
             image.sprite = Production.Instance.GetCarSprite(task.carId);
             description = I2.Loc.LocalizationManager.GetTextTranslation("Wyprodukuj");
-            carName = task.carName;
+            taskSubject = task.carName;
             if (task.type == TaskType.ProduceNotDevelopedCars)
             {
                 var circleMask = taskContainer.transform.Find("Image/Circle mask").gameObject;
@@ -147,21 +147,21 @@ public class TasksPanel : Singleton<TasksPanel>
             image.gameObject.SetActive(false);
             taskContainer.transform.Find("Image/Worker image").gameObject.SetActive(true);
             description = I2.Loc.LocalizationManager.GetTextTranslation("Szkól");
-            carName = I2.Loc.LocalizationManager.GetTextTranslation("razy pracowników");
+            taskSubject = I2.Loc.LocalizationManager.GetTextTranslation("razy pracowników");
         }
         else if (task.type == TaskType.UpgradeBuildings)
         {
             image.gameObject.SetActive(false);
             taskContainer.transform.Find("Image/Building image").gameObject.SetActive(true);
             description = I2.Loc.LocalizationManager.GetTextTranslation("Ulepsz");
-            carName = I2.Loc.LocalizationManager.GetTextTranslation("budynków");
+            taskSubject = I2.Loc.LocalizationManager.GetTextTranslation("budynków");
         }
         else if (task.type == TaskType.Tap)
         {
             image.gameObject.SetActive(false);
             taskContainer.transform.Find("Image/Tap image").gameObject.SetActive(true);
             description = I2.Loc.LocalizationManager.GetTextTranslation("Wykonaj");
-            carName = I2.Loc.LocalizationManager.GetTextTranslation("tapnięć");
+            taskSubject = I2.Loc.LocalizationManager.GetTextTranslation("tapnięć");
         }
 
         // Only the counter that belongs to the task type is non-zero, so the sum equals the
@@ -171,7 +171,7 @@ public class TasksPanel : Singleton<TasksPanel>
                                                                                                         task.numberOfWorkersToTrain +
                                                                                                         task.numberOfBuildingsToUpgrade +
                                                                                                         task.numberOfRequiredTaps).ToString()
-                                                                                                       + "</b> " + carName + "\n" +
+                                                                                                       + "</b> " + taskSubject + "\n" +
                                                                                                        I2.Loc.LocalizationManager.GetTextTranslation("Czas:") +
                                                                                                        " " + DisplayedLeftTime.WithSquareBrackets(task.time);
         taskContainer.transform.Find("Information/Prices amount").GetComponent<TMPro.TextMeshProUGUI>().text =
