@@ -140,14 +140,14 @@ public class ParkingAppearance : MonoBehaviour
         title.text = I2.Loc.LocalizationManager.GetTextTranslation("Trwa modernizacja:");
         timeLeft = timerContainer.transform.Find("Frame/Time").GetComponent<Text>();
 
-        Button button = timerContainer.transform.Find("Skip currency button").GetComponent<Button>();
-        button.onClick.AddListener(() => { parking.SkipUpgradeTime(); });
-        skipCrystalsButtonText = button.transform.Find("Skip").GetComponent<TextMeshProUGUI>();
+        Button skipCurrencyButton = timerContainer.transform.Find("Skip currency button").GetComponent<Button>();
+        skipCurrencyButton.onClick.AddListener(() => { parking.SkipUpgradeTime(); });
+        skipCrystalsButtonText = skipCurrencyButton.transform.Find("Skip").GetComponent<TextMeshProUGUI>();
         // The full crystal price is read for the next level. The button price goes down from it
         // as the upgrade progresses.
         parking.skipCrystalsMaxPrice = Singleton<UpgradeTimeAndPrice>.Instance.AmountOfCrystalsToSkipUpgradeOfParkingOrStorehouse(parking.level + 1);
         // Parking uses this PayButton's price when it takes crystals in SkipUpgradeTime.
-        parking.payButton = button.gameObject.AddComponent<PayButton>();
+        parking.payButton = skipCurrencyButton.gameObject.AddComponent<PayButton>();
         SetSkipCrystalsButtonText(0);
         StartCoroutine(parking.payButton.UpdateSetInteractable(PayButtonType.Crystals, updateFrequency));
 
