@@ -127,8 +127,7 @@ public static partial class GameScene
         AddWaypoint(roads, "exit", 15f, -4f, driver.waypoints);
         AddWaypoint(roads, "halfway_exit", 11f, -4f, driver.waypoints);
         driver.awayWaypoint = AddWaypoint(roads, "away", 7f, -4f, null);
-        driver.undergroundParkingSpot = AddWaypoint(roads, "underground", 4f, -6f, null);
-        driver.undergroundParkingSpot.isParkingSpot = true;
+        driver.undergroundParkingSpot = AddWaypoint(roads, "underground", 4f, -6f, driver.parkingSpots);
         driver.undergroundParkingSpot.isUndergroundParkingSpot = true;
         // The turns down to the underground parking look different by parking level; only the
         // active set is driven along.

@@ -370,6 +370,28 @@ public class FactoryTests
     }
 
     [Fact]
+    public void WithEveryExternalSpotTakenAndOneCarLeavingANewCarParksUnderground()
+    {
+        string folder = GameSession.StartRegistered("Fabryka10b");
+        for (int spot = 1; spot <= 10; spot++)
+        {
+            Parking.Instance.data.parkingCars.Add(new ParkingCarData { id = 100 + spot, parkingSpotId = "parkingSpot" + spot.ToString("00"), state = ParkingCarState.Parked, sellingTime = 600 });
+        }
+        Player.Instance.SaveParking(Parking.Instance.data);
+        Simulation.Quit();
+        GameSession.Start(folder, "Game");
+        CarSeller.Instance.SellCar(Parking.Instance.parkingCars[0]);
+        // The first new car takes the leaving car's spot; the next finds every external spot taken.
+        var body = new SubassemblyData { carInformation = Production.Instance.GetCarInformation(0) };
+        Parking.Instance.CreateParkingCar(body);
+        Parking.Instance.CreateParkingCar(body);
+        var car = Parking.Instance.parkingCars.Last();
+        Assert.True(car.parkingSpot.isUndergroundParkingSpot);
+        Assert.True(Simulation.RunUntil(() => car.state == ParkingCarState.Parked, 60f));
+        Assert.Empty(Simulation.Errors);
+    }
+
+    [Fact]
     public void WithTheDoubleTapKiteOneTapCountsTwice()
     {
         GameSession.StartRegistered("Fabryka11");
